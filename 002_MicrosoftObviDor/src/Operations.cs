@@ -1,0 +1,20 @@
+namespace Microsoft.ObviDor
+{
+    /// <summary>
+    /// Comparison operator names; the clause builders here use Predicate, not this enum.
+    /// </summary>
+    public enum Operations
+    {
+        Eq,
+        Neq,
+        Gt,
+        Lt,
+        Geq,
+        Leq,
+        Contains,
+        BeginsWith,
+        DataRangesOverlap,
+        IsNull,
+        IsNotNull
+    }
+}

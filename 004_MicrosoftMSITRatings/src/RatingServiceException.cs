@@ -1,0 +1,57 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Microsoft.MSIT.Ratings
+{
+    /// <summary>
+    /// Special exception class for the IRService.
+    /// </summary>
+    [Serializable()]
+    public class RatingServiceException : Exception
+    {
+        private int _ratingErrorNumber;
+        public int RatingErrorNumber
+        {
+            get { return _ratingErrorNumber; }
+            set { _ratingErrorNumber = value; }
+        }
+
+        public RatingServiceException() 
+        {
+        }
+
+        public RatingServiceException(string message) 
+            : base(message)
+        {
+        }
+       
+        /// <summary>
+        /// The rating error number lets callers tell rating failures apart without parsing the
+        /// message; it stays 0 when not given.
+        /// </summary>
+        public RatingServiceException(string message, int ratingErrorNumber)
+       : base(message)
+        {
+            _ratingErrorNumber = ratingErrorNumber;
+        }
+
+        public RatingServiceException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+
+        public RatingServiceException(string message, int ratingErrorNumber, Exception innerException)
+            :base(message, innerException)
+        {
+            _ratingErrorNumber = ratingErrorNumber;
+        }
+        /// <summary>
+        /// Only the base data is restored here; the rating error number is not serialized, so it
+        /// reads 0 after deserialization.
+        /// </summary>
+        protected RatingServiceException(SerializationInfo info, StreamingContext context) 
+            : base(info, context)
+        {
+        }      
+    }
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Microsoft.MSIT.Ratings.Web
+{
+    /// <summary>
+    /// <para>The class that is generated when a general error occurs inside the web while executing ratings web service</para>
+    /// </summary>
+    [Serializable()]
+    public class RatingWebServiceException : RatingServiceException
+    {
+        /// <summary>
+        /// <para>Initializes a new instance of the RatingWebServiceException class.</para>
+        /// </summary>
+        public RatingWebServiceException()
+        {
+
+        }
+
+        /// <summary>
+        /// <para>Initializes a new instance of the RatingWebServiceException class with a specified error message.</para>
+        /// </summary>
+        /// <param name="msg">
+        /// <para>Error message.</para>
+        /// </param>
+        /// <param name="ratingErrorNumber">
+        /// <para>Error code in the rating service.</para>
+        /// </param>
+        public RatingWebServiceException(string msg, int ratingErrorNumber)
+            : base(msg, ratingErrorNumber)
+        {
+
+        }
+
+        /// <summary>
+        /// <para>Initializes a new instance of the RatingWebServiceException class with a specified error message and a reference to the inner exception that is the cause of this exception.</para>
+        /// </summary>
+        /// <param name="msg">
+        /// <para>Error message.</para>
+        /// </param>
+        /// <param name="ratingErrorNumber">
+        /// <para>Error code in the rating service.</para>
+        /// </param>
+        /// <param name="innerException">
+        /// <para>Reference to the inner exception.</para>
+        /// </param>
+        public RatingWebServiceException(string msg, int ratingErrorNumber, Exception innerException)
+            : base(msg, ratingErrorNumber, innerException)
+        {
+
+        }
+
+        /// <summary>
+        /// <para>Initializes a new instance of the RatingWebServiceException class with serialized data.</para>
+        /// </summary>
+        /// <param name="info">
+        /// <para>SerializationInfo</para>
+        /// </param>
+        /// <param name="context">
+        /// <para>StreamingContext</para>
+        /// </param>
+        protected RatingWebServiceException(SerializationInfo info,
+                StreamingContext context)
+            : base(info, context)
+        {
+
+        }
+
+
+    }
+}

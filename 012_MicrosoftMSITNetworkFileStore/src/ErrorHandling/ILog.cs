@@ -1,0 +1,7 @@
+namespace Microsoft.MSIT.NetworkFileStore.ErrorHandling
+{
+    public interface ILog
+    {
+        void Log(string source, System.Diagnostics.EventLogEntryType entryType, string msg);
+    }
+}
