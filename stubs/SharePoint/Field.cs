@@ -1,0 +1,258 @@
+// Stand-in for SharePoint's fields and content types. A field is its schema element (<Field ID Name
+// StaticName DisplayName Type .../>) in the list's Fields; a content type lists its fields by FieldRef.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace Microsoft.SharePoint
+{
+    public enum SPFieldType { Invalid, Integer, Text, Note, DateTime, Counter, Choice, Lookup, Boolean, Number, Currency, URL, Computed, Threading, Guid, MultiChoice, GridChoice, Calculated, File, Attachments, User, Recurrence, CrossProjectLink, ModStat, Error, ContentTypeId, PageSeparator, ThreadIndex, WorkflowStatus, AllDayEvent, WorkflowEventType }
+
+    public class SPField
+    {
+        internal XElement E;
+        private readonly SPFieldCollection fields;
+
+        internal SPField(XElement e, SPFieldCollection fields) { E = e; this.fields = fields; }
+
+        public SPField(SPFieldCollection fields, string fieldName) : this(fields, "Text", fieldName) { }
+
+        public SPField(SPFieldCollection fields, string typeName, string displayName)
+            : this(Schema(Guid.NewGuid().ToString(), FarmStore.InternalName(displayName), displayName, typeName, ""), fields) { }
+
+        internal static XElement Schema(string id, string name, string displayName, string type, string flags)
+        {
+            XElement e = new XElement("Field", new XAttribute("ID", id), new XAttribute("Name", name), new XAttribute("StaticName", name),
+                new XAttribute("DisplayName", displayName), new XAttribute("Type", type));
+            foreach (string flag in flags.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                e.SetAttributeValue(flag.Split('=')[0], flag.Split('=')[1]);
+            return e;
+        }
+
+        /// <summary>A stored value as the field type gives it to callers.</summary>
+        internal static object Typed(string type, string raw)
+        {
+            if (raw == null) return null;
+            switch (type)
+            {
+                case "Number":
+                case "Currency":
+                    return double.Parse(raw, CultureInfo.InvariantCulture);
+                case "Integer":
+                case "Counter":
+                    return int.Parse(raw, CultureInfo.InvariantCulture);
+                case "Boolean":
+                    return raw == "1" || string.Equals(raw, "true", StringComparison.OrdinalIgnoreCase);
+                case "DateTime":
+                    return DateTime.Parse(raw, CultureInfo.InvariantCulture);
+                default:
+                    return raw;
+            }
+        }
+
+        private void SetAttr(string name, object value) { E.SetAttributeValue(name, value is bool ? value.ToString().ToUpperInvariant() : value); }
+
+        public Guid Id { get { return FarmStore.Id(E); } }
+        public string InternalName { get { return FarmStore.Attr(E, "Name"); } }
+        public string StaticName { get { return FarmStore.Attr(E, "StaticName") ?? InternalName; } set { SetAttr("StaticName", value); } }
+        public string Title { get { return FarmStore.Attr(E, "DisplayName"); } set { SetAttr("DisplayName", value); } }
+        public string TypeAsString { get { return FarmStore.Attr(E, "Type"); } }
+        public SPFieldType Type
+        {
+            get { SPFieldType t; return Enum.TryParse(TypeAsString, true, out t) ? t : SPFieldType.Invalid; }
+            set { SetAttr("Type", value.ToString()); }
+        }
+        public string Description { get { return FarmStore.Attr(E, "Description") ?? ""; } set { SetAttr("Description", value); } }
+        public string Group { get { return FarmStore.Attr(E, "Group") ?? ""; } set { SetAttr("Group", value); } }
+        public string DefaultValue { get { return FarmStore.Attr(E, "Default"); } set { SetAttr("Default", value); } }
+        public bool Hidden { get { return FarmStore.Flag(E, "Hidden"); } set { SetAttr("Hidden", value); } }
+        public bool ReadOnlyField { get { return FarmStore.Flag(E, "ReadOnly"); } set { SetAttr("ReadOnly", value); } }
+        public bool Required { get { return FarmStore.Flag(E, "Required"); } set { SetAttr("Required", value); } }
+        public bool ShowInNewForm { get { return FarmStore.Attr(E, "ShowInNewForm") == null || FarmStore.Flag(E, "ShowInNewForm"); } set { SetAttr("ShowInNewForm", value); } }
+        public bool ShowInEditForm { get { return FarmStore.Attr(E, "ShowInEditForm") == null || FarmStore.Flag(E, "ShowInEditForm"); } set { SetAttr("ShowInEditForm", value); } }
+        public bool ShowInDisplayForm { get { return FarmStore.Attr(E, "ShowInDisplayForm") == null || FarmStore.Flag(E, "ShowInDisplayForm"); } set { SetAttr("ShowInDisplayForm", value); } }
+        public string SchemaXml { get { return E.ToString(SaveOptions.DisableFormatting); } }
+        public SPList ParentList { get { return fields == null ? null : fields.List; } }
+
+        public virtual void Update() { FarmStore.Save(); }
+
+        public void Delete()
+        {
+            E.Remove();
+            FarmStore.Save();
+        }
+
+        public virtual void OnAdded(SPAddFieldOptions op) { }
+        public virtual void OnDeleting() { }
+    }
+
+    [Flags]
+    public enum SPAddFieldOptions { Default = 0, AddToDefaultContentType = 1, AddToNoContentType = 2, AddToAllContentTypes = 4, AddFieldInternalNameHint = 8, AddFieldToDefaultView = 16, AddFieldCheckDisplayName = 32 }
+
+    public class SPFieldCollection : IEnumerable<SPField>
+    {
+        private readonly XElement owner;
+        internal readonly SPList List;
+        private readonly Func<XElement, bool> filter;
+
+        internal SPFieldCollection(XElement owner, SPList list, Func<XElement, bool> filter = null)
+        {
+            this.owner = owner;
+            List = list;
+            this.filter = filter ?? (e => true);
+        }
+
+        private IEnumerable<XElement> All { get { return owner.Elements("Field").Where(filter); } }
+        private SPField Wrap(XElement e) { return e == null ? null : new SPField(e, this); }
+
+        public int Count { get { return All.Count(); } }
+        public SPField this[int index] { get { return Wrap(All.ElementAt(index)); } }
+
+        public SPField this[Guid id]
+        {
+            get
+            {
+                SPField field = Wrap(All.FirstOrDefault(f => FarmStore.Id(f) == id));
+                if (field == null) throw new ArgumentException("Value does not fall within the expected range.");
+                return field;
+            }
+        }
+
+        /// <summary>By display name, else by internal name, as SharePoint's indexer.</summary>
+        public SPField this[string displayName]
+        {
+            get
+            {
+                SPField field = TryGetField(displayName);
+                if (field == null) throw new ArgumentException("Value does not fall within the expected range.");
+                return field;
+            }
+        }
+
+        public SPField TryGetField(string name)
+        {
+            return Wrap(All.FirstOrDefault(f => FarmStore.Attr(f, "DisplayName") == name)
+                ?? All.FirstOrDefault(f => FarmStore.Attr(f, "Name") == name || FarmStore.Attr(f, "StaticName") == name));
+        }
+
+        public SPField GetFieldByInternalName(string name)
+        {
+            SPField field = Wrap(All.FirstOrDefault(f => FarmStore.Attr(f, "Name") == name));
+            if (field == null) throw new ArgumentException("Field " + name + " does not exist.");
+            return field;
+        }
+
+        public SPField GetField(string name) { return this[name]; }
+
+        public bool ContainsField(string name) { return TryGetField(name) != null; }
+
+        public SPField CreateNewField(string typeName, string displayName) { return new SPField(this, typeName, displayName); }
+
+        public string Add(SPField field)
+        {
+            if (ContainsField(field.Title)) throw new SPException("A duplicate field name \"" + field.Title + "\" was found.");
+            owner.Add(field.E);
+            field.E = owner.Elements("Field").Last();
+            FarmStore.Save();
+            field.OnAdded(SPAddFieldOptions.Default);
+            return field.InternalName;
+        }
+
+        public string Add(string strDisplayName, SPFieldType type, bool bRequired)
+        {
+            SPField field = CreateNewField(type.ToString(), strDisplayName);
+            field.Required = bRequired;
+            return Add(field);
+        }
+
+        public void Delete(string strName)
+        {
+            SPField field = this[strName];
+            field.OnDeleting();
+            field.Delete();
+        }
+
+        public IEnumerator<SPField> GetEnumerator() { return All.Select(Wrap).ToList().GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public struct SPContentTypeId
+    {
+        private readonly string id;
+        public SPContentTypeId(string id) { this.id = id; }
+        public bool IsChildOf(SPContentTypeId parent) { return id.StartsWith(parent.id, StringComparison.OrdinalIgnoreCase); }
+        public override string ToString() { return id; }
+        public override bool Equals(object obj) { return obj is SPContentTypeId && string.Equals(((SPContentTypeId)obj).id, id, StringComparison.OrdinalIgnoreCase); }
+        public override int GetHashCode() { return (id ?? "").ToUpperInvariant().GetHashCode(); }
+        public static bool operator ==(SPContentTypeId a, SPContentTypeId b) { return a.Equals(b); }
+        public static bool operator !=(SPContentTypeId a, SPContentTypeId b) { return !a.Equals(b); }
+    }
+
+    public class SPContentType
+    {
+        internal XElement E;
+        private readonly SPList list;
+
+        internal SPContentType(XElement e, SPList list) { E = e; this.list = list; }
+
+        /// <summary>A new content type under parent; it joins a list by SPContentTypeCollection.Add.</summary>
+        public SPContentType(SPContentType parent, SPContentTypeCollection collection, string name)
+        {
+            list = collection.List;
+            E = new XElement("ContentType", new XAttribute("ID", parent.Id + "00" + Guid.NewGuid().ToString("N").ToUpperInvariant()),
+                new XAttribute("Name", name), parent.E.Elements("FieldRef").Select(f => new XElement(f)));
+        }
+
+        public SPContentTypeId Id { get { return new SPContentTypeId(FarmStore.Attr(E, "ID")); } }
+        public string Name { get { return FarmStore.Attr(E, "Name"); } set { E.SetAttributeValue("Name", value); } }
+        public string Description { get { return FarmStore.Attr(E, "Description") ?? ""; } set { E.SetAttributeValue("Description", value); } }
+        public string Group { get { return FarmStore.Attr(E, "Group") ?? ""; } set { E.SetAttributeValue("Group", value); } }
+        public SPList ParentList { get { return list; } }
+
+        /// <summary>The list fields this content type refers to.</summary>
+        public SPFieldCollection Fields
+        {
+            get
+            {
+                HashSet<string> ids = new HashSet<string>(E.Elements("FieldRef").Select(f => new Guid(FarmStore.Attr(f, "ID")).ToString()));
+                return new SPFieldCollection(FarmStore.Child(list.E, "Fields"), list, f => ids.Contains(FarmStore.Id(f).ToString()));
+            }
+        }
+
+        public void AddField(SPField field)
+        {
+            if (!E.Elements("FieldRef").Any(f => new Guid(FarmStore.Attr(f, "ID")) == field.Id))
+                E.Add(new XElement("FieldRef", new XAttribute("ID", field.Id), new XAttribute("Name", field.InternalName)));
+        }
+
+        public void Update() { FarmStore.Save(); }
+    }
+
+    public class SPContentTypeCollection : IEnumerable<SPContentType>
+    {
+        internal readonly SPList List;
+        internal SPContentTypeCollection(SPList list) { List = list; }
+
+        private IEnumerable<XElement> All { get { return FarmStore.Child(List.E, "ContentTypes").Elements("ContentType"); } }
+        private SPContentType Wrap(XElement e) { return e == null ? null : new SPContentType(e, List); }
+
+        public int Count { get { return All.Count(); } }
+        public SPContentType this[int index] { get { return Wrap(All.ElementAt(index)); } }
+        public SPContentType this[string name] { get { return Wrap(All.FirstOrDefault(c => FarmStore.Attr(c, "Name") == name)); } }
+        public SPContentType this[SPContentTypeId id] { get { return Wrap(All.FirstOrDefault(c => new SPContentTypeId(FarmStore.Attr(c, "ID")) == id)); } }
+
+        public SPContentType Add(SPContentType contentType)
+        {
+            FarmStore.Child(List.E, "ContentTypes").Add(contentType.E);
+            contentType.E = All.Last();
+            FarmStore.Save();
+            return Wrap(contentType.E);
+        }
+
+        public IEnumerator<SPContentType> GetEnumerator() { return All.Select(Wrap).ToList().GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}

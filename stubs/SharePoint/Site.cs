@@ -1,0 +1,211 @@
+// Stand-in for SharePoint's site collections and webs (SPSite, SPWeb), kept in the farm file.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Microsoft.SharePoint.Administration;
+
+namespace Microsoft.SharePoint
+{
+    public class SPSite : IDisposable
+    {
+        internal readonly XElement E;
+        private readonly string requestPath;
+
+        internal SPSite(XElement e) { E = e; requestPath = ServerRelativeUrl; }
+
+        public SPSite(string requestUrl)
+        {
+            Uri uri = new Uri(requestUrl);
+            SPWebApplication app = SPWebApplication.Lookup(uri);
+            requestPath = Uri.UnescapeDataString(uri.AbsolutePath);
+            E = app.E.Elements("Site").Where(s => UrlUnder(requestPath, FarmStore.Attr(s, "ServerRelativeUrl")))
+                .OrderByDescending(s => FarmStore.Attr(s, "ServerRelativeUrl").Length).FirstOrDefault();
+            if (E == null) throw new FileNotFoundException("The site " + requestUrl + " could not be found in the Web application " + app.Name + ".");
+        }
+
+        public SPSite(Guid id)
+        {
+            E = FarmStore.WebApplications.SelectMany(a => a.Elements("Site")).FirstOrDefault(s => FarmStore.Id(s) == id);
+            if (E == null) throw new FileNotFoundException("The site with the id " + id + " could not be found.");
+            requestPath = ServerRelativeUrl;
+        }
+
+        public SPSite(Guid id, SPUserToken userToken) : this(id) { }
+        public SPSite(string requestUrl, SPUserToken userToken) : this(requestUrl) { }
+
+        /// <summary>True when path is url or lies below it.</summary>
+        internal static bool UrlUnder(string path, string url)
+        {
+            path = path.TrimEnd('/') + "/";
+            url = url.TrimEnd('/') + "/";
+            return path.StartsWith(url, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public Guid ID { get { return FarmStore.Id(E); } }
+        public string ServerRelativeUrl { get { return FarmStore.Attr(E, "ServerRelativeUrl"); } }
+        public SPWebApplication WebApplication { get { return new SPWebApplication(E.Parent); } }
+        public string Url { get { return FarmStore.Attr(E.Parent, "Url").TrimEnd('/') + ServerRelativeUrl.TrimEnd('/'); } }
+        public string HostName { get { return new Uri(Url).Host; } }
+        public int Port { get { return new Uri(Url).Port; } }
+        public SPWeb RootWeb { get { return new SPWeb(E.Element("Web"), this); } }
+        public SPFeatureCollection Features { get { return new SPFeatureCollection(E, this); } }
+        public SPWebCollection AllWebs { get { return new SPWebCollection(this, E.Descendants("Web")); } }
+        public SPUser SystemAccount { get { return RootWeb.EnsureUser("SHAREPOINT\\system"); } }
+        public SPUserToken UserToken { get { return new SPUserToken(); } }
+        public bool AllowUnsafeUpdates { get; set; }
+
+        public SPWeb OpenWeb()
+        {
+            return OpenWeb(requestPath);
+        }
+
+        public SPWeb OpenWeb(string strUrl)
+        {
+            if (!strUrl.StartsWith("/")) strUrl = ServerRelativeUrl.TrimEnd('/') + "/" + strUrl;
+            XElement web = E.Descendants("Web").Where(w => UrlUnder(strUrl, FarmStore.Attr(w, "ServerRelativeUrl")))
+                .OrderByDescending(w => FarmStore.Attr(w, "ServerRelativeUrl").Length).First();
+            return new SPWeb(web, this);
+        }
+
+        public SPWeb OpenWeb(Guid gWebId)
+        {
+            XElement web = E.Descendants("Web").FirstOrDefault(w => FarmStore.Id(w) == gWebId);
+            if (web == null) throw new FileNotFoundException("There is no Web with the id " + gWebId + ".");
+            return new SPWeb(web, this);
+        }
+
+        public void Dispose() { }
+    }
+
+    public class SPUserToken { }
+
+    public class SPWeb : IDisposable
+    {
+        internal readonly XElement E;
+        private readonly SPSite site;
+
+        internal SPWeb(XElement e, SPSite site) { E = e; this.site = site; }
+
+        public Guid ID { get { return FarmStore.Id(E); } }
+        public SPSite Site { get { return site; } }
+        public string Title { get { return FarmStore.Attr(E, "Title"); } set { E.SetAttributeValue("Title", value); } }
+        public string Description { get { return FarmStore.Attr(E, "Description") ?? ""; } set { E.SetAttributeValue("Description", value); } }
+        public string ServerRelativeUrl { get { return FarmStore.Attr(E, "ServerRelativeUrl"); } }
+        public string Name { get { return ServerRelativeUrl.TrimEnd('/').Split('/').Last(); } }
+        public string Url { get { return FarmStore.Attr(site.E.Parent, "Url").TrimEnd('/') + ServerRelativeUrl.TrimEnd('/'); } }
+        public bool IsRootWeb { get { return E.Parent == site.E; } }
+        public SPWeb ParentWeb { get { return IsRootWeb ? null : new SPWeb(E.Parent, site); } }
+        public SPWebCollection Webs { get { return new SPWebCollection(site, E.Elements("Web"), this); } }
+        public SPListCollection Lists { get { return new SPListCollection(this); } }
+        public SPFeatureCollection Features { get { return new SPFeatureCollection(E, this); } }
+        public bool AllowUnsafeUpdates { get; set; }
+
+        /// <summary>The folder of the web application that holds this web's files.</summary>
+        internal string Folder { get { return Path.Combine(site.WebApplication.Folder, ServerRelativeUrl.TrimStart('/')); } }
+
+        internal SPUser EnsureUser(string login)
+        {
+            XElement users = FarmStore.Child(site.E, "Users");
+            XElement user = users.Elements("User").FirstOrDefault(u => string.Equals(FarmStore.Attr(u, "LoginName"), login, StringComparison.OrdinalIgnoreCase));
+            if (user == null)
+            {
+                users.Add(user = new XElement("User", new XAttribute("ID", users.Elements("User").Count() + 1), new XAttribute("LoginName", login),
+                    new XAttribute("Name", login.Split('\\').Last())));
+                FarmStore.Save();
+            }
+            return new SPUser(user, this);
+        }
+
+        public void Update() { FarmStore.Save(); }
+
+        public void Delete()
+        {
+            E.Remove();
+            FarmStore.Save();
+        }
+
+        public void Dispose() { }
+    }
+
+    public class SPUser
+    {
+        internal readonly XElement E;
+        private readonly SPWeb web;
+        internal SPUser(XElement e, SPWeb web) { E = e; this.web = web; }
+        public int ID { get { return int.Parse(FarmStore.Attr(E, "ID")); } }
+        public string LoginName { get { return FarmStore.Attr(E, "LoginName"); } }
+        public string Name { get { return FarmStore.Attr(E, "Name"); } set { E.SetAttributeValue("Name", value); } }
+        public string Email { get { return FarmStore.Attr(E, "Email") ?? ""; } set { E.SetAttributeValue("Email", value); } }
+        public SPUserToken UserToken { get { return new SPUserToken(); } }
+        public override string ToString() { return LoginName; }
+    }
+
+    public class SPWebCollection : IEnumerable<SPWeb>
+    {
+        private readonly SPSite site;
+        private readonly List<XElement> webs;
+        private readonly SPWeb parent;
+
+        internal SPWebCollection(SPSite site, IEnumerable<XElement> webs, SPWeb parent = null)
+        {
+            this.site = site;
+            this.webs = webs.ToList();
+            this.parent = parent;
+        }
+
+        public int Count { get { return webs.Count; } }
+        public SPWeb this[int index] { get { return new SPWeb(webs[index], site); } }
+        public SPWeb this[Guid id] { get { return site.OpenWeb(id); } }
+        public SPWeb this[string name]
+        {
+            get { return new SPWeb(webs.First(w => string.Equals(new SPWeb(w, site).Name, name, StringComparison.OrdinalIgnoreCase)), site); }
+        }
+
+        /// <summary>Creates a sub-web of the parent web.</summary>
+        public SPWeb Add(string strWebUrl, string strTitle, string strDescription, uint nLCID, string strWebTemplate, bool useUniquePermissions, bool bConvertIfThere)
+        {
+            XElement web = new XElement("Web", new XAttribute("ID", Guid.NewGuid()), new XAttribute("Title", strTitle),
+                new XAttribute("Description", strDescription ?? ""), new XAttribute("WebTemplate", strWebTemplate ?? ""),
+                new XAttribute("ServerRelativeUrl", parent.ServerRelativeUrl.TrimEnd('/') + "/" + strWebUrl));
+            parent.E.Add(web);
+            FarmStore.Save();
+            return new SPWeb(web, site);
+        }
+
+        public IEnumerator<SPWeb> GetEnumerator() { return webs.Select(w => new SPWeb(w, site)).GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public static class SPSecurity
+    {
+        public delegate void CodeToRunElevated();
+
+        /// <summary>There are no permissions here: the code simply runs.</summary>
+        public static void RunWithElevatedPrivileges(CodeToRunElevated secureCode) { secureCode(); }
+    }
+}
+
+namespace Microsoft.SharePoint.Security
+{
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
+    public class SharePointPermissionAttribute : System.Security.Permissions.CodeAccessSecurityAttribute
+    {
+        public SharePointPermissionAttribute(System.Security.Permissions.SecurityAction action) : base(action) { }
+        public bool ObjectModel { get; set; }
+        public bool Impersonate { get; set; }
+        public override System.Security.IPermission CreatePermission() { return null; }
+    }
+}
+
+namespace Microsoft.SharePoint.Utilities
+{
+    public static class SPUtility { }
+}
+
+namespace Microsoft.SharePoint.WebPartPages
+{
+    public class WebPart : System.Web.UI.WebControls.WebParts.WebPart { }
+}

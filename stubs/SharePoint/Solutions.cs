@@ -1,0 +1,304 @@
+// Stand-in for SharePoint's solution store and feature framework. A solution is a folder laid out as
+// a solution package (manifest.xml, assemblies, feature folders, template files). Deploying copies its
+// assemblies into each web application's bin and its template files under _layouts; activating a
+// feature creates its receiver by name and copies its Module files into the web application's folder.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Microsoft.SharePoint.Administration;
+
+namespace Microsoft.SharePoint.Administration
+{
+    public class SPSolutionCollection : IEnumerable<SPSolution>
+    {
+        private static IEnumerable<XElement> All { get { return FarmStore.Root.Elements("Solution"); } }
+
+        public SPSolution this[string name]
+        {
+            get
+            {
+                XElement e = All.FirstOrDefault(s => string.Equals(FarmStore.Attr(s, "Name"), name, StringComparison.OrdinalIgnoreCase));
+                return e == null ? null : new SPSolution(e);
+            }
+        }
+
+        public SPSolution Add(string path)
+        {
+            string folder = Path.GetFullPath(path.Replace('\\', '/')).TrimEnd('/');
+            XElement manifest = XElement.Load(Path.Combine(folder, "manifest.xml"));
+            string name = Path.GetFileName(folder).ToLowerInvariant();
+            if (this[name] != null) throw new SPException("A solution with the name " + name + " already exists in the farm.");
+            XElement e = new XElement("Solution", new XAttribute("Name", name), new XAttribute("Folder", folder),
+                new XAttribute("ID", FarmStore.Attr(manifest, "SolutionId") ?? Guid.NewGuid().ToString()));
+            FarmStore.Root.Add(e);
+            FarmStore.Save();
+            return new SPSolution(e);
+        }
+
+        public void Remove(string name)
+        {
+            SPSolution solution = this[name];
+            if (solution == null) throw new ArgumentException("No solution named " + name);
+            if (solution.Deployed) throw new SPException("The solution " + name + " is deployed; retract it first.");
+            solution.E.Remove();
+            FarmStore.Save();
+        }
+
+        public IEnumerator<SPSolution> GetEnumerator() { return All.Select(e => new SPSolution(e)).ToList().GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public class SPSolution : SPPersistedObject
+    {
+        private static readonly XNamespace ns = "http://schemas.microsoft.com/sharepoint/";
+        internal SPSolution(XElement e) : base(e) { }
+
+        internal string Folder { get { return FarmStore.Attr(E, "Folder"); } }
+        private XElement Manifest { get { return XElement.Load(Path.Combine(Folder, "manifest.xml")); } }
+        public Guid SolutionId { get { return Id; } }
+        public bool Deployed { get { return E.Elements("Deployment").Any(); } }
+        public SPRunningJobStatus JobStatus { get { return SPRunningJobStatus.Succeeded; } }
+        public IEnumerable<SPWebApplication> DeployedWebApplications
+        {
+            get { return E.Elements("Deployment").Select(d => FarmStore.WebApplications.First(a => FarmStore.Attr(a, "ID") == FarmStore.Attr(d, "WebApplication"))).Select(a => new SPWebApplication(a)); }
+        }
+
+        public void Deploy(DateTime when, bool globalInstallWPPackDlls, bool force)
+        {
+            Deploy(when, globalInstallWPPackDlls, new Collection<SPWebApplication>(SPWebService.ContentService.WebApplications.ToList()), force);
+        }
+
+        public void Deploy(DateTime when, bool globalInstallWPPackDlls, Collection<SPWebApplication> webApplications, bool force)
+        {
+            foreach (SPWebApplication app in webApplications)
+            {
+                foreach (string file in Files(app)) Copy(file.Split('|')[0], file.Split('|')[1]);
+                string id = app.Id.ToString();
+                if (!E.Elements("Deployment").Any(d => FarmStore.Attr(d, "WebApplication") == id))
+                    E.Add(new XElement("Deployment", new XAttribute("WebApplication", id)));
+            }
+            foreach (XElement manifest in Manifest.Descendants(ns + "FeatureManifest"))
+            {
+                string file = Path.Combine(Folder, FarmStore.Attr(manifest, "Location").Replace('\\', '/'));
+                Guid id = new Guid(FarmStore.Attr(XElement.Load(file), "Id"));
+                FarmStore.Root.Elements("FeatureDefinition").Where(d => FarmStore.Id(d) == id).Remove();
+                FarmStore.Root.Add(new XElement("FeatureDefinition", new XAttribute("ID", id), new XAttribute("File", file), new XAttribute("Solution", Name)));
+            }
+            FarmStore.Save();
+        }
+
+        public void Retract(DateTime when)
+        {
+            Retract(when, new Collection<SPWebApplication>(DeployedWebApplications.ToList()));
+        }
+
+        public void Retract(DateTime when, Collection<SPWebApplication> webApplications)
+        {
+            foreach (SPWebApplication app in webApplications)
+            {
+                foreach (string file in Files(app)) File.Delete(file.Split('|')[1]);
+                E.Elements("Deployment").Where(d => FarmStore.Attr(d, "WebApplication") == app.Id.ToString()).Remove();
+            }
+            if (!Deployed) FarmStore.Root.Elements("FeatureDefinition").Where(d => FarmStore.Attr(d, "Solution") == Name).Remove();
+            FarmStore.Save();
+        }
+
+        /// <summary>"source|target" of each assembly and template file for one web application.</summary>
+        private IEnumerable<string> Files(SPWebApplication app)
+        {
+            foreach (XElement a in Manifest.Descendants(ns + "Assembly"))
+            {
+                string location = FarmStore.Attr(a, "Location").Replace('\\', '/');
+                yield return Path.Combine(Folder, location) + "|" + Path.Combine(app.Folder, "bin", Path.GetFileName(location));
+            }
+            foreach (XElement t in Manifest.Descendants(ns + "TemplateFile"))
+            {
+                string location = FarmStore.Attr(t, "Location").Replace('\\', '/');
+                string target = TemplateUrl(location);
+                if (target != null) yield return Path.Combine(Folder, location) + "|" + Path.Combine(app.Folder, target);
+            }
+        }
+
+        /// <summary>Where a file of SharePoint's TEMPLATE folder is served in a web application.</summary>
+        private static string TemplateUrl(string location)
+        {
+            int slash = location.IndexOf('/');
+            string rest = location.Substring(slash + 1);
+            switch (location.Substring(0, slash).ToUpperInvariant())
+            {
+                case "LAYOUTS": return "_layouts/" + rest;
+                case "IMAGES": return "_layouts/images/" + rest;
+                case "CONTROLTEMPLATES": return "_controltemplates/" + rest;
+                default: return null;
+            }
+        }
+
+        internal static void Copy(string source, string target)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(source, target, true);
+        }
+    }
+}
+
+namespace Microsoft.SharePoint
+{
+    public class SPException : Exception
+    {
+        public SPException() { }
+        public SPException(string message) : base(message) { }
+        public SPException(string message, Exception inner) : base(message, inner) { }
+    }
+
+    public enum SPFeatureScope { ScopeInvalid, Farm, WebApplication, Site, Web }
+
+    public class SPFeatureDefinition
+    {
+        private static readonly XNamespace ns = "http://schemas.microsoft.com/sharepoint/";
+        internal readonly XElement Xml;
+        internal readonly string Folder;
+
+        internal SPFeatureDefinition(string file)
+        {
+            Xml = XElement.Load(file);
+            Folder = Path.GetDirectoryName(file);
+        }
+
+        internal static SPFeatureDefinition Find(Guid id)
+        {
+            XElement d = FarmStore.Root.Elements("FeatureDefinition").FirstOrDefault(e => FarmStore.Id(e) == id);
+            if (d == null) throw new SPException("Feature '" + id + "' is not installed in this farm, and cannot be added to this scope.");
+            return new SPFeatureDefinition(FarmStore.Attr(d, "File"));
+        }
+
+        public Guid Id { get { return new Guid(FarmStore.Attr(Xml, "Id")); } }
+        public string DisplayName { get { return FarmStore.Attr(Xml, "Title"); } }
+        public string Name { get { return Path.GetFileName(Folder); } }
+        public string RootDirectory { get { return Folder; } }
+        public SPFeatureScope Scope { get { return (SPFeatureScope)Enum.Parse(typeof(SPFeatureScope), FarmStore.Attr(Xml, "Scope"), true); } }
+        public string ReceiverAssembly { get { return FarmStore.Attr(Xml, "ReceiverAssembly"); } }
+        public string ReceiverClass { get { return FarmStore.Attr(Xml, "ReceiverClass"); } }
+
+        public SPFeaturePropertyCollection Properties
+        {
+            get
+            {
+                SPFeaturePropertyCollection properties = new SPFeaturePropertyCollection();
+                foreach (XElement p in Xml.Descendants(ns + "Property"))
+                    properties.Add(new SPFeatureProperty(FarmStore.Attr(p, "Key"), FarmStore.Attr(p, "Value")));
+                return properties;
+            }
+        }
+
+        internal SPFeatureReceiver CreateReceiver()
+        {
+            if (string.IsNullOrEmpty(ReceiverClass)) return null;
+            return (SPFeatureReceiver)FarmStore.Create(ReceiverAssembly, ReceiverClass);
+        }
+
+        /// <summary>The Module files of the feature's element manifests, copied under the web's folder.</summary>
+        internal void ProvisionModules(string webFolder)
+        {
+            foreach (XElement manifest in Xml.Descendants(ns + "ElementManifest"))
+            {
+                string file = Path.Combine(Folder, FarmStore.Attr(manifest, "Location").Replace('\\', '/'));
+                foreach (XElement module in XElement.Load(file).Elements(ns + "Module"))
+                    foreach (XElement f in module.Elements(ns + "File"))
+                    {
+                        string source = Path.Combine(Folder, (FarmStore.Attr(module, "Path") ?? "").Replace('\\', '/'), (FarmStore.Attr(f, "Path") ?? FarmStore.Attr(f, "Url")).Replace('\\', '/'));
+                        SPSolution.Copy(source, Path.Combine(webFolder, FarmStore.Attr(module, "Url") ?? "", FarmStore.Attr(f, "Url")));
+                    }
+            }
+        }
+    }
+
+    public class SPFeatureProperty
+    {
+        public SPFeatureProperty(string name, string value) { Name = name; Value = value; }
+        public string Name { get; set; }
+        public string Value { get; set; }
+    }
+
+    public class SPFeaturePropertyCollection : List<SPFeatureProperty>
+    {
+        public SPFeatureProperty this[string name] { get { return this.FirstOrDefault(p => p.Name == name); } }
+    }
+
+    public class SPFeature
+    {
+        private readonly XElement e;
+        internal SPFeature(XElement e, object parent) { this.e = e; Parent = parent; }
+        public object Parent { get; private set; }
+        public Guid DefinitionId { get { return FarmStore.Id(e); } }
+        public SPFeatureDefinition Definition { get { return SPFeatureDefinition.Find(DefinitionId); } }
+        public SPFeaturePropertyCollection Properties { get { return Definition.Properties; } }
+    }
+
+    public class SPFeatureReceiverProperties
+    {
+        public SPFeature Feature { get; internal set; }
+        public SPFeatureDefinition Definition { get; internal set; }
+        public SPSite UserCodeSite { get { return Feature.Parent as SPSite; } }
+    }
+
+    public abstract class SPFeatureReceiver
+    {
+        public virtual void FeatureActivated(SPFeatureReceiverProperties properties) { }
+        public virtual void FeatureDeactivating(SPFeatureReceiverProperties properties) { }
+        public virtual void FeatureInstalled(SPFeatureReceiverProperties properties) { }
+        public virtual void FeatureUninstalling(SPFeatureReceiverProperties properties) { }
+    }
+
+    /// <summary>The features activated at one scope; Parent is the scope object the receivers get.</summary>
+    public class SPFeatureCollection : IEnumerable<SPFeature>
+    {
+        private readonly XElement owner;
+        private readonly object parent;
+
+        internal SPFeatureCollection(XElement owner, object parent) { this.owner = owner; this.parent = parent; }
+
+        private IEnumerable<XElement> All { get { return FarmStore.Child(owner, "Features").Elements("Feature"); } }
+        public int Count { get { return All.Count(); } }
+
+        public SPFeature this[Guid id]
+        {
+            get { XElement e = All.FirstOrDefault(f => FarmStore.Id(f) == id); return e == null ? null : new SPFeature(e, parent); }
+        }
+
+        public SPFeature Add(Guid id) { return Add(id, false); }
+
+        public SPFeature Add(Guid id, bool force)
+        {
+            SPFeatureDefinition definition = SPFeatureDefinition.Find(id);
+            if (this[id] != null && !force) throw new SPException("Feature '" + definition.DisplayName + "' (ID: " + id + ") is already activated at scope.");
+            if (this[id] == null) FarmStore.Child(owner, "Features").Add(new XElement("Feature", new XAttribute("ID", id)));
+            FarmStore.Save();
+            SPFeature feature = this[id];
+            SPWeb web = parent as SPWeb ?? (parent as SPSite)?.RootWeb;
+            if (web != null) definition.ProvisionModules(web.Folder);
+            SPFeatureReceiver receiver = definition.CreateReceiver();
+            if (receiver != null) receiver.FeatureActivated(new SPFeatureReceiverProperties { Feature = feature, Definition = definition });
+            return feature;
+        }
+
+        public void Remove(Guid id) { Remove(id, false); }
+
+        public void Remove(Guid id, bool force)
+        {
+            SPFeature feature = this[id];
+            if (feature == null) throw new SPException("Feature with Id '" + id + "' is not activated at this scope.");
+            SPFeatureDefinition definition = SPFeatureDefinition.Find(id);
+            SPFeatureReceiver receiver = definition.CreateReceiver();
+            if (receiver != null) receiver.FeatureDeactivating(new SPFeatureReceiverProperties { Feature = feature, Definition = definition });
+            All.Where(f => FarmStore.Id(f) == id).Remove();
+            FarmStore.Save();
+        }
+
+        public IEnumerator<SPFeature> GetEnumerator() { return All.Select(e => new SPFeature(e, parent)).ToList().GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}

@@ -1,0 +1,47 @@
+using System.IO;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace Backend.Tests
+{
+    /// <summary>017 ssm.exe: install and uninstall the product package; usage on bad arguments.</summary>
+    [TestClass]
+    public class SolutionManagerTests
+    {
+        private const string Ssm = "017_SharePointSolutionManager/bin/Debug/ssm.exe";
+        private const string Url = "http://localhost:18080/";
+
+        private static string Package { get { return Path.Combine(TestFarm.RepoRoot, "017_SharePointSolutionManager/Backend.package.xml"); } }
+
+        private static string WebConfig(string farm) { return File.ReadAllText(Path.Combine(farm, "webapps/portal/web.config")); }
+
+        [TestMethod]
+        public void InstallDeploysSolutionsAndActivatesFeatures()
+        {
+            string farm = TestFarm.Create();
+            StringAssert.Contains(TestFarm.Run(Ssm, "install \"" + Package + "\" " + Url, farm), "Installation starting");
+            StringAssert.Contains(WebConfig(farm), "path=\"ScriptResource.axd\"");
+            Assert.IsTrue(File.Exists(Path.Combine(farm, "webapps/portal/bin/Microsoft.MSIT.Foundation.SilverLight.dll")));
+        }
+
+        [TestMethod]
+        public void UninstallTakesEverythingOutAgain()
+        {
+            string farm = TestFarm.Create();
+            TestFarm.Run(Ssm, "install \"" + Package + "\" " + Url, farm);
+            TestFarm.Run(Ssm, "uninstall \"" + Package + "\" " + Url, farm);
+            Assert.IsFalse(WebConfig(farm).Contains("ScriptResource.axd"));
+            Assert.IsFalse(File.Exists(Path.Combine(farm, "webapps/portal/bin/Microsoft.MSIT.Foundation.SilverLight.dll")));
+            StringAssert.DoesNotMatch(File.ReadAllText(Path.Combine(farm, "ssm.log")), new System.Text.RegularExpressions.Regex("Error"));
+        }
+
+        [TestMethod]
+        public void BadArgumentsPrintTheUsage()
+        {
+            string farm = TestFarm.Create();
+            StringAssert.Contains(TestFarm.Run(Ssm, "install \"" + Package + "\"", farm), "Usage: ssm.exe");
+            StringAssert.Contains(TestFarm.Run(Ssm, "install \"" + Package + "\" ftp://localhost/", farm), "Usage: ssm.exe");
+            StringAssert.Contains(TestFarm.Run(Ssm, "install missing.xml " + Url, farm), "Usage: ssm.exe");
+            StringAssert.Contains(TestFarm.Run(Ssm, "repair \"" + Package + "\" " + Url, farm), "Usage: ssm.exe");
+        }
+    }
+}
