@@ -88,14 +88,13 @@ namespace Microsoft.MSIT.Ratings.PropertyProviders
 
                     UserProfileManager manager = new UserProfileManager(sc);
 
-                    // Lookups use the Windows logon of the current request, not lobUserId.
-                    if (!manager.UserExists(HttpContext.Current.Request.LogonUserIdentity.Name))
+                    if (!manager.UserExists(lobUserId))
                     {
                         throw new RatingServiceException(Strings.PropertyProvider_InvalidLoginAccount,
                             (int)RatingMessages.InvalidLogon);
                     }
 
-                    UserProfile profile = manager.GetUserProfile(HttpContext.Current.Request.LogonUserIdentity.Name);
+                    UserProfile profile = manager.GetUserProfile(lobUserId);
 
                     
                     // Check to see if the userprofile exists in this profile store as well, there is a weird case where we find a LogonName in 

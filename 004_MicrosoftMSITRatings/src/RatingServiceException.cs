@@ -9,6 +9,17 @@ namespace Microsoft.MSIT.Ratings
     [Serializable()]
     public class RatingServiceException : Exception
     {
+        /// <summary>The rating error numbers; the ratings service answers ItemNotFound with 404 and
+        /// GeneralException with its generic message.</summary>
+        public enum ExceptionNumber
+        {
+            ItemNotFound = 1020,
+            CannotSelfEvaluateRating = 1030,
+            CannotMultipleEvaluateRating = 1031,
+            AlreadyRated = 1040,
+            GeneralException = 10000
+        }
+
         private int _ratingErrorNumber;
         public int RatingErrorNumber
         {
@@ -33,6 +44,16 @@ namespace Microsoft.MSIT.Ratings
        : base(message)
         {
             _ratingErrorNumber = ratingErrorNumber;
+        }
+
+        public RatingServiceException(string message, ExceptionNumber ratingErrorNumber)
+            : this(message, (int)ratingErrorNumber)
+        {
+        }
+
+        public RatingServiceException(string message, ExceptionNumber ratingErrorNumber, Exception innerException)
+            : this(message, (int)ratingErrorNumber, innerException)
+        {
         }
 
         public RatingServiceException(string message, Exception innerException)

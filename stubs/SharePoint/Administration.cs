@@ -12,7 +12,7 @@ namespace Microsoft.SharePoint.Administration
 {
     public enum SPRunningJobStatus { Initialized, Failed, Succeeded, Aborted, Scheduled }
 
-    public class SPPersistedObject
+    public partial class SPPersistedObject
     {
         internal readonly XElement E;
         internal SPPersistedObject(XElement e) { E = e; }
@@ -23,7 +23,7 @@ namespace Microsoft.SharePoint.Administration
         public override int GetHashCode() { return E.GetHashCode(); }
     }
 
-    public class SPFarm : SPPersistedObject
+    public partial class SPFarm : SPPersistedObject
     {
         private SPFarm() : base(FarmStore.Root) { }
         public static SPFarm Local { get { return new SPFarm(); } }
@@ -34,7 +34,7 @@ namespace Microsoft.SharePoint.Administration
         public SPFeatureCollection Features { get { return new SPFeatureCollection(E, this); } }
     }
 
-    public class SPServiceCollection
+    public partial class SPServiceCollection
     {
         public T GetValue<T>() where T : class
         {
@@ -43,7 +43,7 @@ namespace Microsoft.SharePoint.Administration
         }
     }
 
-    public class SPServer
+    public partial class SPServer
     {
         public static SPServer Local { get { return new SPServer(); } }
         public Guid Id { get { return FarmStore.Id(FarmStore.Child(FarmStore.Root, "Server")); } }
@@ -51,25 +51,25 @@ namespace Microsoft.SharePoint.Administration
         public IEnumerable<SPServiceInstance> ServiceInstances { get { return new[] { new SPServiceInstance() }; } }
     }
 
-    public class SPServiceInstance
+    public partial class SPServiceInstance
     {
         public SPWebService Service { get { return SPWebService.ContentService; } }
     }
 
-    public class SPTimerService
+    public partial class SPTimerService
     {
         public SPJobDefinitionCollection JobDefinitions { get { return new SPJobDefinitionCollection(); } }
     }
 
     /// <summary>There is no timer service: deploys finish at once, so no job is ever pending.</summary>
-    public class SPJobDefinitionCollection : List<SPJobDefinition> { }
+    public partial class SPJobDefinitionCollection : List<SPJobDefinition> { }
 
-    public abstract class SPJobDefinition
+    public abstract partial class SPJobDefinition
     {
         public virtual void Execute(Guid targetInstanceId) { }
     }
 
-    public class SPWebService : SPPersistedObject
+    public partial class SPWebService : SPPersistedObject
     {
         private SPWebService() : base(FarmStore.Child(FarmStore.Root, "ContentService")) { }
         public static SPWebService ContentService { get { return new SPWebService(); } }
@@ -112,7 +112,7 @@ namespace Microsoft.SharePoint.Administration
     }
 
     /// <summary>Writes each change through to the farm file's element; Update saves it.</summary>
-    internal class SPWebConfigModificationCollection : Collection<SPWebConfigModification>
+    internal partial class SPWebConfigModificationCollection : Collection<SPWebConfigModification>
     {
         private readonly XElement owner;
 
@@ -134,7 +134,7 @@ namespace Microsoft.SharePoint.Administration
         protected override void ClearItems() { base.ClearItems(); Store(); }
     }
 
-    public class SPWebConfigModification
+    public partial class SPWebConfigModification
     {
         public enum SPWebConfigModificationType { EnsureChildNode, EnsureAttribute, EnsureSection }
 
@@ -225,7 +225,7 @@ namespace Microsoft.SharePoint.Administration
         }
     }
 
-    public class SPWebApplication : SPPersistedObject
+    public partial class SPWebApplication : SPPersistedObject
     {
         internal SPWebApplication(XElement e) : base(e) { }
 
@@ -259,7 +259,7 @@ namespace Microsoft.SharePoint.Administration
 
     public enum SPUrlZone { Default, Intranet, Internet, Custom, Extranet }
 
-    public class SPSiteCollection : IEnumerable<SPSite>
+    public partial class SPSiteCollection : IEnumerable<SPSite>
     {
         private readonly SPWebApplication app;
         internal SPSiteCollection(SPWebApplication app) { this.app = app; }

@@ -10,7 +10,7 @@ using System.Xml.Linq;
 
 namespace Microsoft.SharePoint
 {
-    internal static class FarmStore
+    internal static partial class FarmStore
     {
         private static XDocument doc;
         private static DateTime stamp;

@@ -11,7 +11,7 @@ namespace Microsoft.SharePoint
 {
     public enum SPFieldType { Invalid, Integer, Text, Note, DateTime, Counter, Choice, Lookup, Boolean, Number, Currency, URL, Computed, Threading, Guid, MultiChoice, GridChoice, Calculated, File, Attachments, User, Recurrence, CrossProjectLink, ModStat, Error, ContentTypeId, PageSeparator, ThreadIndex, WorkflowStatus, AllDayEvent, WorkflowEventType }
 
-    public class SPField
+    public partial class SPField
     {
         internal XElement E;
         private readonly SPFieldCollection fields;
@@ -30,6 +30,20 @@ namespace Microsoft.SharePoint
             foreach (string flag in flags.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
                 e.SetAttributeValue(flag.Split('=')[0], flag.Split('=')[1]);
             return e;
+        }
+
+        /// <summary>The field object of a schema element: the class of its type.</summary>
+        internal static SPField Wrap(XElement e, SPFieldCollection fields)
+        {
+            switch (FarmStore.Attr(e, "Type"))
+            {
+                case "Note": return new SPFieldMultiLineText(e, fields);
+                case "Number": return new SPFieldNumber(e, fields);
+                case "Text": return new SPFieldText(e, fields);
+                case "Boolean": return new SPFieldBoolean(e, fields);
+                case "URL": return new SPFieldUrl(e, fields);
+                default: return new SPField(e, fields);
+            }
         }
 
         /// <summary>A stored value as the field type gives it to callers.</summary>
@@ -89,10 +103,46 @@ namespace Microsoft.SharePoint
         public virtual void OnDeleting() { }
     }
 
+    public partial class SPFieldText : SPField
+    {
+        internal SPFieldText(XElement e, SPFieldCollection fields) : base(e, fields) { }
+        public SPFieldText(SPFieldCollection fields, string fieldName) : base(fields, "Text", fieldName) { }
+        public SPFieldText(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+    }
+
+    public partial class SPFieldMultiLineText : SPField
+    {
+        internal SPFieldMultiLineText(XElement e, SPFieldCollection fields) : base(e, fields) { }
+        public SPFieldMultiLineText(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+        public bool AppendOnly { get { return FarmStore.Flag(E, "AppendOnly"); } set { E.SetAttributeValue("AppendOnly", value.ToString().ToUpperInvariant()); } }
+        public bool RichText { get { return FarmStore.Flag(E, "RichText"); } set { E.SetAttributeValue("RichText", value.ToString().ToUpperInvariant()); } }
+        public int NumberOfLines { get { return int.Parse(FarmStore.Attr(E, "NumLines") ?? "6"); } set { E.SetAttributeValue("NumLines", value); } }
+    }
+
+    public partial class SPFieldNumber : SPField
+    {
+        internal SPFieldNumber(XElement e, SPFieldCollection fields) : base(e, fields) { }
+        public SPFieldNumber(SPFieldCollection fields, string fieldName) : base(fields, "Number", fieldName) { }
+        public SPFieldNumber(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+    }
+
+    public partial class SPFieldBoolean : SPField
+    {
+        internal SPFieldBoolean(XElement e, SPFieldCollection fields) : base(e, fields) { }
+        public SPFieldBoolean(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+    }
+
+    public partial class SPFieldUrl : SPField
+    {
+        internal SPFieldUrl(XElement e, SPFieldCollection fields) : base(e, fields) { }
+        public SPFieldUrl(SPFieldCollection fields, string fieldName) : base(fields, "URL", fieldName) { }
+        public SPFieldUrl(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+    }
+
     [Flags]
     public enum SPAddFieldOptions { Default = 0, AddToDefaultContentType = 1, AddToNoContentType = 2, AddToAllContentTypes = 4, AddFieldInternalNameHint = 8, AddFieldToDefaultView = 16, AddFieldCheckDisplayName = 32 }
 
-    public class SPFieldCollection : IEnumerable<SPField>
+    public partial class SPFieldCollection : IEnumerable<SPField>
     {
         private readonly XElement owner;
         internal readonly SPList List;
@@ -106,7 +156,7 @@ namespace Microsoft.SharePoint
         }
 
         private IEnumerable<XElement> All { get { return owner.Elements("Field").Where(filter); } }
-        private SPField Wrap(XElement e) { return e == null ? null : new SPField(e, this); }
+        private SPField Wrap(XElement e) { return e == null ? null : SPField.Wrap(e, this); }
 
         public int Count { get { return All.Count(); } }
         public SPField this[int index] { get { return Wrap(All.ElementAt(index)); } }
@@ -149,7 +199,7 @@ namespace Microsoft.SharePoint
 
         public bool ContainsField(string name) { return TryGetField(name) != null; }
 
-        public SPField CreateNewField(string typeName, string displayName) { return new SPField(this, typeName, displayName); }
+        public SPField CreateNewField(string typeName, string displayName) { return SPField.Wrap(new SPField(this, typeName, displayName).E, this); }
 
         public string Add(SPField field)
         {
@@ -191,7 +241,7 @@ namespace Microsoft.SharePoint
         public static bool operator !=(SPContentTypeId a, SPContentTypeId b) { return !a.Equals(b); }
     }
 
-    public class SPContentType
+    public partial class SPContentType
     {
         internal XElement E;
         private readonly SPList list;
@@ -231,7 +281,7 @@ namespace Microsoft.SharePoint
         public void Update() { FarmStore.Save(); }
     }
 
-    public class SPContentTypeCollection : IEnumerable<SPContentType>
+    public partial class SPContentTypeCollection : IEnumerable<SPContentType>
     {
         internal readonly SPList List;
         internal SPContentTypeCollection(SPList list) { List = list; }

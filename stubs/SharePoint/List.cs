@@ -12,7 +12,7 @@ namespace Microsoft.SharePoint
 
     public enum SPBaseType { UnspecifiedBaseType = -1, GenericList = 0, DocumentLibrary = 1, Survey = 4, Issue = 5 }
 
-    public class SPListCollection : IEnumerable<SPList>
+    public partial class SPListCollection : IEnumerable<SPList>
     {
         private readonly SPWeb web;
         internal SPListCollection(SPWeb web) { this.web = web; }
@@ -80,7 +80,7 @@ namespace Microsoft.SharePoint
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public class SPList
+    public partial class SPList
     {
         internal readonly XElement E;
         private readonly SPWeb web;
@@ -117,6 +117,23 @@ namespace Microsoft.SharePoint
             return new SPListItemCollection(this, Caml.Run(this, FarmStore.Child(E, "Items").Elements("Item"), query));
         }
 
+        public SPViewCollection Views { get { return new SPViewCollection(this); } }
+        public SPFolder RootFolder { get { return new SPFolder(web, FolderUrl); } }
+
+        /// <summary>The distinct values of a field with their counts: row 0 the values, row 1 the counts.</summary>
+        public uint GetDistinctFieldValues(SPField field, out object[,] distinctValues)
+        {
+            var groups = FarmStore.Child(E, "Items").Elements("Item").Select(i => SPListItem.Raw(i, field.InternalName))
+                .Where(v => v != null).GroupBy(v => v).OrderBy(g => g.Key, StringComparer.OrdinalIgnoreCase).ToList();
+            distinctValues = new object[2, groups.Count];
+            for (int i = 0; i < groups.Count; i++)
+            {
+                distinctValues[0, i] = SPField.Typed(field.TypeAsString, groups[i].Key);
+                distinctValues[1, i] = groups[i].Count();
+            }
+            return (uint)groups.Count;
+        }
+
         public SPListItem GetItemById(int id)
         {
             XElement item = FarmStore.Child(E, "Items").Elements("Item").FirstOrDefault(i => FarmStore.Attr(i, "ID") == id.ToString());
@@ -133,12 +150,12 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPDocumentLibrary : SPList
+    public partial class SPDocumentLibrary : SPList
     {
         internal SPDocumentLibrary(XElement e, SPWeb web) : base(e, web) { }
     }
 
-    public class SPQuery
+    public partial class SPQuery
     {
         public SPQuery() { }
         public SPQuery(SPView view) { Query = view.Query; RowLimit = view.RowLimit; }
@@ -150,14 +167,50 @@ namespace Microsoft.SharePoint
         public bool ExpandRecurrence { get; set; }
     }
 
-    public class SPView
+    public partial class SPView
     {
-        public string Query { get; set; }
-        public uint RowLimit { get; set; }
+        internal readonly XElement E;
+        internal SPView(XElement e) { E = e; }
+        public string Title { get { return FarmStore.Attr(E, "Title"); } }
+        public string Query { get { return FarmStore.Attr(E, "Query"); } set { E.SetAttributeValue("Query", value); } }
+        public uint RowLimit { get { return uint.Parse(FarmStore.Attr(E, "RowLimit") ?? "0"); } set { E.SetAttributeValue("RowLimit", value); } }
+        public System.Collections.Specialized.StringCollection ViewFields
+        {
+            get { var fields = new System.Collections.Specialized.StringCollection(); fields.AddRange(E.Elements("FieldRef").Select(f => FarmStore.Attr(f, "Name")).ToArray()); return fields; }
+        }
+        public void Update() { FarmStore.Save(); }
+    }
+
+    public partial class SPViewCollection : IEnumerable<SPView>
+    {
+        public enum SPViewType { Html, Grid, Calendar, Recurrence, Chart, Gantt }
+
+        private readonly SPList list;
+        internal SPViewCollection(SPList list) { this.list = list; }
+        private IEnumerable<XElement> All { get { return FarmStore.Child(list.E, "Views").Elements("View"); } }
+        public int Count { get { return All.Count(); } }
+        public SPView this[string title] { get { XElement v = All.FirstOrDefault(e => FarmStore.Attr(e, "Title") == title); if (v == null) throw new ArgumentException("View " + title + " does not exist."); return new SPView(v); } }
+
+        public SPView Add(string strViewName, System.Collections.Specialized.StringCollection strCollViewFields, string strQuery, uint iRowLimit, bool bPaged, bool bMakeViewDefault, SPViewType type, bool bPersonalView)
+        {
+            XElement view = new XElement("View", new XAttribute("Title", strViewName), new XAttribute("Query", strQuery ?? ""), new XAttribute("RowLimit", iRowLimit),
+                new XAttribute("DefaultView", bMakeViewDefault.ToString().ToUpperInvariant()), strCollViewFields.Cast<string>().Select(f => new XElement("FieldRef", new XAttribute("Name", f))));
+            FarmStore.Child(list.E, "Views").Add(view);
+            FarmStore.Save();
+            return new SPView(view);
+        }
+
+        public SPView Add(string strViewName, System.Collections.Specialized.StringCollection strCollViewFields, string strQuery, uint iRowLimit, bool bPaged, bool bMakeViewDefault)
+        {
+            return Add(strViewName, strCollViewFields, strQuery, iRowLimit, bPaged, bMakeViewDefault, SPViewType.Html, false);
+        }
+
+        public IEnumerator<SPView> GetEnumerator() { return All.Select(v => new SPView(v)).ToList().GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     /// <summary>Evaluates a CAML query's Where, OrderBy and the query's RowLimit over list items.</summary>
-    internal static class Caml
+    internal static partial class Caml
     {
         public static IEnumerable<XElement> Run(SPList list, IEnumerable<XElement> items, SPQuery query)
         {
@@ -240,7 +293,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPListItemCollection : IEnumerable<SPListItem>
+    public partial class SPListItemCollection : IEnumerable<SPListItem>
     {
         private readonly SPList list;
         private readonly List<XElement> items;
@@ -250,6 +303,7 @@ namespace Microsoft.SharePoint
         public int Count { get { return items.Count; } }
         public SPList List { get { return list; } }
         public SPListItem this[int index] { get { return new SPListItem(list, items[index]); } }
+        public SPListItem this[Guid uniqueId] { get { return new SPListItem(list, items.First(i => FarmStore.Attr(i, "UniqueId") == uniqueId.ToString())); } }
 
         /// <summary>A new item; it joins the list at its first Update.</summary>
         public SPListItem Add() { return new SPListItem(list, null); }
@@ -262,7 +316,7 @@ namespace Microsoft.SharePoint
     }
 
     /// <summary>An item's values are a copy until Update stores them in the list.</summary>
-    public class SPListItem
+    public partial class SPListItem
     {
         private readonly SPList list;
         private XElement stored;
@@ -283,9 +337,12 @@ namespace Microsoft.SharePoint
         }
 
         public int ID { get { return int.Parse(FarmStore.Attr(values, "ID")); } }
+        public Guid UniqueId { get { return new Guid(FarmStore.Attr(values, "UniqueId") ?? SetUniqueId()); } }
+        private string SetUniqueId() { string id = Guid.NewGuid().ToString(); values.SetAttributeValue("UniqueId", id); stored?.SetAttributeValue("UniqueId", id); return id; }
         public SPList ParentList { get { return list; } }
         public SPFieldCollection Fields { get { return list.Fields; } }
         public string Title { get { return (string)this["Title"]; } }
+        public string DisplayName { get { return Title ?? Name; } }
         public string Name { get { return Convert.ToString(Field("FileLeafRef", false) != null ? this["FileLeafRef"] : this["Title"]); } }
 
         private SPField Field(string name, bool required)
@@ -307,13 +364,26 @@ namespace Microsoft.SharePoint
             set { Set(list.Fields[fieldId], value); }
         }
 
-        private void Set(SPField field, object value)
+        private void Set(SPField field, object value) { Set(field.InternalName, value); }
+
+        /// <summary>Stores a value under an internal name, also one no field shows (FileRef).</summary>
+        internal void Set(string internalName, object value)
         {
-            values.Elements("V").Where(e => FarmStore.Attr(e, "n") == field.InternalName).Remove();
+            values.Elements("V").Where(e => FarmStore.Attr(e, "n") == internalName).Remove();
             if (value == null) return;
             string text = value is DateTime ? ((DateTime)value).ToString("s", CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture);
-            values.Add(new XElement("V", new XAttribute("n", field.InternalName), text));
+            values.Add(new XElement("V", new XAttribute("n", internalName), text));
         }
+
+        internal string Raw(string internalName) { return Raw(values, internalName); }
+
+        /// <summary>The file of a document library item, else null.</summary>
+        public SPFile File
+        {
+            get { string url = Raw("FileRef"); return url == null ? null : new SPFile(list.ParentWeb, url.Substring(list.ParentWeb.ServerRelativeUrl.TrimEnd('/').Length)); }
+        }
+
+        public string Url { get { string url = Raw("FileRef"); return url == null ? list.FolderUrl + "/" + ID + "_.000" : url.Substring(list.ParentWeb.ServerRelativeUrl.TrimEnd('/').Length + 1); } }
 
         public void Update() { Store(true); }
         public void SystemUpdate() { Store(false); }
@@ -327,6 +397,7 @@ namespace Microsoft.SharePoint
                 int id = int.Parse(FarmStore.Attr(list.E, "NextID") ?? "1");
                 list.E.SetAttributeValue("NextID", id + 1);
                 values.SetAttributeValue("ID", id);
+                values.SetAttributeValue("UniqueId", Guid.NewGuid());
                 Set(list.Fields.GetFieldByInternalName("Created"), DateTime.Now);
             }
             if (stamp) Set(list.Fields.GetFieldByInternalName("Modified"), DateTime.Now);

@@ -9,7 +9,7 @@ using Microsoft.SharePoint.Administration;
 
 namespace Microsoft.SharePoint
 {
-    public class SPSite : IDisposable
+    public partial class SPSite : IDisposable
     {
         internal readonly XElement E;
         private readonly string requestPath;
@@ -80,9 +80,9 @@ namespace Microsoft.SharePoint
         public void Dispose() { }
     }
 
-    public class SPUserToken { }
+    public partial class SPUserToken { }
 
-    public class SPWeb : IDisposable
+    public partial class SPWeb : IDisposable
     {
         internal readonly XElement E;
         private readonly SPSite site;
@@ -102,21 +102,44 @@ namespace Microsoft.SharePoint
         public SPListCollection Lists { get { return new SPListCollection(this); } }
         public SPFeatureCollection Features { get { return new SPFeatureCollection(E, this); } }
         public bool AllowUnsafeUpdates { get; set; }
+        public SPFolderCollection Folders { get { return new SPFolderCollection(this, ""); } }
+        public SPFolder RootFolder { get { return new SPFolder(this, ""); } }
+
+        private string WebRelative(string url)
+        {
+            if (url.StartsWith("http")) url = new Uri(url).AbsolutePath;
+            return url.StartsWith("/") ? url.Substring(ServerRelativeUrl.TrimEnd('/').Length) : url;
+        }
+
+        public SPFolder GetFolder(string strUrl) { return new SPFolder(this, WebRelative(strUrl)); }
+        public SPFile GetFile(string strUrl) { return new SPFile(this, WebRelative(strUrl)); }
 
         /// <summary>The folder of the web application that holds this web's files.</summary>
         internal string Folder { get { return Path.Combine(site.WebApplication.Folder, ServerRelativeUrl.TrimStart('/')); } }
 
-        internal SPUser EnsureUser(string login)
+        /// <summary>A user of the site collection: an item of the root web's hidden User Information
+        /// List (Title the display name, Name the login), added when first seen.</summary>
+        public SPUser EnsureUser(string login)
         {
-            XElement users = FarmStore.Child(site.E, "Users");
-            XElement user = users.Elements("User").FirstOrDefault(u => string.Equals(FarmStore.Attr(u, "LoginName"), login, StringComparison.OrdinalIgnoreCase));
+            SPWeb root = site.RootWeb;
+            SPList users = root.Lists.TryGetList("User Information List");
+            if (users == null)
+            {
+                users = root.Lists[root.Lists.Add("User Information List", "", SPListTemplateType.GenericList)];
+                users.Hidden = true;
+                users.Fields.Add("Name", SPFieldType.Text, true);
+                users.Fields.Add("JobTitle", SPFieldType.Text, false);
+                users.Fields.Add("EMail", SPFieldType.Text, false);
+            }
+            SPListItem user = users.Items.FirstOrDefault(u => string.Equals((string)u["Name"], login, StringComparison.OrdinalIgnoreCase));
             if (user == null)
             {
-                users.Add(user = new XElement("User", new XAttribute("ID", users.Elements("User").Count() + 1), new XAttribute("LoginName", login),
-                    new XAttribute("Name", login.Split('\\').Last())));
-                FarmStore.Save();
+                user = users.Items.Add();
+                user["Name"] = login;
+                user["Title"] = login.Split('\\').Last();
+                user.Update();
             }
-            return new SPUser(user, this);
+            return new SPUser(user);
         }
 
         public void Update() { FarmStore.Save(); }
@@ -130,20 +153,19 @@ namespace Microsoft.SharePoint
         public void Dispose() { }
     }
 
-    public class SPUser
+    public partial class SPUser
     {
-        internal readonly XElement E;
-        private readonly SPWeb web;
-        internal SPUser(XElement e, SPWeb web) { E = e; this.web = web; }
-        public int ID { get { return int.Parse(FarmStore.Attr(E, "ID")); } }
-        public string LoginName { get { return FarmStore.Attr(E, "LoginName"); } }
-        public string Name { get { return FarmStore.Attr(E, "Name"); } set { E.SetAttributeValue("Name", value); } }
-        public string Email { get { return FarmStore.Attr(E, "Email") ?? ""; } set { E.SetAttributeValue("Email", value); } }
+        internal readonly SPListItem Item;
+        internal SPUser(SPListItem item) { Item = item; }
+        public int ID { get { return Item.ID; } }
+        public string LoginName { get { return (string)Item["Name"]; } }
+        public string Name { get { return Item.Title; } }
+        public string Email { get { return (string)Item["EMail"] ?? ""; } }
         public SPUserToken UserToken { get { return new SPUserToken(); } }
         public override string ToString() { return LoginName; }
     }
 
-    public class SPWebCollection : IEnumerable<SPWeb>
+    public partial class SPWebCollection : IEnumerable<SPWeb>
     {
         private readonly SPSite site;
         private readonly List<XElement> webs;
@@ -179,7 +201,7 @@ namespace Microsoft.SharePoint
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public static class SPSecurity
+    public static partial class SPSecurity
     {
         public delegate void CodeToRunElevated();
 
@@ -191,7 +213,7 @@ namespace Microsoft.SharePoint
 namespace Microsoft.SharePoint.Security
 {
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
-    public class SharePointPermissionAttribute : System.Security.Permissions.CodeAccessSecurityAttribute
+    public partial class SharePointPermissionAttribute : System.Security.Permissions.CodeAccessSecurityAttribute
     {
         public SharePointPermissionAttribute(System.Security.Permissions.SecurityAction action) : base(action) { }
         public bool ObjectModel { get; set; }
@@ -202,10 +224,10 @@ namespace Microsoft.SharePoint.Security
 
 namespace Microsoft.SharePoint.Utilities
 {
-    public static class SPUtility { }
+    public static partial class SPUtility { }
 }
 
 namespace Microsoft.SharePoint.WebPartPages
 {
-    public class WebPart : System.Web.UI.WebControls.WebParts.WebPart { }
+    public partial class WebPart : System.Web.UI.WebControls.WebParts.WebPart { }
 }

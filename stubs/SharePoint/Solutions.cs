@@ -13,7 +13,7 @@ using Microsoft.SharePoint.Administration;
 
 namespace Microsoft.SharePoint.Administration
 {
-    public class SPSolutionCollection : IEnumerable<SPSolution>
+    public partial class SPSolutionCollection : IEnumerable<SPSolution>
     {
         private static IEnumerable<XElement> All { get { return FarmStore.Root.Elements("Solution"); } }
 
@@ -52,7 +52,7 @@ namespace Microsoft.SharePoint.Administration
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public class SPSolution : SPPersistedObject
+    public partial class SPSolution : SPPersistedObject
     {
         private static readonly XNamespace ns = "http://schemas.microsoft.com/sharepoint/";
         internal SPSolution(XElement e) : base(e) { }
@@ -147,7 +147,7 @@ namespace Microsoft.SharePoint.Administration
 
 namespace Microsoft.SharePoint
 {
-    public class SPException : Exception
+    public partial class SPException : Exception
     {
         public SPException() { }
         public SPException(string message) : base(message) { }
@@ -156,7 +156,7 @@ namespace Microsoft.SharePoint
 
     public enum SPFeatureScope { ScopeInvalid, Farm, WebApplication, Site, Web }
 
-    public class SPFeatureDefinition
+    public partial class SPFeatureDefinition
     {
         private static readonly XNamespace ns = "http://schemas.microsoft.com/sharepoint/";
         internal readonly XElement Xml;
@@ -216,19 +216,19 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPFeatureProperty
+    public partial class SPFeatureProperty
     {
         public SPFeatureProperty(string name, string value) { Name = name; Value = value; }
         public string Name { get; set; }
         public string Value { get; set; }
     }
 
-    public class SPFeaturePropertyCollection : List<SPFeatureProperty>
+    public partial class SPFeaturePropertyCollection : List<SPFeatureProperty>
     {
         public SPFeatureProperty this[string name] { get { return this.FirstOrDefault(p => p.Name == name); } }
     }
 
-    public class SPFeature
+    public partial class SPFeature
     {
         private readonly XElement e;
         internal SPFeature(XElement e, object parent) { this.e = e; Parent = parent; }
@@ -238,14 +238,14 @@ namespace Microsoft.SharePoint
         public SPFeaturePropertyCollection Properties { get { return Definition.Properties; } }
     }
 
-    public class SPFeatureReceiverProperties
+    public partial class SPFeatureReceiverProperties
     {
         public SPFeature Feature { get; internal set; }
         public SPFeatureDefinition Definition { get; internal set; }
         public SPSite UserCodeSite { get { return Feature.Parent as SPSite; } }
     }
 
-    public abstract class SPFeatureReceiver
+    public abstract partial class SPFeatureReceiver
     {
         public virtual void FeatureActivated(SPFeatureReceiverProperties properties) { }
         public virtual void FeatureDeactivating(SPFeatureReceiverProperties properties) { }
@@ -254,7 +254,7 @@ namespace Microsoft.SharePoint
     }
 
     /// <summary>The features activated at one scope; Parent is the scope object the receivers get.</summary>
-    public class SPFeatureCollection : IEnumerable<SPFeature>
+    public partial class SPFeatureCollection : IEnumerable<SPFeature>
     {
         private readonly XElement owner;
         private readonly object parent;

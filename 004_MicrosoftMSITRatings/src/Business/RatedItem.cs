@@ -9,7 +9,6 @@ namespace Microsoft.MSIT.Ratings.Business
     using System.Xml;    
     using Microsoft.Security.Application;
     using Microsoft.MSIT.Ratings.Store;
-    using Microsoft.MSIT.Ratings.Utility;
 
     /// <summary>
     /// Represents an item that users can rate within a content source.
@@ -317,7 +316,7 @@ namespace Microsoft.MSIT.Ratings.Business
         internal RatedItem(string itemId, string contentSourceId)
         {
             _itemId = itemId;
-            _store = RatingStoreEnvironment.GetRatingStore(contentSourceId);
+            _store = Utility.RatingStoreEnvironment.GetRatingStore(contentSourceId);
             _service = _store.ItemDataService;
             _ratings = new RatingCollection(_itemId, _store);
             _ratings.OnUpdate += new OnUpdateEventHandler(this.ratings_OnUpdateEvent);
@@ -343,7 +342,7 @@ namespace Microsoft.MSIT.Ratings.Business
             _rowLimit = rowLimit;
             _sort = sort;
             _sortDir = sortDir;
-            _store = RatingStoreEnvironment.GetRatingStore(contentSourceId);
+            _store = Utility.RatingStoreEnvironment.GetRatingStore(contentSourceId);
             _service = _store.ItemDataService;
             _ratings = new RatingCollection(_itemId, _store, pageNumber, rowLimit, sort, sortDir);
             _ratings.OnUpdate += new OnUpdateEventHandler(this.ratings_OnUpdateEvent);
@@ -380,11 +379,11 @@ namespace Microsoft.MSIT.Ratings.Business
                     {
                         // New items are recorded along with the current site path from
                         // RatingStoreEnvironment.
-                        _service.AddItem(_itemId, _title, _url, RatingStoreEnvironment.SitePath);
+                        _service.AddItem(_itemId, _title, _url, Utility.RatingStoreEnvironment.SitePath);
                     }
                     else
                     {
-                        _service.AddItem(_itemId, _title, _url, RatingStoreEnvironment.SitePath, _rollUp);
+                        _service.AddItem(_itemId, _title, _url, Utility.RatingStoreEnvironment.SitePath, _rollUp);
                     }
                 }
             }

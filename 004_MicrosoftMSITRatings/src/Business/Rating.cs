@@ -8,7 +8,6 @@ using System.Text;
 using System.Xml;
 using Microsoft.Security.Application;
 using Microsoft.MSIT.Ratings.Store;
-using Microsoft.MSIT.Ratings.Utility;
 
 namespace Microsoft.MSIT.Ratings.Business
 {
@@ -104,7 +103,7 @@ namespace Microsoft.MSIT.Ratings.Business
         /// <param name="contentSourceId">Content Source Id</param>
         internal Rating(int ratingId, string contentSourceId)
         {
-            this._store = RatingStoreEnvironment.GetRatingStore(contentSourceId);
+            this._store = Utility.RatingStoreEnvironment.GetRatingStore(contentSourceId);
             this._service = this._store.RatingDataService;
             GetRating(ratingId);
         }
@@ -120,7 +119,7 @@ namespace Microsoft.MSIT.Ratings.Business
         /// <param name="sortDir">Direction to sort by; default is Ascending.</param>
         internal Rating(int ratingId, string contentSourceId, int pageNumber, int rowlimit, string sort, string sortDir)
         {
-            this._store = RatingStoreEnvironment.GetRatingStore(contentSourceId);
+            this._store = Utility.RatingStoreEnvironment.GetRatingStore(contentSourceId);
             this._service = this._store.RatingDataService;
             GetRating(ratingId, pageNumber, rowlimit, sort, sortDir);
         }
@@ -422,7 +421,7 @@ namespace Microsoft.MSIT.Ratings.Business
                 }
                 else
                 {
-                    Utility.Utility.Log(EventLogEntryType.Error, sqlex.Message + "  " + sqlex.StackTrace);
+                    Utility.Log(EventLogEntryType.Error, sqlex.Message + "  " + sqlex.StackTrace);
                     throw;
                 }
             }
@@ -514,7 +513,7 @@ namespace Microsoft.MSIT.Ratings.Business
         {            
             // The rating is saved by _ratingId together with _itemId, so both must refer to the
             // same stored rating.
-            _service.UpdateRating(_ratingId, _itemId, _comment, _rating, RatingStoreEnvironment.SitePath);
+            _service.UpdateRating(_ratingId, _itemId, _comment, _rating, Utility.RatingStoreEnvironment.SitePath);
 
             if (OnUpdate != null)
             {
@@ -531,7 +530,7 @@ namespace Microsoft.MSIT.Ratings.Business
             {
                 // Reading Account loads the owner lazily if needed. The returned id replaces 0, so
                 // a later Update becomes an UPDATE.
-                _ratingId = _service.AddRating(_itemId, _comment, _rating, Account.AccountId, RatingStoreEnvironment.SitePath);
+                _ratingId = _service.AddRating(_itemId, _comment, _rating, Account.AccountId, Utility.RatingStoreEnvironment.SitePath);
             }
             catch (SqlException sqlex)
             {

@@ -200,9 +200,7 @@ namespace Microsoft.MSIT.Ratings.Business
             {
                 GetUserAccount();
             }
-            // The value returned by the service replaces _ratingId, not _commentId, so a second
-            // Update on this object will insert again.
-            _ratingId = _service.AddRatingComment(_ratingId, _comment, _commentOwner.AccountId);
+            _commentId = _service.AddRatingComment(_ratingId, _comment, _commentOwner.AccountId);
             if (OnUpdate != null)
                 OnUpdate(this, null);
         }

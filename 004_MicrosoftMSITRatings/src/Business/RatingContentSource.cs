@@ -7,7 +7,6 @@ namespace Microsoft.MSIT.Ratings.Business
     using System.Text;
     using System.Xml;   
     using Microsoft.MSIT.Ratings.Store;
-    using Microsoft.MSIT.Ratings.Utility;
 
     /// <summary>
     /// Rating content source to manage all ratings for one content source.
@@ -32,7 +31,7 @@ namespace Microsoft.MSIT.Ratings.Business
         /// <param name="contentSource">Content source to manage ratings for</param>
         public RatingContentSource(string contentSource)
         {
-            _store = RatingStoreEnvironment.GetRatingStore(contentSource);
+            _store = Utility.RatingStoreEnvironment.GetRatingStore(contentSource);
             _service = _store.ItemsDataService;
         }
 

@@ -5,7 +5,6 @@ namespace Microsoft.MSIT.Ratings.Business
     using System.Text;
     using Microsoft.Security.Application;
     using Microsoft.MSIT.Ratings.Store;
-    using Microsoft.MSIT.Ratings.Utility;
 
     /// <summary>
     /// Represents user account for service
@@ -47,7 +46,7 @@ namespace Microsoft.MSIT.Ratings.Business
             // The account is looked up with the environment's user property provider. The lookup
             // must return at least one row, because Rows[0] throws IndexOutOfRangeException on an
             // empty table.
-            DataTable table = uads.GetUserAccount(lobUserId, RatingStoreEnvironment.UserPropertyProvider);
+            DataTable table = uads.GetUserAccount(lobUserId, Utility.RatingStoreEnvironment.UserPropertyProvider);
  
             // The cast requires AccountId to be a non-null int column. The text fields use
             // ToString, so a DBNull value becomes an empty string.
@@ -66,9 +65,9 @@ namespace Microsoft.MSIT.Ratings.Business
         {
             // This public overload does the same lookup as the internal one, but it finds the
             // store from the content source id itself.
-            _store = RatingStoreEnvironment.GetRatingStore(contentSourceId);
+            _store = Utility.RatingStoreEnvironment.GetRatingStore(contentSourceId);
             UserAccountDataService uads = _store.UserAccountDataService;
-            DataTable table = uads.GetUserAccount(lobUserId, RatingStoreEnvironment.UserPropertyProvider);
+            DataTable table = uads.GetUserAccount(lobUserId, Utility.RatingStoreEnvironment.UserPropertyProvider);
 
             _accountId = (int)table.Rows[0]["AccountId"];
             _lobUserId = table.Rows[0]["LobUserId"].ToString();

@@ -104,7 +104,7 @@ namespace Microsoft.MSIT.Ratings.Store
 
             if (listItem == null)
             {
-                throw new ArgumentNullException("listItem", string.Format(CultureInfo.InvariantCulture, Strings.InternalRatingDataService_Error, this.Store.ContentSourceId));
+                throw new ArgumentNullException("listItem", string.Format(CultureInfo.InvariantCulture, Strings.InternalRatingDataService_Error, this.Store.ContentSourceId, Environment.StackTrace));
             }
             // Stored as invariant text, for example 3.666 gives "3.67" and a count of 12 gives
             // "12", so "Rating" becomes "3.67,12".

@@ -78,6 +78,8 @@ namespace Microsoft.MSIT.Ratings.Store
                 Columns = {
                         { "Namespace", System.Type.GetType("System.String") },
                         { "ItemId", System.Type.GetType("System.String") },                       
+                        { "Title", System.Type.GetType("System.String") },
+                        { "Url", System.Type.GetType("System.String") },
                         { "RollUp", System.Type.GetType("System.String") },
                         { "AverageRating", System.Type.GetType("System.Double") },                       
                         { "TotalRatings", System.Type.GetType("System.Int32") },

@@ -204,7 +204,7 @@ namespace Microsoft.MSIT.Ratings.Store
                     {"TotalCommentCount", Type.GetType("System.Int32")},
                     {"AccountId", Type.GetType("System.Int32")},
                     {"LobUserId", Type.GetType("System.String")},
-                    {"DiplayName", Type.GetType("System.String")},
+                    {"DisplayName", Type.GetType("System.String")},
                     {"JobRole", Type.GetType("System.String")}}
             };
         }

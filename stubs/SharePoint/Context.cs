@@ -1,0 +1,54 @@
+// Stand-in for SharePoint's request context: SPContext.Current is found from HttpContext.Current
+// (site and web from the request URL, list and item from its List and ID parameters).
+using System;
+using System.Web;
+
+namespace Microsoft.SharePoint
+{
+    public partial class SPContext
+    {
+        private readonly HttpContext http;
+        private SPSite site;
+        private SPWeb web;
+
+        private SPContext(HttpContext http) { this.http = http; }
+
+        /// <summary>One context per request; null outside a request.</summary>
+        public static SPContext Current
+        {
+            get
+            {
+                HttpContext http = HttpContext.Current;
+                if (http == null) return null;
+                SPContext context = http.Items["SPContext"] as SPContext;
+                if (context == null) http.Items["SPContext"] = context = new SPContext(http);
+                return context;
+            }
+        }
+
+        public SPSite Site { get { return site ?? (site = new SPSite(http.Request.Url.GetLeftPart(UriPartial.Path))); } }
+        public SPWeb Web { get { return web ?? (web = Site.OpenWeb()); } }
+
+        public SPList List
+        {
+            get
+            {
+                string id = http.Request.QueryString["List"];
+                return string.IsNullOrEmpty(id) ? null : Web.Lists[new Guid(id)];
+            }
+        }
+
+        public SPListItem ListItem
+        {
+            get
+            {
+                string id = http.Request.QueryString["ID"];
+                int number;
+                return List == null || !int.TryParse(id, out number) ? null : List.GetItemById(number);
+            }
+        }
+
+        public Guid ListId { get { return List == null ? Guid.Empty : List.ID; } }
+        public int ItemId { get { return ListItem == null ? 0 : ListItem.ID; } }
+    }
+}
