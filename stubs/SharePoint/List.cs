@@ -119,6 +119,7 @@ namespace Microsoft.SharePoint
 
         public SPViewCollection Views { get { return new SPViewCollection(this); } }
         public SPFolder RootFolder { get { return new SPFolder(web, FolderUrl); } }
+        public SPEventReceiverDefinitionCollection EventReceivers { get { return new SPEventReceiverDefinitionCollection(E); } }
 
         /// <summary>The distinct values of a field with their counts: row 0 the values, row 1 the counts.</summary>
         public uint GetDistinctFieldValues(SPField field, out object[,] distinctValues)
@@ -402,13 +403,16 @@ namespace Microsoft.SharePoint
             }
             if (stamp) Set(list.Fields.GetFieldByInternalName("Modified"), DateTime.Now);
             XElement copy = new XElement(values);
-            if (stored == null) items.Add(copy); else stored.ReplaceWith(copy);
+            bool added = stored == null;
+            if (added) items.Add(copy); else stored.ReplaceWith(copy);
             stored = copy;
             FarmStore.Save();
+            Events.Fire(this, added ? SPEventReceiverType.ItemAdded : SPEventReceiverType.ItemUpdated);
         }
 
         public void Delete()
         {
+            Events.Fire(this, SPEventReceiverType.ItemDeleting);
             stored.Remove();
             FarmStore.Save();
         }

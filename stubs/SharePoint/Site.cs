@@ -101,6 +101,7 @@ namespace Microsoft.SharePoint
         public SPWebCollection Webs { get { return new SPWebCollection(site, E.Elements("Web"), this); } }
         public SPListCollection Lists { get { return new SPListCollection(this); } }
         public SPFeatureCollection Features { get { return new SPFeatureCollection(E, this); } }
+        public SPEventReceiverDefinitionCollection EventReceivers { get { return new SPEventReceiverDefinitionCollection(E); } }
         public bool AllowUnsafeUpdates { get; set; }
         public SPFolderCollection Folders { get { return new SPFolderCollection(this, ""); } }
         public SPFolder RootFolder { get { return new SPFolder(this, ""); } }
