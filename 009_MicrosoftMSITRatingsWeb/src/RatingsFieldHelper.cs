@@ -86,7 +86,7 @@ namespace Microsoft.MSIT.Ratings.Web
         }
 
         /// <summary>
-        /// Overwrite mode replaces the stored entry, so passing an empty dictionary clears a list's
+        /// DeleteItemsNotInUpdate mode replaces the stored entry, so passing an empty dictionary clears a list's
         /// settings.
         /// </summary>
         private static void SetConfiguration(Dictionary<string, string> configuration, string configurationName)
@@ -94,7 +94,7 @@ namespace Microsoft.MSIT.Ratings.Web
             SPSite site = SPContext.Current.Site;
             SPSecurity.RunWithElevatedPrivileges(delegate
             {
-                _configurationManager.SetConfiguration(site, "Content Rating Configuration Settings", configurationName, ConfigurationUpdateMode.Overwrite, configuration);
+                _configurationManager.SetConfiguration(site, "Content Rating Configuration Settings", configurationName, ConfigurationUpdateMode.DeleteItemsNotInUpdate, configuration);
             });
         }
 

@@ -5,6 +5,11 @@ using System.Web;
 
 namespace Microsoft.SharePoint
 {
+    public partial class SPFormContext
+    {
+        public WebControls.SPControlMode FormMode { get; set; }
+    }
+
     public partial class SPContext
     {
         private readonly HttpContext http;
@@ -47,6 +52,14 @@ namespace Microsoft.SharePoint
                 return List == null || !int.TryParse(id, out number) ? null : List.GetItemById(number);
             }
         }
+
+        /// <summary>Edit while SharePoint's tool pane is open on the page (ToolPaneView), else Display.</summary>
+        public SPFormContext FormContext
+        {
+            get { return new SPFormContext { FormMode = http.Request.QueryString["ToolPaneView"] != null ? WebControls.SPControlMode.Edit : WebControls.SPControlMode.Display }; }
+        }
+
+        public bool IsDesignTime { get { return false; } }
 
         public Guid ListId { get { return List == null ? Guid.Empty : List.ID; } }
         public int ItemId { get { return ListItem == null ? 0 : ListItem.ID; } }

@@ -88,8 +88,15 @@ namespace Microsoft.SharePoint
         public bool ShowInNewForm { get { return FarmStore.Attr(E, "ShowInNewForm") == null || FarmStore.Flag(E, "ShowInNewForm"); } set { SetAttr("ShowInNewForm", value); } }
         public bool ShowInEditForm { get { return FarmStore.Attr(E, "ShowInEditForm") == null || FarmStore.Flag(E, "ShowInEditForm"); } set { SetAttr("ShowInEditForm", value); } }
         public bool ShowInDisplayForm { get { return FarmStore.Attr(E, "ShowInDisplayForm") == null || FarmStore.Flag(E, "ShowInDisplayForm"); } set { SetAttr("ShowInDisplayForm", value); } }
+        public bool Sortable { get { return FarmStore.Attr(E, "Sortable") == null ? Type != SPFieldType.Note : FarmStore.Flag(E, "Sortable"); } }
         public string SchemaXml { get { return E.ToString(SaveOptions.DisableFormatting); } }
         public SPList ParentList { get { return fields == null ? null : fields.List; } }
+
+        /// <summary>The control that shows and edits the field on list forms.</summary>
+        public virtual WebControls.BaseFieldControl FieldRenderingControl
+        {
+            get { return new WebControls.TextField { FieldName = InternalName }; }
+        }
 
         public virtual void Update() { FarmStore.Save(); }
 

@@ -119,6 +119,23 @@ namespace Microsoft.SharePoint
 
         public SPViewCollection Views { get { return new SPViewCollection(this); } }
         public SPFolder RootFolder { get { return new SPFolder(web, FolderUrl); } }
+
+        /// <summary>The default view; a list that has none gets "All Items" with the Title column.</summary>
+        public SPView DefaultView
+        {
+            get
+            {
+                XElement view = FarmStore.Child(E, "Views").Elements("View").FirstOrDefault(v => FarmStore.Flag(v, "DefaultView"));
+                if (view != null) return new SPView(view);
+                System.Collections.Specialized.StringCollection fields = new System.Collections.Specialized.StringCollection { "Title" };
+                return Views.Add("All Items", fields, "", 30, true, true);
+            }
+        }
+
+        public string DefaultViewUrl
+        {
+            get { return web.ServerRelativeUrl.TrimEnd('/') + "/" + FolderUrl + (this is SPDocumentLibrary ? "/Forms" : "") + "/AllItems.aspx"; }
+        }
         public SPEventReceiverDefinitionCollection EventReceivers { get { return new SPEventReceiverDefinitionCollection(E); } }
 
         /// <summary>The distinct values of a field with their counts: row 0 the values, row 1 the counts.</summary>
@@ -175,11 +192,22 @@ namespace Microsoft.SharePoint
         public string Title { get { return FarmStore.Attr(E, "Title"); } }
         public string Query { get { return FarmStore.Attr(E, "Query"); } set { E.SetAttributeValue("Query", value); } }
         public uint RowLimit { get { return uint.Parse(FarmStore.Attr(E, "RowLimit") ?? "0"); } set { E.SetAttributeValue("RowLimit", value); } }
-        public System.Collections.Specialized.StringCollection ViewFields
-        {
-            get { var fields = new System.Collections.Specialized.StringCollection(); fields.AddRange(E.Elements("FieldRef").Select(f => FarmStore.Attr(f, "Name")).ToArray()); return fields; }
-        }
+        public SPViewFieldCollection ViewFields { get { return new SPViewFieldCollection(E); } }
         public void Update() { FarmStore.Save(); }
+    }
+
+    public partial class SPViewFieldCollection : IEnumerable<string>
+    {
+        private readonly XElement view;
+        internal SPViewFieldCollection(XElement view) { this.view = view; }
+        private IEnumerable<string> All { get { return view.Elements("FieldRef").Select(f => FarmStore.Attr(f, "Name")); } }
+        public int Count { get { return All.Count(); } }
+        public bool Exists(string strField) { return All.Contains(strField); }
+        public void Add(string strField) { if (!Exists(strField)) view.Add(new XElement("FieldRef", new XAttribute("Name", strField))); }
+        public void Add(SPField field) { Add(field.InternalName); }
+        public void Delete(string strField) { view.Elements("FieldRef").Where(f => FarmStore.Attr(f, "Name") == strField).Remove(); }
+        public IEnumerator<string> GetEnumerator() { return All.ToList().GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public partial class SPViewCollection : IEnumerable<SPView>
@@ -310,6 +338,18 @@ namespace Microsoft.SharePoint
         public SPListItem Add() { return new SPListItem(list, null); }
 
         public SPListItem GetItemById(int id) { return list.GetItemById(id); }
+
+        /// <summary>The items as a table with a column per field (internal names); null when there are none.</summary>
+        public System.Data.DataTable GetDataTable()
+        {
+            if (items.Count == 0) return null;
+            System.Data.DataTable table = new System.Data.DataTable();
+            List<SPField> fields = list.Fields.ToList();
+            foreach (SPField field in fields) table.Columns.Add(field.InternalName, typeof(object));
+            foreach (XElement item in items)
+                table.Rows.Add(fields.Select(f => SPField.Typed(f.TypeAsString, SPListItem.Raw(item, f.InternalName)) ?? DBNull.Value).ToArray());
+            return table;
+        }
         public void Delete(int index) { this[index].Delete(); }
 
         public IEnumerator<SPListItem> GetEnumerator() { return items.Select(i => new SPListItem(list, i)).GetEnumerator(); }

@@ -112,6 +112,20 @@ namespace Microsoft.SharePoint
             return url.StartsWith("/") ? url.Substring(ServerRelativeUrl.TrimEnd('/').Length) : url;
         }
 
+        public SPFieldCollection Fields { get { return new SPFieldCollection(FarmStore.Child(E, "Fields"), null); } }
+
+        /// <summary>The item of a library file's URL or of a list's "{id}_.000" URL, else null.</summary>
+        public SPListItem GetListItem(string strUrl)
+        {
+            string url = WebRelative(strUrl.Split('?')[0]).Trim('/');
+            foreach (SPList list in Lists)
+            {
+                SPListItem item = list.Items.FirstOrDefault(i => string.Equals(i.Url, url, StringComparison.OrdinalIgnoreCase));
+                if (item != null) return item;
+            }
+            return null;
+        }
+        public string GetFileAsString(string strUrl) { return File.ReadAllText(GetFile(strUrl).Path); }
         public SPFolder GetFolder(string strUrl) { return new SPFolder(this, WebRelative(strUrl)); }
         public SPFile GetFile(string strUrl) { return new SPFile(this, WebRelative(strUrl)); }
 
@@ -141,6 +155,22 @@ namespace Microsoft.SharePoint
                 user.Update();
             }
             return new SPUser(user);
+        }
+
+        public SPUser CurrentUser
+        {
+            get
+            {
+                System.Web.HttpContext http = System.Web.HttpContext.Current;
+                return http == null || http.User == null || string.IsNullOrEmpty(http.User.Identity.Name) ? null : EnsureUser(http.User.Identity.Name);
+            }
+        }
+
+        /// <summary>True when the request posted this web's form digest.</summary>
+        public bool ValidateFormDigest()
+        {
+            System.Web.HttpContext http = System.Web.HttpContext.Current;
+            return http != null && http.Request.Form[WebControls.FormDigest.FieldName] == WebControls.FormDigest.For(this);
         }
 
         public void Update() { FarmStore.Save(); }
@@ -225,10 +255,51 @@ namespace Microsoft.SharePoint.Security
 
 namespace Microsoft.SharePoint.Utilities
 {
-    public static partial class SPUtility { }
+    public static partial class SPUtility
+    {
+        /// <summary>Checks the posted form digest of the current request against the web's.</summary>
+        public static bool ValidateFormDigest()
+        {
+            return SPContext.Current.Web.ValidateFormDigest();
+        }
+
+        /// <summary>"~site/x" is relative to the web, "~sitecollection/x" to the site collection, "/x" to the server.</summary>
+        public static string GetServerRelativeUrlFromPrefixedUrl(string url)
+        {
+            if (url.StartsWith("~sitecollection", StringComparison.OrdinalIgnoreCase)) return SPContext.Current.Site.ServerRelativeUrl.TrimEnd('/') + url.Substring(15);
+            if (url.StartsWith("~site", StringComparison.OrdinalIgnoreCase)) return SPContext.Current.Web.ServerRelativeUrl.TrimEnd('/') + url.Substring(5);
+            return url;
+        }
+    }
+
+    public static partial class SPHttpUtility
+    {
+        public static string HtmlDecode(string s) { return System.Web.HttpUtility.HtmlDecode(s); }
+        public static string UrlPathEncode(string s, bool allowHashParameter) { return System.Web.HttpUtility.UrlPathEncode(s); }
+
+        /// <summary>The text as the inside of a JavaScript string literal.</summary>
+        public static string EcmaScriptStringLiteralEncode(string s)
+        {
+            if (s == null) return "";
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            foreach (char c in s)
+            {
+                if (char.IsLetterOrDigit(c) || c == ' ' || c == '.' || c == '/' || c == '_' || c == '-' || c == ':' || c == '?' || c == '=' || c == ',') sb.Append(c);
+                else sb.AppendFormat("\\u{0:x4}", (int)c);
+            }
+            return sb.ToString();
+        }
+    }
 }
 
-namespace Microsoft.SharePoint.WebPartPages
+namespace Microsoft.SharePoint.Navigation
 {
-    public partial class WebPart : System.Web.UI.WebControls.WebParts.WebPart { }
+    /// <summary>A web's navigation link (title and URL).</summary>
+    public partial class SPNavigationNode { }
+}
+
+namespace Microsoft.SharePoint.Workflow
+{
+    /// <summary>There are no workflows here.</summary>
+    public partial class SPWorkflowAssociation { }
 }

@@ -1,0 +1,153 @@
+// Stand-in for SharePoint's web controls and web part pages: the field controls of list forms, the
+// layouts page base, the form digest, and the web part / tool part classes. SharePoint's tool pane
+// and editor zone set ToolPart.ParentToolPane and the EditorPart's web part, as the host would.
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using Microsoft.SharePoint.WebPartPages;
+
+namespace Microsoft.SharePoint.WebControls
+{
+    public enum SPControlMode { Invalid, Display, Edit, New }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public partial class SPWebCategoryNameAttribute : CategoryAttribute
+    {
+        public SPWebCategoryNameAttribute(string category) : base(category) { }
+    }
+
+    /// <summary>A field's control on a list form: the posted value in New/Edit, the item's in Display.</summary>
+    public partial class BaseFieldControl : CompositeControl
+    {
+        private object value;
+        private bool valueSet;
+
+        public SPControlMode ControlMode { get; set; }
+        public string FieldName { get; set; }
+        public Guid ListId { get; set; }
+        public int ItemId { get; set; }
+        public SPListItem ListItem { get; set; }
+        public SPList List { get { return ListItem != null ? ListItem.ParentList : SPContext.Current.List; } }
+        public SPWeb Web { get { return List != null ? List.ParentWeb : SPContext.Current.Web; } }
+        public SPFieldCollection Fields { get { return List.Fields; } }
+        public SPField Field { get { return List.Fields.GetFieldByInternalName(FieldName); } }
+        public object ItemFieldValue { get { return ListItem == null ? null : ListItem[FieldName]; } set { if (ListItem != null) ListItem[FieldName] = value; } }
+        public object ListItemFieldValue { get { return ItemFieldValue; } set { ItemFieldValue = value; } }
+        public bool IsValid { get { return true; } }
+
+        protected TextBox TextBox { get { EnsureChildControls(); return (TextBox)FindControl("TextField"); } }
+
+        /// <summary>The posted text in New/Edit (the control's input), else the item's value.</summary>
+        public virtual object Value
+        {
+            get
+            {
+                if (valueSet) return value;
+                if (ControlMode != SPControlMode.Display && TextBox != null) return TextBox.Text;
+                return ItemFieldValue;
+            }
+            set { this.value = value; valueSet = true; if (TextBox != null) TextBox.Text = Convert.ToString(value); }
+        }
+
+        protected override void CreateChildControls()
+        {
+            if (ControlMode == SPControlMode.Display) return;
+            TextBox box = new TextBox { ID = "TextField" };
+            if (ControlMode == SPControlMode.Edit) box.Text = Convert.ToString(ItemFieldValue);
+            Controls.Add(box);
+        }
+
+        protected virtual void RenderFieldForDisplay(HtmlTextWriter output)
+        {
+            output.Write(HttpUtility.HtmlEncode(Convert.ToString(ItemFieldValue)));
+        }
+
+        protected override void Render(HtmlTextWriter output)
+        {
+            if (ControlMode == SPControlMode.Display) RenderFieldForDisplay(output); else base.Render(output);
+        }
+
+        public virtual void UpdateFieldValueInItem() { ItemFieldValue = Value; }
+    }
+
+    public partial class TextField : BaseFieldControl { }
+
+    public partial class NumberField : BaseFieldControl { }
+
+    /// <summary>The hidden form digest a page posts back; SPUtility.ValidateFormDigest checks it.</summary>
+    public partial class FormDigest : Control
+    {
+        internal const string FieldName = "__REQUESTDIGEST";
+
+        /// <summary>A digest for the web: a keyed hash of its id, issued per process.</summary>
+        internal static string For(SPWeb web)
+        {
+            using (var hmac = new System.Security.Cryptography.HMACSHA256(Key))
+                return Convert.ToBase64String(hmac.ComputeHash(web.ID.ToByteArray()));
+        }
+
+        private static readonly byte[] Key = Guid.NewGuid().ToByteArray();
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            writer.Write("<input type=\"hidden\" name=\"" + FieldName + "\" id=\"" + FieldName + "\" value=\"" + HttpUtility.HtmlAttributeEncode(For(SPContext.Current.Web)) + "\" />");
+        }
+    }
+
+    /// <summary>A page under _layouts, with the context's web and site.</summary>
+    public partial class LayoutsPageBase : Page
+    {
+        public SPWeb Web { get { return SPContext.Current.Web; } }
+        public SPSite Site { get { return SPContext.Current.Site; } }
+    }
+
+    public partial class UnsecuredLayoutsPageBase : LayoutsPageBase { }
+}
+
+namespace Microsoft.SharePoint.WebPartPages
+{
+    public enum Storage { None, Personal, Shared }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public sealed partial class WebPartStorageAttribute : Attribute
+    {
+        public WebPartStorageAttribute(Storage storage) { Storage = storage; }
+        public Storage Storage { get; private set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public sealed partial class FriendlyNameAttribute : Attribute
+    {
+        public FriendlyNameAttribute(string name) { FriendlyName = name; }
+        public string FriendlyName { get; private set; }
+    }
+
+    /// <summary>SharePoint's web part: an ASP.NET web part with tool parts.</summary>
+    public partial class WebPart : System.Web.UI.WebControls.WebParts.WebPart
+    {
+        public virtual ToolPart[] GetToolParts()
+        {
+            return new ToolPart[] { new WebPartToolPart(), new CustomPropertyToolPart() };
+        }
+    }
+
+    public partial class ToolPane : Control
+    {
+        public WebPart SelectedWebPart { get; set; }
+    }
+
+    public partial class ToolPart : Panel
+    {
+        public ToolPane ParentToolPane { get; set; }
+        public string Title { get; set; }
+        public virtual void ApplyChanges() { }
+        public virtual void SyncChanges() { }
+        public virtual void CancelChanges() { }
+    }
+
+    public partial class WebPartToolPart : ToolPart { }
+
+    public partial class CustomPropertyToolPart : ToolPart { }
+}
