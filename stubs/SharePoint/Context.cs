@@ -26,7 +26,11 @@ namespace Microsoft.SharePoint
                 HttpContext http = HttpContext.Current;
                 if (http == null) return null;
                 SPContext context = http.Items["SPContext"] as SPContext;
-                if (context == null) http.Items["SPContext"] = context = new SPContext(http);
+                if (context == null)
+                {
+                    http.Items["SPContext"] = context = new SPContext(http);
+                    if (http.User != null && http.User.Identity.IsAuthenticated) context.Web.EnsureUser(http.User.Identity.Name);
+                }
                 return context;
             }
         }
