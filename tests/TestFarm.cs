@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Backend.Tests
 {
@@ -57,6 +62,57 @@ namespace Backend.Tests
                 if (!process.WaitForExit(120000)) process.Kill();
                 return output;
             }
+        }
+    
+        /// <summary>Starts the web host (the IIS stand-in) on the farm's web applications, their bin/
+        /// holding the host's stand-in libraries as the start command lays them out; kill it after use.</summary>
+        public static Process StartWebHost(string farm)
+        {
+            foreach (string app in Directory.GetDirectories(Path.Combine(farm, "webapps")))
+            {
+                Directory.CreateDirectory(Path.Combine(app, "bin"));
+                foreach (string library in new[] { "Microsoft.SharePoint.dll", "Replacements.dll" })
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, library), Path.Combine(app, "bin", library), true);
+            }
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(RepoRoot, "stubs/WebHost/bin/Debug/WebHost.exe") + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            Process host = Process.Start(start);
+            string line;
+            while ((line = host.StandardOutput.ReadLine()) != null && !line.StartsWith("WebHost: ready")) { }
+            host.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
+            return host;
+        }
+
+        /// <summary>An HTTP request as the given user (Basic); returns the status, the Location header and the body.</summary>
+        public static (int Status, string Location, string Body) Http(string url, string user, IDictionary<string, string> form = null)
+        {
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+            request.AllowAutoRedirect = false;
+            request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":x"));
+            if (form != null)
+            {
+                byte[] body = Encoding.UTF8.GetBytes(string.Join("&", form.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value ?? ""))));
+                request.Method = "POST";
+                request.ContentType = "application/x-www-form-urlencoded";
+                using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
+            }
+            HttpWebResponse response;
+            try { response = (HttpWebResponse)request.GetResponse(); }
+            catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
+            using (response)
+            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                return ((int)response.StatusCode, response.Headers["Location"], reader.ReadToEnd());
+        }
+
+        /// <summary>The hidden fields (view state, event validation, form digest) of a page, to post it back.</summary>
+        public static Dictionary<string, string> HiddenFields(string html)
+        {
+            return Regex.Matches(html, "<input type=\"hidden\" name=\"([^\"]+)\"[^>]*value=\"([^\"]*)\"")
+                .Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
         }
     }
 }

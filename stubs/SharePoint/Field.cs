@@ -85,9 +85,11 @@ namespace Microsoft.SharePoint
         public bool Hidden { get { return FarmStore.Flag(E, "Hidden"); } set { SetAttr("Hidden", value); } }
         public bool ReadOnlyField { get { return FarmStore.Flag(E, "ReadOnly"); } set { SetAttr("ReadOnly", value); } }
         public bool Required { get { return FarmStore.Flag(E, "Required"); } set { SetAttr("Required", value); } }
-        public bool ShowInNewForm { get { return FarmStore.Attr(E, "ShowInNewForm") == null || FarmStore.Flag(E, "ShowInNewForm"); } set { SetAttr("ShowInNewForm", value); } }
-        public bool ShowInEditForm { get { return FarmStore.Attr(E, "ShowInEditForm") == null || FarmStore.Flag(E, "ShowInEditForm"); } set { SetAttr("ShowInEditForm", value); } }
-        public bool ShowInDisplayForm { get { return FarmStore.Attr(E, "ShowInDisplayForm") == null || FarmStore.Flag(E, "ShowInDisplayForm"); } set { SetAttr("ShowInDisplayForm", value); } }
+        /// <summary>Null when the schema does not say.</summary>
+        public bool? ShowInNewForm { get { return Shown("ShowInNewForm"); } set { SetAttr("ShowInNewForm", value); } }
+        public bool? ShowInEditForm { get { return Shown("ShowInEditForm"); } set { SetAttr("ShowInEditForm", value); } }
+        public bool? ShowInDisplayForm { get { return Shown("ShowInDisplayForm"); } set { SetAttr("ShowInDisplayForm", value); } }
+        private bool? Shown(string name) { return FarmStore.Attr(E, name) == null ? (bool?)null : FarmStore.Flag(E, name); }
         public bool Sortable { get { return FarmStore.Attr(E, "Sortable") == null ? Type != SPFieldType.Note : FarmStore.Flag(E, "Sortable"); } }
         public string SchemaXml { get { return E.ToString(SaveOptions.DisableFormatting); } }
         public SPList ParentList { get { return fields == null ? null : fields.List; } }

@@ -25,6 +25,7 @@ namespace Microsoft.SharePoint
         public SPWeb ParentWeb { get { return web; } }
         public SPFolderCollection SubFolders { get { return new SPFolderCollection(web, url); } }
         public SPFileCollection Files { get { return new SPFileCollection(web, url); } }
+        public void Update() { FarmStore.Save(); }
 
         /// <summary>The document library whose root folder holds this folder, or null.</summary>
         internal SPList Library

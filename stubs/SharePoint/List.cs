@@ -60,6 +60,7 @@ namespace Microsoft.SharePoint
                     SPField.Schema("1d22ea11-1e32-424e-89ab-9fedbadb6ce1", "ID", "ID", "Counter", "ReadOnly=TRUE"),
                     SPField.Schema("fa564e0f-0c70-4ab9-b863-0177e6ddd247", "Title", "Title", "Text", library ? "" : "Required=TRUE"),
                     SPField.Schema("c042a256-787d-4a6f-8a8a-cf6ab767f12d", "ContentType", "Content Type", "Computed", "Hidden=TRUE"),
+                    SPField.Schema("03e45e84-1992-4d42-9116-26f756012634", "ContentTypeId", "Content Type ID", "ContentTypeId", "Hidden=TRUE"),
                     SPField.Schema("8c06beca-0777-48f7-91c7-6da68bc07b69", "Created", "Created", "DateTime", "ReadOnly=TRUE"),
                     SPField.Schema("28cf69c5-fa48-462a-b5cd-27b6f9d2bd5f", "Modified", "Modified", "DateTime", "ReadOnly=TRUE"),
                     SPField.Schema("1df5e554-ec7e-46a6-901d-d85a3881cb18", "Author", "Created By", "User", "ReadOnly=TRUE"),
