@@ -166,11 +166,13 @@ namespace Microsoft.SharePoint
             }
         }
 
-        /// <summary>True when the request posted this web's form digest.</summary>
+        /// <summary>True when the request posted this web's form digest; otherwise throws, as SharePoint does.</summary>
         public bool ValidateFormDigest()
         {
             System.Web.HttpContext http = System.Web.HttpContext.Current;
-            return http != null && http.Request.Form[WebControls.FormDigest.FieldName] == WebControls.FormDigest.For(this);
+            if (http == null || http.Request.Form[WebControls.FormDigest.FieldName] != WebControls.FormDigest.For(this))
+                throw new SPException("The security validation for this page is invalid. Click Back in your Web browser, refresh the page, and try your operation again.");
+            return true;
         }
 
         public void Update() { FarmStore.Save(); }

@@ -6,7 +6,10 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Security.Principal;
 using System.Threading;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Web;
+using System.Web.Configuration;
 
 namespace WebHost
 {
@@ -22,7 +25,7 @@ namespace WebHost
             // Mono 6.8 has .NET 4.5's HttpApplication.RegisterModule and (unlike .NET) accepts it outside
             // PreApplicationStartMethod: it works as long as no HttpApplication has been created yet in this
             // AppDomain, which is so here, before the first request. No web.config entry is needed.
-            try { HttpApplication.RegisterModule(typeof(UserModule)); }
+            try { HttpApplication.RegisterModule(typeof(UserModule)); HttpApplication.RegisterModule(typeof(HandlerModule)); }
             catch (Exception e) { Console.Error.WriteLine("WebHost: cannot register the user module: " + e.Message); }
 
             // No self-recycling on changes to web.config or bin/ (Program.WebApp.Reload does it): set the flag
@@ -75,6 +78,42 @@ namespace WebHost
             if (context.User != null && context.User.Identity.IsAuthenticated) return;  // e.g. a Forms ticket
             context.User = new GenericPrincipal(new GenericIdentity(wr.User, wr.AuthType), new string[0]);
             Thread.CurrentPrincipal = context.User;
+        }
+    }
+
+    /// <summary>Maps a request to the httpHandlers entry whose path list matches it, as ASP.NET does.</summary>
+    /// <remarks>
+    /// Mono's HttpHandlerAction.PathMatches looks only at the last pattern of a comma-separated path list,
+    /// so an entry such as path="*.Ratings/*,*.Ratings/*/*" would fall to the static file handler. When Mono
+    /// found no configured handler, each pattern is matched here in order against the request path (a
+    /// pattern without '/' against its last segment), and the first matching entry's handler is used.
+    /// </remarks>
+    public sealed class HandlerModule : IHttpModule
+    {
+        public void Init(HttpApplication app) => app.PostMapRequestHandler += OnMapped;
+        public void Dispose() { }
+
+        static bool Matches(string pattern, string path)
+        {
+            pattern = pattern.Trim();
+            string target = pattern.Contains("/") ? path : path.Substring(path.LastIndexOf('/') + 1);
+            return Regex.IsMatch(target, "(^|/)" + Regex.Escape(pattern.TrimStart('/')).Replace("\\*", "[^/]*") + "$", RegexOptions.IgnoreCase);
+        }
+
+        static void OnMapped(object sender, EventArgs e)
+        {
+            HttpContext context = ((HttpApplication)sender).Context;
+            if (!(context.Handler is DefaultHttpHandler)) return;
+            var section = (HttpHandlersSection)WebConfigurationManager.GetSection("system.web/httpHandlers", context.Request.Path);
+            foreach (HttpHandlerAction action in section.Handlers)
+            {
+                bool verb = action.Verb == "*" || action.Verb.Split(',').Any(v => v.Trim().Equals(context.Request.HttpMethod, StringComparison.OrdinalIgnoreCase));
+                if (verb && action.Path.Split(',').Any(p => Matches(p, context.Request.Path)))
+                {
+                    context.Handler = (IHttpHandler)Activator.CreateInstance(Type.GetType(action.Type, true));
+                    return;
+                }
+            }
         }
     }
 }

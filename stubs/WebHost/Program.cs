@@ -260,7 +260,8 @@ namespace WebHost
             static void Send(HttpListenerResponse res, ResponseData data)
             {
                 res.StatusCode = data.Status;
-                if (!string.IsNullOrEmpty(data.Description)) res.StatusDescription = data.Description;
+                // A reason phrase is one line (HTTP.sys cuts it there), whatever the page set.
+                if (!string.IsNullOrEmpty(data.Description)) res.StatusDescription = data.Description.Split('\r', '\n')[0];
                 foreach (string[] h in data.Headers)
                 {
                     switch (h[0].ToLowerInvariant())

@@ -185,6 +185,7 @@ namespace Microsoft.MSIT.Ratings.Web.WebService
                 {
                     RatingComment newComment = rating.RatingComments.Add(userId);
                     newComment.Xml = _xml;
+                    newComment.Update();
                     return newComment.Xml;
                 }
             }

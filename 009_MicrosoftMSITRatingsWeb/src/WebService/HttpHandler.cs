@@ -14,8 +14,9 @@ namespace Microsoft.MSIT.Ratings.Web.WebService
 
         public void ProcessRequest(HttpContext context)
         {
-            //Determine which Entity was requested.
-            Uri requestedUrl = context.Request.Url;
+            //Determine which Entity was requested, after the web's path so that sub-webs are served too.
+            string webUrl = Microsoft.SharePoint.SPContext.Current.Web.ServerRelativeUrl;
+            Uri requestedUrl = webUrl == "/" ? context.Request.Url : new Uri(context.Request.Url.ToString().Replace(webUrl, string.Empty));
             string entityName = requestedUrl.Segments[3].Replace("/", string.Empty).ToLower(CultureInfo.InvariantCulture);
 
             IEntity entity = EntityFactory.GetEntity(entityName, context);

@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Xml;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace Backend.Tests
+{
+    /// <summary>009's ratings service and features and 005's administration pages, through the web host
+    /// after the product is installed, as two users.</summary>
+    [TestClass]
+    public class RatingsWebTests
+    {
+        private const string Alice = "BACKEND\\alice";
+        private const string Bob = "BACKEND\\bob";
+        private const string Service = "http://localhost:18080/_layouts/Service.Ratings/";
+        private static string farm;
+        private static Process host;
+
+        [ClassInitialize]
+        public static void Install(TestContext context)
+        {
+            farm = TestFarm.Create();
+            TestFarm.Run("017_SharePointSolutionManager/bin/Debug/ssm.exe", "install \"" + Path.Combine(TestFarm.RepoRoot, "017_SharePointSolutionManager/Backend.package.xml") + "\" http://localhost:18080/", farm);
+            host = TestFarm.StartWebHost(farm);
+        }
+
+        [ClassCleanup]
+        public static void Stop()
+        {
+            host.Kill();
+        }
+
+        [TestInitialize]
+        public void UseTheClassFarm()
+        {
+            Environment.SetEnvironmentVariable("SHAREPOINT_FARM", Path.Combine(farm, "farm.xml"));
+        }
+
+        /// <summary>The form digest a page of the web gives its user.</summary>
+        private static string Digest(string user)
+        {
+            return TestFarm.HiddenFields(TestFarm.Http("http://localhost:18080/_layouts/EditRating.aspx", user).Body)["__REQUESTDIGEST"];
+        }
+
+        private static (int Status, string Location, string Body) Post(string path, string user, string xml)
+        {
+            return TestFarm.Http(Service + path, user, new Dictionary<string, string> { { "__REQUESTDIGEST", Digest(user) }, { "xml", xml } });
+        }
+
+        private static XmlDocument Get(string path, string user)
+        {
+            var response = TestFarm.Http(Service + path, user);
+            Assert.AreEqual(200, response.Status, response.Body);
+            XmlDocument xml = new XmlDocument();
+            xml.LoadXml(response.Body);
+            return xml;
+        }
+
+        private static string Rating(int ratingId, int value, string comment)
+        {
+            return "<Rating><ratingid>" + ratingId + "</ratingid><rating>" + value + "</rating><comment>" + comment + "</comment></Rating>";
+        }
+
+        private static string NewItem(string source)
+        {
+            Assert.AreEqual(200, Post("rateditems/" + source + "/x", Alice, "<RatedItem><itemId>ep1</itemId><title>Episode 1</title><url>/ep1</url><rollUp></rollUp></RatedItem>").Status);
+            return "rateditems/" + source + "/ep1";
+        }
+
+        private static int RatingId(string body)
+        {
+            XmlDocument xml = new XmlDocument();
+            xml.LoadXml(body);
+            return int.Parse(xml.SelectSingleNode("/Rating/ratingid").InnerText);
+        }
+
+        [TestMethod]
+        public void ItemsAreRatedOncePerUserAndOnlyByTheirOwnerChanged()
+        {
+            string item = NewItem("web-" + Guid.NewGuid().ToString("N"));
+            Assert.AreEqual("Episode 1", Get(item, Bob).SelectSingleNode("/RatedItem/title").InnerText);
+            var alices = Post(item + "/x", Alice, Rating(0, 5, "great"));
+            Assert.AreEqual(200, alices.Status, alices.Body);
+            Assert.AreEqual(200, Post(item + "/x", Bob, Rating(0, 2, "meh")).Status);
+            Assert.AreEqual(405, Post(item + "/x", Bob, Rating(0, 3, "twice")).Status);
+            Assert.AreEqual(405, Post(item + "/x", Bob, Rating(RatingId(alices.Body), 1, "not mine")).Status);
+            Assert.AreEqual(200, Post(item + "/x", Alice, Rating(RatingId(alices.Body), 4, "good")).Status);
+
+            Assert.AreEqual("3", Get(item, Bob).SelectSingleNode("/RatedItem/averageRating").InnerText);
+            Assert.AreEqual(2, Get(item + "/", Bob).SelectNodes("//Rating").Count);
+            Assert.AreEqual("good", Get(item + "/user", Alice).SelectSingleNode("/Rating/comment").InnerText);
+            XmlDocument page = Get(item + "/x?page=1&size=1&sort=rating&dir=asc", Bob);
+            Assert.AreEqual(1, page.SelectNodes("//Rating").Count);
+            Assert.AreEqual("meh", page.SelectSingleNode("//Rating/comment").InnerText);
+        }
+
+        [TestMethod]
+        public void RatingsAreCommentedAndEvaluated()
+        {
+            string item = NewItem("web-" + Guid.NewGuid().ToString("N"));
+            int ratingId = RatingId(Post(item + "/x", Alice, Rating(0, 4, "rated")).Body);
+            string rating = item + "/" + ratingId;
+            foreach (string text in new[] { "first", "second" })
+            {
+                var comment = Post(rating + "/x", Bob, "<RatingComment><commentid>0</commentid><comment>" + text + "</comment></RatingComment>");
+                Assert.AreEqual(200, comment.Status, comment.Body);
+            }
+            Assert.AreEqual(2, Get(rating + "/x", Alice).SelectNodes("//RatingComment").Count);
+            Assert.AreEqual(1, Get(rating + "/x?page=2&size=1&sort=created&dir=asc", Alice).SelectNodes("//RatingComment").Count);
+
+            Assert.AreEqual(405, Post(rating + "/x/true", Alice, "").Status);
+            Assert.AreEqual(200, Post(rating + "/x/true", Bob, "").Status);
+            Assert.AreEqual(405, Post(rating + "/x/false", Bob, "").Status);
+            Assert.AreEqual("1", Get(item + "/user", Alice).SelectSingleNode("/Rating/positiveevals").InnerText);
+        }
+
+        [TestMethod]
+        public void UsersSkinsAndConfigurationAreServedAndBadCallsRefused()
+        {
+            Assert.AreEqual("BACKEND\\bob", Get("users/anything", Bob).SelectSingleNode("/UserAccount/lobUserId").InnerText);
+            StringAssert.Contains(Get("skins/Raters/Default.htm", Bob).SelectSingleNode("/Skin/html").InnerText, "ratings-rater");
+            Assert.AreEqual("Default.htm", Get("config/AnyList", Bob).SelectSingleNode("//setting[@key='RaterSkin']").InnerText);
+            Assert.AreEqual(400, TestFarm.Http(Service + "rateditems/source", Bob).Status);
+            Assert.AreEqual(404, TestFarm.Http(Service + "rateditems/source/missing-item", Bob).Status);
+            Assert.AreEqual(405, Post("users/anything", Bob, "").Status);
+        }
+
+        [TestMethod]
+        public void FarmFeatureCreatesTheStoreConfigurationWhenMissing()
+        {
+            string own = TestFarm.Create();
+            SPFarm.Local.Solutions.Add(Path.Combine(own, "out/wsp/Microsoft.MSIT.Ratings.Web.wsp")).Deploy(DateTime.Now, true, true);
+            SPWeb admin = new SPSite("http://localhost:18090/").RootWeb;
+            admin.Lists["Content Rating Store Configuration Settings"].Delete();
+            SPFarm.Local.Features.Add(new Guid("6f7a8b9c-0d1e-4f2a-9b3c-4d5e6f7a8b9c"));
+            admin = new SPSite("http://localhost:18090/").RootWeb;
+            Assert.AreEqual(4, admin.Lists["Content Rating Store Configuration Settings"].ItemCount);
+        }
+
+        [TestMethod]
+        public void AdministratorsFindEditAndDeleteRatings()
+        {
+            string word = Guid.NewGuid().ToString("N");
+            string source = "admin-" + word;
+            string item = NewItem(source);
+            int ratingId = RatingId(Post(item + "/x", Bob, Rating(0, 2, "findme " + word)).Body);
+
+            string find = "http://localhost:18080/_layouts/FindRatings.aspx";
+            Dictionary<string, string> search = TestFarm.HiddenFields(TestFarm.Http(find, Alice).Body);
+            search["hdnSearch"] = "1";
+            search["txtCommentData"] = word;
+            search["txtUserData"] = "bob";
+            search["btnSearch"] = "Search";
+            string found = TestFarm.Http(find, Alice, search).Body;
+            StringAssert.Contains(found, "EditRating.aspx?RatingId=" + ratingId);
+
+            string edit = "http://localhost:18080/_layouts/EditRating.aspx?RatingId=" + ratingId + "&Namespace=" + source;
+            string form = TestFarm.Http(edit, Alice).Body;
+            StringAssert.Contains(form, "findme " + word);
+            Dictionary<string, string> save = TestFarm.HiddenFields(form);
+            save["txtRatingCommentValue"] = "edited " + word;
+            save["btnSubmit"] = "Save";
+            StringAssert.Contains(TestFarm.Http(edit, Alice, save).Body, "ClosePopUp('true');");
+            Assert.AreEqual("edited " + word, Get(item + "/user", Bob).SelectSingleNode("/Rating/comment").InnerText);
+
+            Dictionary<string, string> delete = TestFarm.HiddenFields(TestFarm.Http(edit, Alice).Body);
+            delete["btnDelete"] = "Delete";
+            StringAssert.Contains(TestFarm.Http(edit, Alice, delete).Body, "ClosePopUp('true');");
+            Assert.AreEqual("0", Get(item, Alice).SelectSingleNode("/RatedItem/totalRatings").InnerText);
+        }
+    }
+}
