@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Security.Principal;
 using System.Web;
 using System.Xml;
@@ -241,11 +242,12 @@ namespace Backend.Tests
         }
 
         [TestMethod]
-        public void LogLinesGoToTheUlsLog()
+        public void LogLinesGoToTheUlsAndEventLogs()
         {
             string word = Guid.NewGuid().ToString("N");
             Utility.Log(System.Diagnostics.EventLogEntryType.Warning, word);
             StringAssert.Contains(File.ReadAllText(Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("SHAREPOINT_FARM")), "logs/uls.log")), word);
+            Assert.IsTrue(new System.Diagnostics.EventLog("Application").Entries.Cast<System.Diagnostics.EventLogEntry>().Any(e => e.Message.Contains(word)));
             StringAssert.StartsWith(Utility.RatingStoreEnvironment.SitePath, "localhost:18080");
         }
     }
