@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts Back end on this machine: builds it, lays out the example farm in run/ (a fresh copy of
-# example/, each web application's bin/ holding the host's stand-in libraries), starts PostgreSQL and
+# example/, each web application's bin/ and _layouts/ holding the host's stand-in libraries and
+# scripts), starts PostgreSQL and
 # the SQL Server stand-in, then the web host (the IIS stand-in), installs the product into the farm
 # with ssm (017) from its package XML and prints the URL. Ctrl+C stops it all.
 set -euo pipefail
@@ -12,6 +13,7 @@ export SHAREPOINT_FARM="$PWD/run/farm.xml"
 for app in run/webapps/*/; do
     mkdir -p "$app/bin"
     cp stubs/SharePoint/bin/Debug/Microsoft.SharePoint.dll stubs/Replacements/bin/Debug/Replacements.dll "$app/bin/"
+    mkdir -p "$app/_layouts" && cp -r stubs/SharePoint/Layouts/. "$app/_layouts/"
 done
 stubs/SqlServer/start.sh RatingStore 004_MicrosoftMSITRatings/Sql/RatingStore.sql 008_MicrosoftMSITDownloadTracker/Sql/DownloadTracker.sql \
     EDS stubs/SqlServer/eds.sql > /dev/null

@@ -7,6 +7,9 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 
+// Each test class that starts the web host stops it before the next class starts its own.
+[assembly: Microsoft.VisualStudio.TestTools.UnitTesting.ClassCleanupExecution(Microsoft.VisualStudio.TestTools.UnitTesting.ClassCleanupBehavior.EndOfClass)]
+
 namespace Backend.Tests
 {
     /// <summary>A fresh copy of the example farm for a test, named by SHAREPOINT_FARM for this process and
@@ -37,7 +40,7 @@ namespace Backend.Tests
         private static void Copy(string from, string to)
         {
             Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
             foreach (string sub in Directory.GetDirectories(from)) Copy(sub, Path.Combine(to, Path.GetFileName(sub)));
         }
 
@@ -73,6 +76,7 @@ namespace Backend.Tests
                 Directory.CreateDirectory(Path.Combine(app, "bin"));
                 foreach (string library in new[] { "Microsoft.SharePoint.dll", "Replacements.dll" })
                     File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, library), Path.Combine(app, "bin", library), true);
+                Copy(Path.Combine(RepoRoot, "stubs/SharePoint/Layouts"), Path.Combine(app, "_layouts"));
             }
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(RepoRoot, "stubs/WebHost/bin/Debug/WebHost.exe") + "\"")
             {
@@ -88,10 +92,11 @@ namespace Backend.Tests
         }
 
         /// <summary>An HTTP request as the given user (Basic); returns the status, the Location header and the body.</summary>
-        public static (int Status, string Location, string Body) Http(string url, string user, IDictionary<string, string> form = null)
+        public static (int Status, string Location, string Body) Http(string url, string user, IDictionary<string, string> form = null, string referer = null)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.AllowAutoRedirect = false;
+            request.Referer = referer;
             request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":x"));
             if (form != null)
             {

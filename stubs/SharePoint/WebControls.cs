@@ -133,6 +133,28 @@ namespace Microsoft.SharePoint.WebPartPages
         }
     }
 
+    /// <summary>Holds a page's web parts and renders each in its chrome (a div with the part's id and
+    /// its contents), as SharePoint's zones do; Mono's WebPart cannot render its own tag.</summary>
+    [ParseChildren(false), PersistChildren(true)]
+    public partial class WebPartZone : Control
+    {
+        protected override void Render(HtmlTextWriter writer)
+        {
+            foreach (Control part in Controls)
+            {
+                if (!(part is System.Web.UI.WebControls.WebParts.WebPart))
+                {
+                    part.RenderControl(writer);
+                    continue;
+                }
+                if (!part.Visible) continue;
+                writer.Write("<div id=\"" + part.ClientID + "\" class=\"ms-WPBody\">");
+                foreach (Control child in part.Controls) child.RenderControl(writer);
+                writer.Write("</div>");
+            }
+        }
+    }
+
     public partial class ToolPane : Control
     {
         public WebPart SelectedWebPart { get; set; }

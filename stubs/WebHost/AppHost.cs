@@ -9,7 +9,7 @@ using System.Threading;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
-using System.Web.Configuration;
+using System.Xml.Linq;
 
 namespace WebHost
 {
@@ -84,13 +84,16 @@ namespace WebHost
     /// <summary>Maps a request to the httpHandlers entry whose path list matches it, as ASP.NET does.</summary>
     /// <remarks>
     /// Mono's HttpHandlerAction.PathMatches looks only at the last pattern of a comma-separated path list,
-    /// so an entry such as path="*.Ratings/*,*.Ratings/*/*" would fall to the static file handler. When Mono
-    /// found no configured handler, each pattern is matched here in order against the request path (a
-    /// pattern without '/' against its last segment), and the first matching entry's handler is used.
+    /// and Mono tries the machine's entries (such as *.ashx) before the web application's, so an entry
+    /// such as path="*.Ratings/*,*.Ratings/*/*" would fall to another handler. Here the web application's
+    /// own entries (its web.config) are tried first, as ASP.NET does, in order, each pattern against the
+    /// request path (a pattern without '/' against its last segment); when one matches and names a handler
+    /// (not a factory), that handler serves the request.
     /// </remarks>
     public sealed class HandlerModule : IHttpModule
     {
-        public void Init(HttpApplication app) => app.PostMapRequestHandler += OnMapped;
+        // A handler set before Mono maps the request is the one it uses.
+        public void Init(HttpApplication app) => app.PostResolveRequestCache += OnMapped;
         public void Dispose() { }
 
         static bool Matches(string pattern, string path)
@@ -103,16 +106,15 @@ namespace WebHost
         static void OnMapped(object sender, EventArgs e)
         {
             HttpContext context = ((HttpApplication)sender).Context;
-            if (!(context.Handler is DefaultHttpHandler)) return;
-            var section = (HttpHandlersSection)WebConfigurationManager.GetSection("system.web/httpHandlers", context.Request.Path);
-            foreach (HttpHandlerAction action in section.Handlers)
+            var config = XDocument.Load(System.IO.Path.Combine(HttpRuntime.AppDomainAppPath, "web.config"));
+            foreach (var action in config.Root.Elements("system.web").Elements("httpHandlers").Elements("add"))
             {
-                bool verb = action.Verb == "*" || action.Verb.Split(',').Any(v => v.Trim().Equals(context.Request.HttpMethod, StringComparison.OrdinalIgnoreCase));
-                if (verb && action.Path.Split(',').Any(p => Matches(p, context.Request.Path)))
-                {
-                    context.Handler = (IHttpHandler)Activator.CreateInstance(Type.GetType(action.Type, true));
-                    return;
-                }
+                string verbs = (string)action.Attribute("verb") ?? "*", paths = (string)action.Attribute("path") ?? "";
+                bool verb = verbs == "*" || verbs.Split(',').Any(v => v.Trim().Equals(context.Request.HttpMethod, StringComparison.OrdinalIgnoreCase));
+                if (!verb || !paths.Split(',').Any(p => Matches(p, context.Request.Path))) continue;
+                Type type = Type.GetType((string)action.Attribute("type"), true);
+                if (typeof(IHttpHandler).IsAssignableFrom(type)) context.Handler = (IHttpHandler)Activator.CreateInstance(type);
+                return;
             }
         }
     }

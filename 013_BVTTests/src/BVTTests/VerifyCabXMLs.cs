@@ -51,8 +51,9 @@ namespace BVTTests
         /// </summary>
         private static bool _solutionInGuidStore = false;
         /// <summary>
-        /// This is set only when an entry with the same solution name exists but differs and is
-        /// overwritten in place. Cleanup writes the store only when this is true.
+        /// This is set when an entry with the same solution name exists but differs and is
+        /// overwritten in place, or when the solution is new and appended. Cleanup writes the store
+        /// only when this is true.
         /// </summary>
         private static bool _guidStoreUpdateRequired = false;
         
@@ -143,7 +144,9 @@ namespace BVTTests
         public static void MyClassInitialize(TestContext testContext)
         {
             _AnyTestFailures = false;
-            output_folder = GetOutputFolder(testContext.TestDir);
+            // MSTest v2 names its own TestDir (<results>/Deploy_<user> <time>_<pid>): the run settings
+            // give the Team Build test directory as the TeamBuildTestDir parameter.
+            output_folder = GetOutputFolder((string)testContext.Properties["TeamBuildTestDir"] ?? testContext.TestDir);
 
             Log.SetLogPath(output_folder + "\\BVTTrace.txt");
             Log.Write("Class Initialize");
@@ -616,10 +619,11 @@ namespace BVTTests
                                 WSSXSDTypesFull.ModuleDefinition ex_md_def = (WSSXSDTypesFull.ModuleDefinition)o;
                                 foreach (WSSXSDTypesFull.FileDefinition file in ex_md_def.File)
                                 {
-                                    string file_path = Path.GetDirectoryName(ed.FeatureXMLPath);
-                                    if (!File.Exists(file_path + "\\" + file.Url))
+                                    // The file is at <feature folder>\<Module Path>\<File Path, or else Url>.
+                                    string file_path = Path.GetDirectoryName(ed.FeatureXMLPath) + (ex_md_def.Path == null ? "" : "\\" + ex_md_def.Path);
+                                    if (!File.Exists(file_path + "\\" + (file.Path ?? file.Url)))
                                     {
-                                        error.AppendLine("The element file " + file_path + "\\" + file.Url + " does not exist");
+                                        error.AppendLine("The element file " + file_path + "\\" + (file.Path ?? file.Url) + " does not exist");
                                         fail = true;
                                         _AnyTestFailures = true;
                                     }
@@ -764,11 +768,11 @@ namespace BVTTests
             }
             Log.Write("IsSolutionInGuidStore = " + _solutionInGuidStore);
             Log.Write("GuidStoreUpdateRequired = " + _guidStoreUpdateRequired);
-            // A solution found and updated above also leaves _solutionInGuidStore false, so the
-            // current data is appended as well.
-            if (!_solutionInGuidStore)
+            // A solution found and updated above is not appended again.
+            if (!_solutionInGuidStore && !_guidStoreUpdateRequired)
             {
                 _GuidStore.Add(CurrentSolutionData);
+                _guidStoreUpdateRequired = true;
             }
         }
 
@@ -776,7 +780,7 @@ namespace BVTTests
         /// Builds the solution entry for the GuidStore. The cab name is the project file name with
         /// ".cab", for example "Pkg.csproj" gives "Pkg.cab". Only content types and their
         /// FieldRefs, document converters, shared fields, workflows and schema.xml list fields are
-        /// recorded as elements. Features without ElementManifests are not added to the list.
+        /// recorded as elements. Features without ElementManifests are added with no elements.
         /// </summary>
         private static SolutionData CollectSolutionData(string CabFolderPath)
         {
@@ -903,9 +907,8 @@ namespace BVTTests
                                 break;
                         }
                     }
-                    _featureList.Add(FData);
                 }
-                
+                _featureList.Add(FData);
             }
             SData.Features = _featureList;
             return SData;
@@ -950,6 +953,8 @@ namespace BVTTests
                     }
                     catch (Exception e)
                     {
+                        _isWellFormed = false;
+                        _AnyTestFailures = true;
                         _XmlWellFormedErrors.AppendLine("Exception while reading xml file, " + cx);
                         PrintInnerException(e, ref _XmlWellFormedErrors);
                     }

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Xml;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace Backend.Tests
+{
+    /// <summary>010: the comment handler and the comment board page, through the web host after the
+    /// product is installed.</summary>
+    [TestClass]
+    public class CommentBoardTests
+    {
+        private const string Handler = "http://localhost:18080/_layouts/AjaxCommentBoard/PostAjaxComments.ashx?RType=";
+        private const string Board = "http://localhost:18080/CommentBoard.aspx";
+        private static string farm;
+        private static Process host;
+
+        [ClassInitialize]
+        public static void Install(TestContext context)
+        {
+            farm = TestFarm.Create();
+            TestFarm.Run("017_SharePointSolutionManager/bin/Debug/ssm.exe", "install \"" + Path.Combine(TestFarm.RepoRoot, "017_SharePointSolutionManager/Backend.package.xml") + "\" http://localhost:18080/", farm);
+            host = TestFarm.StartWebHost(farm);
+        }
+
+        [ClassCleanup]
+        public static void Stop()
+        {
+            host.Kill();
+        }
+
+        /// <summary>The fields the board's script posts, with the digest of the board page.</summary>
+        private static Dictionary<string, string> Fields(string user, string article, params string[] more)
+        {
+            Dictionary<string, string> fields = new Dictionary<string, string>
+            {
+                { "__REQUESTDIGEST", TestFarm.HiddenFields(TestFarm.Http(Board, user).Body)["__REQUESTDIGEST"] },
+                { "Web", "/" }, { "ListName", "_default_" },
+                { "xsl", File.ReadAllText(Path.Combine(farm, "webapps/portal/Skins/AjaxCommentBoard/AjaxCommentBoard_BaseXsl.xsl")) }
+            };
+            for (int i = 0; i < more.Length; i += 2) fields[more[i]] = more[i + 1];
+            return fields;
+        }
+
+        private static XmlDocument Xml(string body)
+        {
+            XmlDocument xml = new XmlDocument();
+            xml.LoadXml(body);
+            return xml;
+        }
+
+        [TestMethod]
+        public void CommentsArePostedAndPagedForTheirArticle()
+        {
+            string article = "http://localhost:18080/Article" + Guid.NewGuid().ToString("N") + ".aspx";
+            var first = TestFarm.Http(Handler + "postcomments", "BACKEND\\alice", Fields("BACKEND\\alice", article, "CommentBody", "First!", "Anonymous", "false"), article);
+            Assert.AreEqual(200, first.Status, first.Body);
+            StringAssert.Contains(Xml(first.Body).SelectSingleNode("//resultHtml").InnerText, "BACKEND\\alice");
+            var second = TestFarm.Http(Handler + "postcomments", "BACKEND\\bob", Fields("BACKEND\\bob", article, "CommentBody", "Second", "Anonymous", "true"), article);
+            Assert.AreEqual("2", Xml(second.Body).SelectSingleNode("//totalNoRows").InnerText);
+
+            var page = TestFarm.Http(Handler + "getcomments", "BACKEND\\carol", Fields("BACKEND\\carol", article, "SortColumn", "Created", "SortType", "asc", "RowLimit", "1", "CurrentPage", "2"), article);
+            string html = Xml(page.Body).SelectSingleNode("/AjaxCommentDisplayObject/resultHtml").InnerText;
+            StringAssert.Contains(html, "Second");
+            StringAssert.Contains(html, "Anonymous");
+            Assert.IsFalse(html.Contains("First!"));
+
+            var forged = TestFarm.Http(Handler + "getcomments", "BACKEND\\carol", new Dictionary<string, string> { { "Web", "/" } }, article);
+            Assert.AreEqual(500, forged.Status);
+            StringAssert.Contains(forged.Body, "<AjaxCommentBoardError>");
+        }
+
+        [TestMethod]
+        public void BoardPageShowsItsCommentsAndThePostArea()
+        {
+            TestFarm.Http(Handler + "postcomments", "BACKEND\\alice", Fields("BACKEND\\alice", Board, "CommentBody", "On the board", "Anonymous", "false"), Board);
+            string page = TestFarm.Http(Board, "BACKEND\\bob").Body;
+            StringAssert.Contains(page, "On the board");
+            StringAssert.Contains(page, "CommentComments.InitDisplayWebpart('','/','Comments');");
+            StringAssert.Contains(page, "CommentPost.InitPostWebpart('','/','False','Post','Comments');");
+            StringAssert.Contains(page, "__txtEditor__");
+            StringAssert.Contains(page, "Post_DiscussionPost___anonyCheck");
+        }
+    }
+}
