@@ -108,7 +108,44 @@ namespace Microsoft.SharePoint
         public virtual void ItemDeleted(SPItemEventProperties properties) { }
     }
 
-    internal static class Events
+    public partial class SPWebEventProperties
+    {
+        internal SPWebEventProperties(SPEventReceiverType type, SPWeb web, string oldUrl) { EventType = type; Web = web; ServerRelativeUrl = oldUrl; }
+        public SPEventReceiverType EventType { get; private set; }
+        public SPWeb Web { get; private set; }
+        public Guid WebId { get { return Web.ID; } }
+        public Guid SiteId { get { return Web.Site.ID; } }
+        /// <summary>The web's URL before the move; NewServerRelativeUrl is the one after.</summary>
+        public string ServerRelativeUrl { get; private set; }
+        public string NewServerRelativeUrl { get { return Web.ServerRelativeUrl; } }
+        public bool Cancel { get; set; }
+    }
+
+    public partial class SPWebEventReceiver : SPEventReceiverBase
+    {
+        public virtual void WebDeleting(SPWebEventProperties properties) { }
+        public virtual void WebMoving(SPWebEventProperties properties) { }
+        public virtual void WebDeleted(SPWebEventProperties properties) { }
+        public virtual void WebMoved(SPWebEventProperties properties) { }
+    }
+
+    internal static partial class Events
+    {
+        /// <summary>Calls each receiver of the web registered for this web event.</summary>
+        public static void Fire(SPWeb web, SPEventReceiverType type, string oldUrl)
+        {
+            if (!Enabled) return;
+            foreach (SPEventReceiverDefinition definition in web.EventReceivers.OfType(type))
+            {
+                SPWebEventReceiver receiver;
+                try { receiver = (SPWebEventReceiver)FarmStore.Create(definition.Assembly, definition.Class); }
+                catch (Exception e) { PortalLog.LogString("Event receiver {0} ({1}) skipped: {2}", definition.Class, definition.Assembly, e.Message); continue; }
+                typeof(SPWebEventReceiver).GetMethod(type.ToString()).Invoke(receiver, new object[] { new SPWebEventProperties(type, web, oldUrl) });
+            }
+        }
+    }
+
+    internal static partial class Events
     {
         [ThreadStatic] private static bool disabled;
         public static bool Enabled { get { return !disabled; } set { disabled = !value; } }

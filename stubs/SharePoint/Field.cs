@@ -32,9 +32,23 @@ namespace Microsoft.SharePoint
             return e;
         }
 
+        /// <summary>A field type a deployed solution registered (fldtypes XML), or null.</summary>
+        internal static XElement CustomType(string type)
+        {
+            return FarmStore.Root.Elements("FieldType").FirstOrDefault(t => FarmStore.Attr(t, "TypeName") == type);
+        }
+
         /// <summary>The field object of a schema element: the class of its type.</summary>
         internal static SPField Wrap(XElement e, SPFieldCollection fields)
         {
+            XElement custom = CustomType(FarmStore.Attr(e, "Type"));
+            if (custom != null)
+            {
+                string[] name = FarmStore.Attr(custom, "FieldTypeClass").Split(new[] { ',' }, 2);
+                SPField field = (SPField)Activator.CreateInstance(FarmStore.LoadType(name[1].Trim(), name[0].Trim()), fields, FarmStore.Attr(e, "Type"), FarmStore.Attr(e, "DisplayName"));
+                field.E = e;
+                return field;
+            }
             switch (FarmStore.Attr(e, "Type"))
             {
                 case "Note": return new SPFieldMultiLineText(e, fields);
@@ -50,7 +64,8 @@ namespace Microsoft.SharePoint
         internal static object Typed(string type, string raw)
         {
             if (raw == null) return null;
-            switch (type)
+            XElement custom = CustomType(type);
+            switch (custom == null ? type : FarmStore.Attr(custom, "ParentType"))
             {
                 case "Number":
                 case "Currency":
@@ -89,6 +104,8 @@ namespace Microsoft.SharePoint
         public bool? ShowInNewForm { get { return Shown("ShowInNewForm"); } set { SetAttr("ShowInNewForm", value); } }
         public bool? ShowInEditForm { get { return Shown("ShowInEditForm"); } set { SetAttr("ShowInEditForm", value); } }
         public bool? ShowInDisplayForm { get { return Shown("ShowInDisplayForm"); } set { SetAttr("ShowInDisplayForm", value); } }
+        public bool? ShowInViewForms { get { return Shown("ShowInViewForms"); } set { SetAttr("ShowInViewForms", value); } }
+        public bool? ShowInListSettings { get { return Shown("ShowInListSettings"); } set { SetAttr("ShowInListSettings", value); } }
         private bool? Shown(string name) { return FarmStore.Attr(E, name) == null ? (bool?)null : FarmStore.Flag(E, name); }
         public bool Sortable { get { return FarmStore.Attr(E, "Sortable") == null ? Type != SPFieldType.Note : FarmStore.Flag(E, "Sortable"); } }
         public string SchemaXml { get { return E.ToString(SaveOptions.DisableFormatting); } }
@@ -216,7 +233,7 @@ namespace Microsoft.SharePoint
             owner.Add(field.E);
             field.E = owner.Elements("Field").Last();
             FarmStore.Save();
-            field.OnAdded(SPAddFieldOptions.Default);
+            SPField.Wrap(field.E, this).OnAdded(SPAddFieldOptions.Default);
             return field.InternalName;
         }
 
@@ -313,5 +330,14 @@ namespace Microsoft.SharePoint
 
         public IEnumerator<SPContentType> GetEnumerator() { return All.Select(Wrap).ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}
+
+namespace Microsoft.SharePoint
+{
+    /// <summary>Internal names of SharePoint's built-in fields.</summary>
+    public static partial class SPBuiltInFieldName
+    {
+        public static readonly string Title = "Title";
     }
 }

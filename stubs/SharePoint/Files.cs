@@ -118,7 +118,7 @@ namespace Microsoft.SharePoint
 
     public partial class SPFile
     {
-        public enum SPCheckOutStatus { None, Online, Offline, LongTerm, ShortTerm }
+        public enum SPCheckOutStatus { None, Online, Offline, LongTerm, ShortTerm, LongTermOffline, CheckedOutToLocal }
 
         private readonly SPWeb web;
         private readonly string url;

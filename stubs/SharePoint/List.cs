@@ -28,7 +28,7 @@ namespace Microsoft.SharePoint
             get
             {
                 SPList list = TryGetList(strListName);
-                if (list == null) throw new ArgumentException("List '" + strListName + "' does not exist at site with URL '" + web.Url + "'.");
+                if (list == null) throw new ArgumentException("Value does not fall within the expected range.");
                 return list;
             }
         }

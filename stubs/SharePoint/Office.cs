@@ -81,3 +81,9 @@ namespace Microsoft.Office.Server.UserProfiles
         public object Value { get; set; }
     }
 }
+
+namespace Microsoft.Office.Server.ServerRedirector
+{
+    /// <summary>There is no server redirector here.</summary>
+    public partial class ServerRedirectorConfiguration { }
+}

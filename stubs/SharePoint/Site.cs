@@ -93,7 +93,9 @@ namespace Microsoft.SharePoint
         public SPSite Site { get { return site; } }
         public string Title { get { return FarmStore.Attr(E, "Title"); } set { E.SetAttributeValue("Title", value); } }
         public string Description { get { return FarmStore.Attr(E, "Description") ?? ""; } set { E.SetAttributeValue("Description", value); } }
-        public string ServerRelativeUrl { get { return FarmStore.Attr(E, "ServerRelativeUrl"); } }
+        /// <summary>Setting it and calling Update moves the web and its sub-webs (WebMoved).</summary>
+        public string ServerRelativeUrl { get { return FarmStore.Attr(E, "ServerRelativeUrl"); } set { movedFrom = movedFrom ?? ServerRelativeUrl; E.SetAttributeValue("ServerRelativeUrl", value); } }
+        private string movedFrom;
         public string Name { get { return ServerRelativeUrl.TrimEnd('/').Split('/').Last(); } }
         public string Url { get { return FarmStore.Attr(site.E.Parent, "Url").TrimEnd('/') + ServerRelativeUrl.TrimEnd('/'); } }
         public bool IsRootWeb { get { return E.Parent == site.E; } }
@@ -175,7 +177,16 @@ namespace Microsoft.SharePoint
             return true;
         }
 
-        public void Update() { FarmStore.Save(); }
+        public void Update()
+        {
+            string from = movedFrom;
+            movedFrom = null;
+            if (from != null && from != ServerRelativeUrl)
+                foreach (XElement sub in E.Descendants("Web"))
+                    sub.SetAttributeValue("ServerRelativeUrl", ServerRelativeUrl.TrimEnd('/') + FarmStore.Attr(sub, "ServerRelativeUrl").Substring(from.TrimEnd('/').Length));
+            FarmStore.Save();
+            if (from != null && from != ServerRelativeUrl) Events.Fire(this, SPEventReceiverType.WebMoved, from);
+        }
 
         public void Delete()
         {
@@ -304,4 +315,16 @@ namespace Microsoft.SharePoint.Workflow
 {
     /// <summary>There are no workflows here.</summary>
     public partial class SPWorkflowAssociation { }
+}
+
+namespace Microsoft.SharePoint.Administration.Claims
+{
+    /// <summary>There are no claims here.</summary>
+    public partial class SPClaimProviderManager { }
+}
+
+namespace Microsoft.SharePoint.WebPartPages.Communication
+{
+    /// <summary>There is no web part communication framework here.</summary>
+    public partial interface ICellProvider { }
 }

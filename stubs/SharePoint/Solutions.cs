@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Microsoft.SharePoint.Administration;
 
@@ -81,6 +82,14 @@ namespace Microsoft.SharePoint.Administration
                 if (!E.Elements("Deployment").Any(d => FarmStore.Attr(d, "WebApplication") == id))
                     E.Add(new XElement("Deployment", new XAttribute("WebApplication", id)));
             }
+            foreach (XElement t in Manifest.Descendants(ns + "TemplateFile").Where(t => Regex.IsMatch(FarmStore.Attr(t, "Location"), @"^XML[\\/]fldtypes", RegexOptions.IgnoreCase)))
+                foreach (XElement type in XElement.Load(Path.Combine(Folder, FarmStore.Attr(t, "Location").Replace('\\', '/'))).Elements("FieldType"))
+                {
+                    string name = type.Elements("Field").First(f => FarmStore.Attr(f, "Name") == "TypeName").Value;
+                    FarmStore.Root.Elements("FieldType").Where(f => FarmStore.Attr(f, "TypeName") == name).Remove();
+                    FarmStore.Root.Add(new XElement("FieldType", new XAttribute("TypeName", name), new XAttribute("Solution", Name),
+                        type.Elements("Field").Where(f => FarmStore.Attr(f, "Name") != "TypeName").Select(f => new XAttribute(FarmStore.Attr(f, "Name"), f.Value))));
+                }
             foreach (XElement manifest in Manifest.Descendants(ns + "FeatureManifest"))
             {
                 string file = Path.Combine(Folder, FarmStore.Attr(manifest, "Location").Replace('\\', '/'));
@@ -103,7 +112,7 @@ namespace Microsoft.SharePoint.Administration
                 foreach (string file in Files(app)) File.Delete(file.Split('|')[1]);
                 E.Elements("Deployment").Where(d => FarmStore.Attr(d, "WebApplication") == app.Id.ToString()).Remove();
             }
-            if (!Deployed) FarmStore.Root.Elements("FeatureDefinition").Where(d => FarmStore.Attr(d, "Solution") == Name).Remove();
+            if (!Deployed) FarmStore.Root.Elements().Where(d => (d.Name == "FeatureDefinition" || d.Name == "FieldType") && FarmStore.Attr(d, "Solution") == Name).Remove();
             FarmStore.Save();
         }
 

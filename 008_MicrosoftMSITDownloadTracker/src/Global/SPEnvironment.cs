@@ -13,7 +13,7 @@ namespace Microsoft.MSIT.DownloadTracker.Global
     {
         private string _connectionString;
         private string _optOutFileExtensions;
-        private Logger _errorLogger;
+        private ErrorHandling.Logger _errorLogger;
         private static SPEnvironment _instance;
         private static object _syncRoot = new Object();
 
@@ -35,7 +35,7 @@ namespace Microsoft.MSIT.DownloadTracker.Global
             }
         }
 
-        public Logger ErrorLogger
+        public ErrorHandling.Logger ErrorLogger
         {
             get
             {
@@ -100,7 +100,7 @@ namespace Microsoft.MSIT.DownloadTracker.Global
 
             // The logger is built only after configuration loads, so a configuration failure
             // leaves no logger behind.
-            _errorLogger = new Logger();
+            _errorLogger = new ErrorHandling.Logger();
             _errorLogger.AddLog(new ULSLog());
             _errorLogger.AddLog(new AppEventLog());
         }

@@ -49,7 +49,7 @@ namespace Microsoft.MSIT.DownloadTracker.Global
             }
         }
 
-        public Logger ErrorLogger
+        public ErrorHandling.Logger ErrorLogger
         {
             // Tests must not log through this environment; any access throws.
             get { throw new NotSupportedException(); }

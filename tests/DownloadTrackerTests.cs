@@ -1,0 +1,118 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Principal;
+using System.Text;
+using System.Web;
+using Microsoft.MSIT.DownloadTracker.Global;
+using Microsoft.SharePoint;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace Backend.Tests
+{
+    /// <summary>008: the download tracker's module, features, field type and receivers, after the
+    /// product is installed.</summary>
+    [TestClass]
+    public class DownloadTrackerTests
+    {
+        private static readonly Guid SiteFeature = new Guid("4b5c6d7e-8f9a-4b0c-9d1e-3f4a5b6c7d8e");
+
+        private static string Install()
+        {
+            string farm = TestFarm.Create();
+            TestFarm.Run("017_SharePointSolutionManager/bin/Debug/ssm.exe", "install \"" + Path.Combine(TestFarm.RepoRoot, "017_SharePointSolutionManager/Backend.package.xml") + "\" http://localhost:18080/", farm);
+            Request("http://localhost:18080/default.aspx");
+            return farm;
+        }
+
+        /// <summary>A request to this address, as the pages that call the tracker's public calls run in.</summary>
+        private static void Request(string url)
+        {
+            HttpContext.Current = new HttpContext(new HttpRequest("", url, ""), new HttpResponse(new StringWriter()));
+            HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("BACKEND\\administrator", "Basic"), new string[0]);
+        }
+
+        private static SPList Library(SPWeb web, string title, string file)
+        {
+            SPList library = web.Lists[web.Lists.Add(title, "", SPListTemplateType.DocumentLibrary)];
+            library.RootFolder.Files.Add(file, Encoding.UTF8.GetBytes("content of " + file), true);
+            return library;
+        }
+
+        [TestMethod]
+        public void DownloadsOfTrackedFilesAreCountedOnTheirItem()
+        {
+            string farm = Install();
+            SPWeb web = SPContext.Current.Web;
+            GlobalFunctions.EnableDownloadTracking(Library(web, "Docs", "report.pdf"));
+            Library(web, "Other", "free.pdf");
+
+            Process host = TestFarm.StartWebHost(farm);
+            try
+            {
+                foreach (string user in new[] { "BACKEND\\alice", "BACKEND\\alice", "BACKEND\\bob" })
+                    Assert.AreEqual(200, TestFarm.Http("http://localhost:18080/Docs/report.pdf", user).Status);
+                Assert.AreEqual(200, TestFarm.Http("http://localhost:18080/Other/free.pdf", "BACKEND\\bob").Status);
+            }
+            finally
+            {
+                host.Kill();
+            }
+            SPWeb after = new SPSite("http://localhost:18080/").RootWeb;
+            SPListItem item = after.Lists["Docs"].Items[0];
+            Assert.AreEqual(3.0, item["Total Downloads"]);
+            Assert.AreEqual(2.0, item["Total Unique Downloads"]);
+            Assert.IsFalse(after.Lists["Other"].Fields.ContainsField("Total Downloads"));
+        }
+
+        [TestMethod]
+        public void TrackingIsEnabledAndDisabledOnAList()
+        {
+            Install();
+            SPWeb web = SPContext.Current.Web;
+            SPList docs = Library(web, "Docs", "a.pdf");
+            GlobalFunctions.EnableDownloadTracking(docs);
+            docs = web.Lists["Docs"];
+            Assert.IsTrue(docs.DefaultView.ViewFields.Exists("Total Downloads"));
+            Assert.AreEqual(SPEventReceiverType.ItemDeleting, docs.EventReceivers.Cast<SPEventReceiverDefinition>().Single().Type);
+            SPList tracked = web.Lists["Download Tracker Lists Enabled"];
+            Assert.AreEqual("/Docs", tracked.Items[0]["Title"]);
+            Assert.AreEqual(web.ID + "@" + docs.ID, tracked.Items[0]["WebId@ListId"]);
+
+            GlobalFunctions.DisableDownloadTracking(docs);
+            Assert.IsFalse(web.Lists["Docs"].Fields.ContainsField("Total Downloads"));
+            Assert.AreEqual(0, web.Lists["Download Tracker Lists Enabled"].ItemCount);
+        }
+
+        [TestMethod]
+        public void MovingAWebRewritesItsTrackedUrls()
+        {
+            Install();
+            SPWeb root = SPContext.Current.Web;
+            SPWeb sub = root.Webs.Add("podcasts", "Podcasts", "", 1033, "STS#0", false, false);
+            new SPSite("http://localhost:18080/").Features.Remove(SiteFeature);
+            new SPSite("http://localhost:18080/").Features.Add(SiteFeature);
+            Request("http://localhost:18080/podcasts/default.aspx");
+            GlobalFunctions.EnableDownloadTracking(Library(SPContext.Current.Web, "Episodes", "e1.mp3"));
+
+            sub = new SPSite("http://localhost:18080/").OpenWeb("/podcasts");
+            sub.ServerRelativeUrl = "/shows";
+            sub.Update();
+            Assert.AreEqual("/shows/Episodes", new SPSite("http://localhost:18080/").RootWeb.Lists["Download Tracker Lists Enabled"].Items[0]["Title"]);
+        }
+
+        [TestMethod]
+        public void SiteFeatureDeactivationTakesTrackingOut()
+        {
+            Install();
+            SPWeb web = SPContext.Current.Web;
+            GlobalFunctions.EnableDownloadTracking(Library(web, "Docs", "a.pdf"));
+            new SPSite("http://localhost:18080/").Features.Remove(SiteFeature);
+            web = new SPSite("http://localhost:18080/").RootWeb;
+            Assert.IsNull(web.Lists.TryGetList("Download Tracker Lists Enabled"));
+            Assert.IsFalse(web.Lists["Docs"].Fields.ContainsField("Total Downloads"));
+            Assert.AreEqual(0, web.EventReceivers.Count);
+        }
+    }
+}
