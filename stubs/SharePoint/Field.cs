@@ -106,6 +106,7 @@ namespace Microsoft.SharePoint
         public bool? ShowInDisplayForm { get { return Shown("ShowInDisplayForm"); } set { SetAttr("ShowInDisplayForm", value); } }
         public bool? ShowInViewForms { get { return Shown("ShowInViewForms"); } set { SetAttr("ShowInViewForms", value); } }
         public bool? ShowInListSettings { get { return Shown("ShowInListSettings"); } set { SetAttr("ShowInListSettings", value); } }
+        public bool? ShowInVersionHistory { get { return Shown("ShowInVersionHistory"); } set { SetAttr("ShowInVersionHistory", value); } }
         private bool? Shown(string name) { return FarmStore.Attr(E, name) == null ? (bool?)null : FarmStore.Flag(E, name); }
         public bool Sortable { get { return FarmStore.Attr(E, "Sortable") == null ? Type != SPFieldType.Note : FarmStore.Flag(E, "Sortable"); } }
         public string SchemaXml { get { return E.ToString(SaveOptions.DisableFormatting); } }
@@ -158,9 +159,16 @@ namespace Microsoft.SharePoint
         public SPFieldBoolean(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
     }
 
+    public enum SPUrlFieldFormatType { Hyperlink, Image }
+
     public partial class SPFieldUrl : SPField
     {
         internal SPFieldUrl(XElement e, SPFieldCollection fields) : base(e, fields) { }
+        public SPUrlFieldFormatType DisplayFormat
+        {
+            get { return FarmStore.Attr(E, "Format") == "Image" ? SPUrlFieldFormatType.Image : SPUrlFieldFormatType.Hyperlink; }
+            set { E.SetAttributeValue("Format", value.ToString()); }
+        }
         public SPFieldUrl(SPFieldCollection fields, string fieldName) : base(fields, "URL", fieldName) { }
         public SPFieldUrl(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
     }

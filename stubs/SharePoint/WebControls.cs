@@ -81,11 +81,12 @@ namespace Microsoft.SharePoint.WebControls
     {
         internal const string FieldName = "__REQUESTDIGEST";
 
-        /// <summary>A digest for the web: a keyed hash of its id, issued per process.</summary>
+        /// <summary>A digest for the web: a keyed hash of its id, issued per process, in hexadecimal (so
+        /// that it passes unencoded in a form body, as SharePoint's does).</summary>
         internal static string For(SPWeb web)
         {
             using (var hmac = new System.Security.Cryptography.HMACSHA256(Key))
-                return Convert.ToBase64String(hmac.ComputeHash(web.ID.ToByteArray()));
+                return "0x" + BitConverter.ToString(hmac.ComputeHash(web.ID.ToByteArray())).Replace("-", "");
         }
 
         private static readonly byte[] Key = Guid.NewGuid().ToByteArray();

@@ -67,7 +67,9 @@ namespace WebHost
         public override string GetQueryString() => req.Query;
         public override string GetRawUrl() => req.RawUrl;
         public override string GetHttpVerbName() { Started = true; return req.Method; }
-        public override string GetHttpVersion() => req.Protocol;
+        // The whole response is collected and sent with its length, so System.Web must not frame a
+        // flushed response in HTTP/1.1 chunks: it is told the request is HTTP/1.0.
+        public override string GetHttpVersion() => "HTTP/1.0";
         public override string GetServerName() => req.ServerName;
         public override string GetLocalAddress() => req.LocalAddress;
         public override int GetLocalPort() => req.LocalPort;

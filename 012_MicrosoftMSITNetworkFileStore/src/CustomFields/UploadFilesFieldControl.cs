@@ -65,7 +65,7 @@ namespace Microsoft.MSIT.NetworkFileStore.CustomFields
 
                     foreach (FileData file in fileXml.Files)
                     {
-                        if (file.FileType == FileType.File)
+                        if (file.FileType == FileType.Local)
                         {
                             output.Write("<a target='_blank' href='" + fileUrlPath + file.FileName + "?siteId=" + HttpUtility.UrlEncode(SPContext.Current.Site.ID.ToString()) + "'>" + file.FileName + "</a></br>");
                         }

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="Microsoft.MSIT.NetworkFileStore.UploadHandler.SilverLightUpload" AutoEventWireup="true" %>
