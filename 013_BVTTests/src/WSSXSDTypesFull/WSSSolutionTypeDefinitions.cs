@@ -1,7 +1,8 @@
 // Stands in for the rest of the xsd.exe output of SharePoint's wss.xsd, which the repo lacks (only
 // WSSObjectModelTypeDefinitions.cs, a fragment, is here): the manifest.xml, feature.xml,
-// elements.xml and schema.xml types the tests read, with only the members they use. Arrays the
-// tests walk without a null check start empty, so a file without that element reads as "none".
+// elements.xml and schema.xml types the tests read, with only the members they use. The manifest's
+// lists, which the tests walk without a null check, start empty, so a manifest without one reads as
+// "none" (XmlSerializer leaves an absent list alone but sets an unwrapped array with no items to null).
 using System.Xml.Serialization;
 
 namespace WSSXSDTypesFull
@@ -49,8 +50,8 @@ namespace WSSXSDTypesFull
         [XmlElement("ElementManifest", typeof(ElementManifestReference))]
         [XmlElement("ElementFile", typeof(ElementManifestReference))]
         [XmlChoiceIdentifier("ItemsElementName")]
-        public ElementManifestReference[] Items = new ElementManifestReference[0];
-        [XmlIgnore] public ItemsChoiceType[] ItemsElementName = new ItemsChoiceType[0];
+        public ElementManifestReference[] Items;
+        [XmlIgnore] public ItemsChoiceType[] ItemsElementName;
     }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/sharepoint/")]
@@ -78,7 +79,7 @@ namespace WSSXSDTypesFull
         [XmlElement("Receivers", typeof(ReceiverDefinitionCollection))]
         [XmlElement("UserMigrator", typeof(UserMigratorDefinition))]
         [XmlElement("Workflow", typeof(WorkflowDefinition))]
-        public object[] Items = new object[0];
+        public object[] Items;
     }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/sharepoint/")]
@@ -95,8 +96,8 @@ namespace WSSXSDTypesFull
         [XmlElement("FieldRef", typeof(CTFieldRefDefinition))]
         [XmlElement("RemoveFieldRef", typeof(CTFieldRefDefinition))]
         [XmlChoiceIdentifier("ItemsElementName")]
-        public CTFieldRefDefinition[] Items = new CTFieldRefDefinition[0];
-        [XmlIgnore] public ItemsChoiceType1[] ItemsElementName = new ItemsChoiceType1[0];
+        public CTFieldRefDefinition[] Items;
+        [XmlIgnore] public ItemsChoiceType1[] ItemsElementName;
     }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/sharepoint/", IncludeInSchema = false)]
@@ -127,7 +128,7 @@ namespace WSSXSDTypesFull
     public class ModuleDefinition
     {
         [XmlAttribute] public string Path;
-        [XmlElement("File")] public FileDefinition[] File = new FileDefinition[0];
+        [XmlElement("File")] public FileDefinition[] File;
     }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/sharepoint/")]
@@ -139,13 +140,13 @@ namespace WSSXSDTypesFull
 
     [XmlType(Namespace = "http://schemas.microsoft.com/sharepoint/")]
     [XmlRoot("List", Namespace = "http://schemas.microsoft.com/sharepoint/")]
-    public class ListDefinition { public ListMetaDataDefinition MetaData = new ListMetaDataDefinition(); }
+    public class ListDefinition { public ListMetaDataDefinition MetaData; }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/sharepoint/")]
-    public class ListMetaDataDefinition { public ListFieldDefinitions Fields = new ListFieldDefinitions(); }
+    public class ListMetaDataDefinition { public ListFieldDefinitions Fields; }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/sharepoint/")]
-    public class ListFieldDefinitions { [XmlElement("Field")] public FieldDefinition[] Field = new FieldDefinition[0]; }
+    public class ListFieldDefinitions { [XmlElement("Field")] public FieldDefinition[] Field; }
 
     [XmlType(Namespace = "http://schemas.microsoft.com/sharepoint/")]
     public partial class FieldDefinition
