@@ -268,6 +268,20 @@ namespace Microsoft.ObviDor.Sharepoint.Solutions
                 list.Fields.Add(field);
         }
 
+        /// <summary>
+        /// Adds a column of the list's own from its DisplayName, Type (an SPFieldType name) and
+        /// optional Required attributes, unless the list has that column already.
+        /// </summary>
+        private void CreateColumn(XmlNode node, SPList list)
+        {
+            string displayName = node.Attributes["DisplayName"].Value;
+            if (!list.Fields.ContainsField(displayName))
+            {
+                XmlAttribute required = node.Attributes["Required"];
+                list.Fields.Add(displayName, (SPFieldType)Enum.Parse(typeof(SPFieldType), node.Attributes["Type"].Value, true), required != null && Convert.ToBoolean(required.Value));
+            }
+        }
+
         //return the number of types added
         private int AddContentTypes(XmlNode node, SPList list)
         {

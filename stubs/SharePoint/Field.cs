@@ -279,13 +279,16 @@ namespace Microsoft.SharePoint
     {
         internal XElement E;
         private readonly SPList list;
+        private readonly XElement fieldsOwner;
 
-        internal SPContentType(XElement e, SPList list) { E = e; this.list = list; }
+        /// <summary>A content type of a list, or of a web (list null) whose site columns it refers to.</summary>
+        internal SPContentType(XElement e, SPList list, XElement fieldsOwner) { E = e; this.list = list; this.fieldsOwner = fieldsOwner; }
 
         /// <summary>A new content type under parent; it joins a list by SPContentTypeCollection.Add.</summary>
         public SPContentType(SPContentType parent, SPContentTypeCollection collection, string name)
         {
             list = collection.List;
+            fieldsOwner = collection.Owner;
             E = new XElement("ContentType", new XAttribute("ID", parent.Id + "00" + Guid.NewGuid().ToString("N").ToUpperInvariant()),
                 new XAttribute("Name", name), parent.E.Elements("FieldRef").Select(f => new XElement(f)));
         }
@@ -302,7 +305,7 @@ namespace Microsoft.SharePoint
             get
             {
                 HashSet<string> ids = new HashSet<string>(E.Elements("FieldRef").Select(f => new Guid(FarmStore.Attr(f, "ID")).ToString()));
-                return new SPFieldCollection(FarmStore.Child(list.E, "Fields"), list, f => ids.Contains(FarmStore.Id(f).ToString()));
+                return new SPFieldCollection(FarmStore.Child(fieldsOwner, "Fields"), list, f => ids.Contains(FarmStore.Id(f).ToString()));
             }
         }
 
@@ -318,22 +321,35 @@ namespace Microsoft.SharePoint
     public partial class SPContentTypeCollection : IEnumerable<SPContentType>
     {
         internal readonly SPList List;
-        internal SPContentTypeCollection(SPList list) { List = list; }
+        internal readonly XElement Owner;
 
-        private IEnumerable<XElement> All { get { return FarmStore.Child(List.E, "ContentTypes").Elements("ContentType"); } }
-        private SPContentType Wrap(XElement e) { return e == null ? null : new SPContentType(e, List); }
+        /// <summary>The content types of a list, or of a web (list null).</summary>
+        internal SPContentTypeCollection(XElement owner, SPList list) { Owner = owner; List = list; }
+
+        private IEnumerable<XElement> All { get { return FarmStore.Child(Owner, "ContentTypes").Elements("ContentType"); } }
+        private SPContentType Wrap(XElement e) { return e == null ? null : new SPContentType(e, List, Owner); }
 
         public int Count { get { return All.Count(); } }
         public SPContentType this[int index] { get { return Wrap(All.ElementAt(index)); } }
         public SPContentType this[string name] { get { return Wrap(All.FirstOrDefault(c => FarmStore.Attr(c, "Name") == name)); } }
         public SPContentType this[SPContentTypeId id] { get { return Wrap(All.FirstOrDefault(c => new SPContentTypeId(FarmStore.Attr(c, "ID")) == id)); } }
 
+        /// <summary>Adds a copy of the content type; a list also gets the site columns it refers to.</summary>
         public SPContentType Add(SPContentType contentType)
         {
-            FarmStore.Child(List.E, "ContentTypes").Add(contentType.E);
+            FarmStore.Child(Owner, "ContentTypes").Add(contentType.E);
             contentType.E = All.Last();
+            if (List != null)
+                foreach (SPField column in List.ParentWeb.Site.RootWeb.Fields.Where(c => !List.Fields.Any(f => f.Id == c.Id) && contentType.E.Elements("FieldRef").Any(r => new Guid(FarmStore.Attr(r, "ID")) == c.Id)))
+                    List.Fields.Add(column);
             FarmStore.Save();
             return Wrap(contentType.E);
+        }
+
+        public void Delete(SPContentTypeId id)
+        {
+            All.Where(c => new SPContentTypeId(FarmStore.Attr(c, "ID")) == id).Remove();
+            FarmStore.Save();
         }
 
         public IEnumerator<SPContentType> GetEnumerator() { return All.Select(Wrap).ToList().GetEnumerator(); }

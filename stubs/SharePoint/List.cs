@@ -77,6 +77,11 @@ namespace Microsoft.SharePoint
 
         public void Delete(Guid uniqueID) { this[uniqueID].Delete(); }
 
+        public Guid Add(string title, string description, SPListTemplate template, SPDocTemplate documentTemplate)
+        {
+            return Add(title, description, template.Type);
+        }
+
         public IEnumerator<SPList> GetEnumerator() { return All.Select(Wrap).ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -106,7 +111,7 @@ namespace Microsoft.SharePoint
         public SPWeb ParentWeb { get { return web; } }
         public string ParentWebUrl { get { return web.ServerRelativeUrl; } }
         public SPFieldCollection Fields { get { return new SPFieldCollection(FarmStore.Child(E, "Fields"), this); } }
-        public SPContentTypeCollection ContentTypes { get { return new SPContentTypeCollection(this); } }
+        public SPContentTypeCollection ContentTypes { get { return new SPContentTypeCollection(E, this); } }
         public SPListItemCollection Items { get { return new SPListItemCollection(this, FarmStore.Child(E, "Items").Elements("Item")); } }
         public int ItemCount { get { return FarmStore.Child(E, "Items").Elements("Item").Count(); } }
 

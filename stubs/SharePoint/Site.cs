@@ -305,11 +305,6 @@ namespace Microsoft.SharePoint.Utilities
     }
 }
 
-namespace Microsoft.SharePoint.Navigation
-{
-    /// <summary>A web's navigation link (title and URL).</summary>
-    public partial class SPNavigationNode { }
-}
 
 namespace Microsoft.SharePoint.Workflow
 {
