@@ -130,6 +130,33 @@ namespace Backend.Tests
         }
 
         [TestMethod]
+        public void RatingPagesLoadTheRatingsClient()
+        {
+            string page = TestFarm.Http("http://localhost:18080/RatingsDemo.aspx?cs=demo&item=ep1", Alice).Body;
+            StringAssert.Contains(page, "LoadContentRatingReview('@DefaultSettings$','Combined','Review','cs','item',null,null,null,null);");
+            StringAssert.Contains(page, "var _servicePrefix = '/_layouts/Service.Ratings';");
+            StringAssert.Contains(page, "src=\"/ContentRatingResourceFiles/Scripts/Ratings.js\"");
+            StringAssert.Contains(TestFarm.Http("http://localhost:18080/ContentRatingResourceFiles/Scripts/Ratings.js", Alice).Body, "function LoadContentRatingReview(");
+        }
+
+        [TestMethod]
+        public void RatingsAreEnabledAndDisabledForAList()
+        {
+            System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest("", "http://localhost:18080/default.aspx", ""), new System.Web.HttpResponse(new StringWriter()));
+            SPWeb web = SPContext.Current.Web;
+            SPList list = web.Lists[web.Lists.Add("Episodes " + Guid.NewGuid().ToString("N"), "", SPListTemplateType.GenericList)];
+            Microsoft.MSIT.Ratings.Web.RatingsFieldHelper.EnableRatingsForList(list, true, true, "Podcasts");
+            list = web.Lists[list.ID];
+            Assert.IsInstanceOfType(list.Fields.GetFieldByInternalName("Rating"), typeof(Microsoft.MSIT.Ratings.Web.RatingsField));
+            Assert.IsTrue(list.DefaultView.ViewFields.Exists("AverageRating"));
+            Assert.AreEqual("Podcasts", Microsoft.MSIT.Ratings.Web.RatingsFieldHelper.GetCurrentListConfiguration(list));
+
+            Microsoft.MSIT.Ratings.Web.RatingsFieldHelper.DisableRatingsForList(list, true, true);
+            Assert.IsFalse(web.Lists[list.ID].Fields.ContainsField("Rating"));
+            Assert.IsNull(Microsoft.MSIT.Ratings.Web.RatingsFieldHelper.GetCurrentListConfiguration(list));
+        }
+
+        [TestMethod]
         public void FarmFeatureCreatesTheStoreConfigurationWhenMissing()
         {
             string own = TestFarm.Create();

@@ -209,13 +209,21 @@ namespace Microsoft.SharePoint
             return (SPFeatureReceiver)FarmStore.Create(ReceiverAssembly, ReceiverClass);
         }
 
-        /// <summary>The Module files of the feature's element manifests, copied under the web's folder.</summary>
-        internal void ProvisionModules(string webFolder)
+        /// <summary>The elements of the feature's element manifests: Module files copied under the web's
+        /// folder, Field elements added to the web's site columns.</summary>
+        internal void ProvisionModules(SPWeb web)
         {
+            string webFolder = web.Folder;
             foreach (XElement manifest in Xml.Descendants(ns + "ElementManifest"))
             {
                 string file = Path.Combine(Folder, FarmStore.Attr(manifest, "Location").Replace('\\', '/'));
-                foreach (XElement module in XElement.Load(file).Elements(ns + "Module"))
+                XElement elements = XElement.Load(file);
+                foreach (XElement field in elements.Elements(ns + "Field").Where(f => !web.Fields.Any(c => c.Id == new Guid(FarmStore.Attr(f, "ID")))))
+                {
+                    XElement column = new XElement("Field", field.Attributes());
+                    FarmStore.Child(web.E, "Fields").Add(column);
+                }
+                foreach (XElement module in elements.Elements(ns + "Module"))
                     foreach (XElement f in module.Elements(ns + "File"))
                     {
                         string source = Path.Combine(Folder, (FarmStore.Attr(module, "Path") ?? "").Replace('\\', '/'), (FarmStore.Attr(f, "Path") ?? FarmStore.Attr(f, "Url")).Replace('\\', '/'));
@@ -288,7 +296,7 @@ namespace Microsoft.SharePoint
             FarmStore.Save();
             SPFeature feature = this[id];
             SPWeb web = parent as SPWeb ?? (parent as SPSite)?.RootWeb;
-            if (web != null) definition.ProvisionModules(web.Folder);
+            if (web != null) definition.ProvisionModules(web);
             SPFeatureReceiver receiver = definition.CreateReceiver();
             if (receiver != null) receiver.FeatureActivated(new SPFeatureReceiverProperties { Feature = feature, Definition = definition });
             return feature;

@@ -26,8 +26,10 @@ namespace Microsoft.SharePoint.WebControls
 
         public SPControlMode ControlMode { get; set; }
         public string FieldName { get; set; }
-        public Guid ListId { get; set; }
-        public int ItemId { get; set; }
+        private Guid? listId;
+        private int? itemId;
+        public Guid ListId { get { return listId ?? (List == null ? Guid.Empty : List.ID); } set { listId = value; } }
+        public int ItemId { get { return itemId ?? (ListItem == null ? 0 : ListItem.ID); } set { itemId = value; } }
         public SPListItem ListItem { get; set; }
         public SPList List { get { return ListItem != null ? ListItem.ParentList : SPContext.Current.List; } }
         public SPWeb Web { get { return List != null ? List.ParentWeb : SPContext.Current.Web; } }
