@@ -1,18 +1,49 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Web;
+using Microsoft.MSIT.NetworkFileStore.Global;
+using Microsoft.SharePoint;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace Backend.Tests
 {
-    /// <summary>012: the chunked upload page, through the web host after the product is installed, with
-    /// requests shaped as the Silverlight client (016) sends them.</summary>
+    /// <summary>012: the chunked upload page and the upload field on list forms, through the web host
+    /// after the product is installed, with requests shaped as the Silverlight client (016) sends them.</summary>
     [TestClass]
     public class NetworkFileStoreTests
     {
         private const string Page = "http://localhost:18080/_layouts/NetworkFileStore/UploadHandler.aspx";
+        private static string farm;
+        private static Process host;
+
+        [ClassInitialize]
+        public static void Install(TestContext context)
+        {
+            farm = TestFarm.Create();
+            TestFarm.Run("017_SharePointSolutionManager/bin/Debug/ssm.exe", "install \"" + Path.Combine(TestFarm.RepoRoot, "017_SharePointSolutionManager/Backend.package.xml") + "\" http://localhost:18080/", farm);
+            host = TestFarm.StartWebHost(farm);
+        }
+
+        [ClassCleanup]
+        public static void Stop()
+        {
+            host.Kill();
+        }
+
+        [TestInitialize]
+        public void UseTheClassFarm()
+        {
+            Environment.SetEnvironmentVariable("SHAREPOINT_FARM", Path.Combine(farm, "farm.xml"));
+        }
+
+        private static string Digest()
+        {
+            return TestFarm.HiddenFields(TestFarm.Http("http://localhost:18080/_layouts/EditRating.aspx", "BACKEND\\alice").Body)["__REQUESTDIGEST"];
+        }
 
         /// <summary>One chunk, its body written as the client writes it (not URL-encoded).</summary>
         private static string Chunk(string digest, string fileName, byte[] data, int offset, bool eof, bool overwrite = false)
@@ -33,26 +64,47 @@ namespace Backend.Tests
         [TestMethod]
         public void FilesAreUploadedInChunksAndResumed()
         {
-            string farm = TestFarm.Create();
-            TestFarm.Run("017_SharePointSolutionManager/bin/Debug/ssm.exe", "install \"" + Path.Combine(TestFarm.RepoRoot, "017_SharePointSolutionManager/Backend.package.xml") + "\" http://localhost:18080/", farm);
-            Process host = TestFarm.StartWebHost(farm);
-            try
-            {
-                string digest = TestFarm.HiddenFields(TestFarm.Http("http://localhost:18080/_layouts/EditRating.aspx", "BACKEND\\alice").Body)["__REQUESTDIGEST"];
-                string prefix = Guid.NewGuid().ToString();
-                byte[] first = Encoding.UTF8.GetBytes("first part+/=, ");
-                byte[] second = Encoding.UTF8.GetBytes("second part");
-                Assert.AreEqual("success=true&nextOffset=" + first.Length, Chunk(digest, prefix + "/doc.txt", first, 0, false));
-                Assert.AreEqual("success=true&nextOffset=" + first.Length, Chunk(digest, prefix + "/doc.txt", first, 0, false));
-                Assert.AreEqual("success=true&nextOffset=" + (first.Length + second.Length), Chunk(digest, prefix + "/doc.txt", second, first.Length, true));
-                Assert.AreEqual("first part+/=, second part", File.ReadAllText(Path.Combine(Path.GetTempPath(), prefix, "doc.txt")));
-                Assert.IsFalse(File.Exists(Path.Combine(Path.GetTempPath(), prefix, "doc.txt.tmp")));
-                StringAssert.StartsWith(Chunk(digest, "../outside.txt", first, 0, true), "success=false&error=");
-            }
-            finally
-            {
-                host.Kill();
-            }
+            string digest = Digest();
+            string prefix = Guid.NewGuid().ToString();
+            byte[] first = Encoding.UTF8.GetBytes("first part+/=, ");
+            byte[] second = Encoding.UTF8.GetBytes("second part");
+            Assert.AreEqual("success=true&nextOffset=" + first.Length, Chunk(digest, prefix + "/doc.txt", first, 0, false));
+            Assert.AreEqual("success=true&nextOffset=" + first.Length, Chunk(digest, prefix + "/doc.txt", first, 0, false));
+            Assert.AreEqual("success=true&nextOffset=" + (first.Length + second.Length), Chunk(digest, prefix + "/doc.txt", second, first.Length, true));
+            Assert.AreEqual("first part+/=, second part", File.ReadAllText(Path.Combine(Path.GetTempPath(), prefix, "doc.txt")));
+            Assert.IsFalse(File.Exists(Path.Combine(Path.GetTempPath(), prefix, "doc.txt.tmp")));
+            StringAssert.StartsWith(Chunk(digest, "../outside.txt", first, 0, true), "success=false&error=");
+        }
+
+        [TestMethod]
+        public void AttachedFilesAreStoredShownAndDeletedWithTheirItem()
+        {
+            SPWeb web = new SPSite("http://localhost:18080/").RootWeb;
+            SPList list = web.Lists[web.Lists.Add("Reports", "", SPListTemplateType.GenericList)];
+            list.Fields.Add(new SPField(list.Fields, "UploadFilesField", "Files"));
+            string prefix = Guid.NewGuid().ToString();
+            Chunk(Digest(), prefix + "/report.txt", Encoding.UTF8.GetBytes("the report"), 0, true);
+
+            FileXml blob = new FileXml(prefix, string.Empty, false, "1");
+            blob.Files.Add(new FileData { FileName = "report.txt", FileSize = "1", FileType = FileType.Local, FileAction = FileAction.Save });
+            string form = "http://localhost:18080/_layouts/listform.aspx?List=" + list.ID + "&ControlMode=New";
+            Dictionary<string, string> fields = TestFarm.HiddenFields(TestFarm.Http(form, "BACKEND\\alice").Body);
+            fields["Field_Title$TextField"] = "Quarterly";
+            fields["__LASTFOCUS"] = HttpUtility.HtmlEncode(FileXml.Serialize(blob));
+            fields["Save"] = "Save";
+            Assert.AreEqual(200, TestFarm.Http(form, "BACKEND\\alice", fields).Status);
+
+            SPListItem item = new SPSite("http://localhost:18080/").RootWeb.Lists["Reports"].Items[0];
+            string stored = Path.Combine(farm, "webapps/portal/_layouts/NetworkFileStore/UploadFolder", web.ID.ToString(), list.ID.ToString(), item.ID.ToString());
+            Assert.AreEqual("the report", File.ReadAllText(Path.Combine(stored, "report.txt")));
+            string display = TestFarm.Http("http://localhost:18080/_layouts/listform.aspx?List=" + list.ID + "&ID=" + item.ID + "&ControlMode=Display", "BACKEND\\bob").Body;
+            StringAssert.Contains(display, "/_layouts/NetworkFileStore/UploadFolder/" + web.ID + "/" + list.ID + "/" + item.ID + "/report.txt?siteId=");
+
+            string edit = "http://localhost:18080/_layouts/listform.aspx?List=" + list.ID + "&ID=" + item.ID + "&ControlMode=Edit";
+            Dictionary<string, string> delete = TestFarm.HiddenFields(TestFarm.Http(edit, "BACKEND\\alice").Body);
+            delete["Delete"] = "Delete";
+            TestFarm.Http(edit, "BACKEND\\alice", delete);
+            Assert.IsFalse(Directory.Exists(stored));
         }
     }
 }

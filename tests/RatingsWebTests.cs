@@ -150,6 +150,12 @@ namespace Backend.Tests
             Assert.IsInstanceOfType(list.Fields.GetFieldByInternalName("Rating"), typeof(Microsoft.MSIT.Ratings.Web.RatingsField));
             Assert.IsTrue(list.DefaultView.ViewFields.Exists("AverageRating"));
             Assert.AreEqual("Podcasts", Microsoft.MSIT.Ratings.Web.RatingsFieldHelper.GetCurrentListConfiguration(list));
+            SPListItem item = list.Items.Add();
+            item["Title"] = "Episode 1";
+            item.Update();
+            string form = TestFarm.Http("http://localhost:18080/_layouts/listform.aspx?List=" + list.ID + "&ID=" + item.ID + "&ControlMode=Display", Alice).Body;
+            StringAssert.Contains(form, "renderListRatingControl('{" + list.ID + "}','','" + item.ID + "',\"Episode%201\",'Lists/");
+            StringAssert.Contains(form, "','Podcasts','{" + web.ID + "}');");
 
             Microsoft.MSIT.Ratings.Web.RatingsFieldHelper.DisableRatingsForList(list, true, true);
             Assert.IsFalse(web.Lists[list.ID].Fields.ContainsField("Rating"));

@@ -484,7 +484,7 @@ namespace Microsoft.ObviDor
             {
                 try
                 {
-                    item = Convert.ToBase64String(Encoding.UTF8.GetBytes(fieldName));
+                    item = Encoding.UTF8.GetString(Convert.FromBase64String(fieldName));
                     orderbyClause.AppendFormat(CultureInfo.InvariantCulture, item);
                 }
                 catch { }
@@ -508,7 +508,7 @@ namespace Microsoft.ObviDor
             // The match ignores letter case, and its greedy groups split the query around its
             // Where element. The filters from the address are then joined to the existing
             // condition with And.
-            Match m = Regex.Match(queryString, @"(?<start>.*)<where>(?<content>.*)</where>(?<end>.*)", RegexOptions.IgnoreCase);
+            Match m = Regex.Match(queryString, @"(?<start>.*)<where>(?<content>.*)</where>(?<end>.*)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             string strFilter = string.Empty;
 
             if (m.Success)
@@ -522,7 +522,7 @@ namespace Microsoft.ObviDor
             {
                 strFilter = this._getQueryStringFilteringData();
                 if (strFilter.Length > 0)
-                    strQuery = string.Format(CultureInfo.InvariantCulture, "<Where>{0}</Where>", strFilter);
+                    strQuery = string.Format(CultureInfo.InvariantCulture, "{0}<Where>{1}</Where>", queryString, strFilter);
             }
 
             return strQuery;
@@ -604,11 +604,11 @@ namespace Microsoft.ObviDor
             {
                 try
                 {
-                    item = Convert.ToBase64String(Encoding.UTF8.GetBytes(fieldName));
+                    item = Encoding.UTF8.GetString(Convert.FromBase64String(fieldName));
                     if (whereClause.Length > 0)
-                        whereClause = item;
-                    else
                         whereClause = string.Format(CultureInfo.InvariantCulture, "<And>{0}{1}</And>", item, whereClause);
+                    else
+                        whereClause = item;
                 }
                 catch { }
 

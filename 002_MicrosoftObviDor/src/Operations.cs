@@ -13,7 +13,7 @@ namespace Microsoft.ObviDor
         Leq,
         Contains,
         BeginsWith,
-        DataRangesOverlap,
+        DateRangesOverlap,
         IsNull,
         IsNotNull
     }

@@ -12,12 +12,6 @@ namespace Microsoft.SharePoint.WebControls
 {
     public enum SPControlMode { Invalid, Display, Edit, New }
 
-    [AttributeUsage(AttributeTargets.Property)]
-    public partial class SPWebCategoryNameAttribute : CategoryAttribute
-    {
-        public SPWebCategoryNameAttribute(string category) : base(category) { }
-    }
-
     /// <summary>A field's control on a list form: the posted value in New/Edit, the item's in Display.</summary>
     public partial class BaseFieldControl : CompositeControl
     {
@@ -61,9 +55,12 @@ namespace Microsoft.SharePoint.WebControls
             Controls.Add(box);
         }
 
+        /// <summary>The control's children (its display template), else the field's value.</summary>
         protected virtual void RenderFieldForDisplay(HtmlTextWriter output)
         {
-            output.Write(HttpUtility.HtmlEncode(Convert.ToString(ItemFieldValue)));
+            EnsureChildControls();
+            if (Controls.Count > 0) RenderChildren(output);
+            else output.Write(HttpUtility.HtmlEncode(Convert.ToString(ItemFieldValue)));
         }
 
         protected override void Render(HtmlTextWriter output)
@@ -111,6 +108,12 @@ namespace Microsoft.SharePoint.WebControls
 
 namespace Microsoft.SharePoint.WebPartPages
 {
+    [AttributeUsage(AttributeTargets.Property)]
+    public partial class SPWebCategoryNameAttribute : CategoryAttribute
+    {
+        public SPWebCategoryNameAttribute(string category) : base(category) { }
+    }
+
     public enum Storage { None, Personal, Shared }
 
     [AttributeUsage(AttributeTargets.Property)]

@@ -146,10 +146,9 @@ namespace Microsoft.ObviDor.ContentQueryFilterSort
                             FilterNode node = new FilterNode(_fieldName, fieldValue, _filterOps, _fieldType, IsSelected(fieldValue));
                             sb.Append(node.Current);
                         }
-
-                        sb.Append("</div>");
                     }
                     catch{}
+                    sb.Append("</div>");
 
                     sb.Append("</div>");
 

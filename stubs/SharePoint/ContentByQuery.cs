@@ -1,0 +1,218 @@
+// Stand-in for SharePoint Server's Content Query web part (Microsoft.SharePoint.Publishing.WebControls.
+// ContentByQueryWebPart) with the XSLT argument wrapper of its data form base, and for the web part page's
+// tool pane and web part property store: the tool pane (?ToolPaneView=2&MSOTlPn_SelectedWpId=<part id>)
+// shows the selected part's tool parts and editor parts, applies and saves them on post back, and the
+// zone gives each part its saved properties (<WebPart Page ID><Property Name Value/></WebPart> in the web).
+// Mono's EditorPart has no setter for its web part and zone: the tool pane sets them as the zone would.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls.WebParts;
+using System.Xml;
+using System.Xml.Linq;
+using System.Xml.Xsl;
+using Microsoft.SharePoint.WebPartPages;
+
+namespace Microsoft.SharePoint
+{
+    /// <summary>A list item seen as SharePoint's base item class.</summary>
+    public abstract partial class SPItem
+    {
+        public object this[string fieldName] { get { return ((SPListItem)this)[fieldName]; } set { ((SPListItem)this)[fieldName] = value; } }
+    }
+
+    public partial class SPListItem : SPItem { }
+}
+
+namespace Microsoft.SharePoint.Publishing.WebControls
+{
+    /// <summary>Runs its query over the site collection's lists into a table (one row per item, a column
+    /// per field), hands it to ProcessDataDelegate and renders it through the main and item XSL.</summary>
+    public partial class ContentByQueryWebPart : Microsoft.SharePoint.WebPartPages.WebPart
+    {
+        public delegate DataTable ProcessData(DataTable data);
+
+        public ProcessData ProcessDataDelegate { get; set; }
+        [WebBrowsable, Personalizable] public string QueryOverride { get; set; }
+        [WebBrowsable, Personalizable] public string CommonViewFields { get; set; }
+        [WebBrowsable, Personalizable] public string DataColumnRenames { get; set; }
+        [WebBrowsable, Personalizable] public string ListsOverride { get; set; }
+        [WebBrowsable, Personalizable] public string AdditionalFilterFields { get; set; }
+        [WebBrowsable, Personalizable] public string AdditionalGroupAndSortFields { get; set; }
+        [WebBrowsable, Personalizable] public string ItemXslLink { get; set; }
+        [WebBrowsable, Personalizable] public string MainXslLink { get; set; }
+
+        protected virtual void ModifyXsltArgumentList(ArgumentClassWrapper argList) { }
+
+        protected override void CreateChildControls()
+        {
+            base.CreateChildControls();
+            DataTable table = Query();
+            if (ProcessDataDelegate != null) table = ProcessDataDelegate(table);
+            ArgumentClassWrapper args = new ArgumentClassWrapper();
+            ModifyXsltArgumentList(args);
+            XElement rows = new XElement("Rows", table.Rows.Cast<DataRow>().Select(r => new XElement("Row",
+                table.Columns.Cast<DataColumn>().Where(c => !r.IsNull(c)).Select(c => new XAttribute(XmlConvert.EncodeLocalName(c.ColumnName), r[c])))));
+            XslCompiledTransform xslt = new XslCompiledTransform();
+            xslt.Load(XmlReader.Create(new StringReader("<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:import href='"
+                + XslUri(ItemXslLink) + "'/><xsl:import href='" + XslUri(MainXslLink) + "'/></xsl:stylesheet>")), XsltSettings.Default, new XmlUrlResolver());
+            StringWriter html = new StringWriter();
+            xslt.Transform(new XDocument(new XElement("dsQueryResponse", rows)).CreateReader(), args.Arguments, html);
+            Controls.Add(new LiteralControl(html.ToString()));
+        }
+
+        private static string XslUri(string link) { return new Uri(SPContext.Current.Site.RootWeb.GetFile(link).Path).AbsoluteUri.Replace("'", "%27"); }
+
+        /// <summary>The items of the lists ListsOverride names (as SPSiteDataQuery's Lists element: List
+        /// IDs, else ServerTemplate or BaseType, default generic lists; hidden lists only when Hidden is
+        /// TRUE) that have every field of CommonViewFields ("Name,Type;..."), filtered and sorted by
+        /// QueryOverride (its fields typed as in the first such list), with columns ID, Title, ListId, WebId
+        /// and the view fields (their stored values), renamed by DataColumnRenames ("Name,NewName;...").</summary>
+        private DataTable Query()
+        {
+            XElement spec = string.IsNullOrEmpty(ListsOverride) ? new XElement("Lists") : XElement.Parse(ListsOverride);
+            string[] fields = new[] { "ID", "Title" }.Concat((CommonViewFields ?? "").Split(';').Select(f => f.Split(',')[0].Trim()).Where(f => f.Length > 0)).Distinct().ToArray();
+            Dictionary<XElement, SPList> items = new Dictionary<XElement, SPList>();
+            foreach (SPList list in SPContext.Current.Site.AllWebs.SelectMany(w => w.Lists))
+            {
+                bool named = spec.Elements("List").Any(l => new Guid(FarmStore.Attr(l, "ID")) == list.ID);
+                bool typed = FarmStore.Attr(spec, "ServerTemplate") != null ? FarmStore.Attr(spec, "ServerTemplate") == ((int)list.BaseTemplate).ToString()
+                    : (int)list.BaseType == int.Parse(FarmStore.Attr(spec, "BaseType") ?? "0");
+                if ((spec.Elements("List").Any() ? named : typed) && (!list.Hidden || FarmStore.Flag(spec, "Hidden")) && fields.All(f => list.Fields.Any(lf => lf.InternalName == f)))
+                    foreach (XElement item in FarmStore.Child(list.E, "Items").Elements("Item")) items[item] = list;
+            }
+            DataTable table = new DataTable();
+            foreach (string field in fields.Concat(new[] { "ListId", "WebId" })) table.Columns.Add(field, typeof(string));
+            if (items.Count > 0)
+                foreach (XElement item in Caml.Run(items.Values.First(), items.Keys, new SPQuery { Query = QueryOverride }))
+                {
+                    SPList list = items[item];
+                    table.Rows.Add(fields.Select(f => (object)SPListItem.Raw(item, f) ?? DBNull.Value)
+                        .Concat(new object[] { list.ID.ToString("B"), list.ParentWeb.ID.ToString("B") }).ToArray());
+                }
+            foreach (string[] rename in (DataColumnRenames ?? "").Split(';').Select(r => r.Split(',')).Where(r => r.Length == 2 && table.Columns.Contains(r[0].Trim())))
+                table.Columns[rename[0].Trim()].ColumnName = rename[1].Trim();
+            return table;
+        }
+    }
+}
+
+namespace Microsoft.SharePoint.WebPartPages
+{
+    /// <summary>The parameters a data form web part passes to its XSLT.</summary>
+    public partial class ArgumentClassWrapper
+    {
+        internal readonly XsltArgumentList Arguments = new XsltArgumentList();
+
+        public void AddParameter(string name, string namespaceUri, object parameter)
+        {
+            Arguments.RemoveParam(name, namespaceUri);
+            Arguments.AddParam(name, namespaceUri, parameter is string || parameter is bool || parameter == null ? (object)(parameter ?? "") : Convert.ToDouble(parameter, CultureInfo.InvariantCulture));
+        }
+    }
+
+    public partial class WebPart
+    {
+        public bool SaveProperties { get; set; }
+    }
+
+    public partial class WebPartZone
+    {
+        /// <summary>A part gets its saved properties as the page builds it, after those of the markup.</summary>
+        protected override void AddParsedSubObject(object obj)
+        {
+            System.Web.UI.WebControls.WebParts.WebPart part = obj as System.Web.UI.WebControls.WebParts.WebPart;
+            XElement saved = part == null ? null : ToolPane.Saved(part.ID, false);
+            if (saved != null)
+                foreach (XElement p in saved.Elements("Property"))
+                {
+                    PropertyInfo property = part.GetType().GetProperty(FarmStore.Attr(p, "Name"));
+                    property.SetValue(part, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(FarmStore.Attr(p, "Value")));
+                }
+            base.AddParsedSubObject(obj);
+        }
+    }
+
+    public partial class ToolPane
+    {
+        private readonly List<Control> parts = new List<Control>();
+
+        /// <summary>The saved properties of a part of the requested page, in the request's web.</summary>
+        internal static XElement Saved(string id, bool create)
+        {
+            XElement web = SPContext.Current.Web.E;
+            string page = HttpContext.Current.Request.Path;
+            XElement saved = web.Elements("WebPart").FirstOrDefault(w => string.Equals(FarmStore.Attr(w, "Page"), page, StringComparison.OrdinalIgnoreCase) && FarmStore.Attr(w, "ID") == id);
+            if (saved == null && create) web.Add(saved = new XElement("WebPart", new XAttribute("Page", page), new XAttribute("ID", id)));
+            return saved;
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            string id = Page.Request.Params["MSOTlPn_SelectedWpId"];
+            if (Page.Request.QueryString["ToolPaneView"] == null || id == null) return;
+            SelectedWebPart = SelectedWebPart ?? (WebPart)Page.FindControl(id);
+            foreach (ToolPart part in SelectedWebPart.GetToolParts())
+            {
+                part.ParentToolPane = this;
+                parts.Add(part);
+            }
+            // Mono's ASP.NET web part is not IWebEditable (.NET's is): only a part that says it is has editor parts.
+            if (SelectedWebPart.GetType().GetInterfaces().Contains(typeof(IWebEditable)))
+                foreach (EditorPart part in ((IWebEditable)SelectedWebPart).CreateEditorParts())
+                {
+                    typeof(EditorPart).GetField("webPartToEdit", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(part, SelectedWebPart);
+                    typeof(EditorPart).GetField("zone", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(part, this);
+                    parts.Add(part);
+                }
+            foreach (Control part in parts)
+            {
+                Controls.Add(part);
+                part.FindControl("-"); // builds the part's controls, for the posted values to reach them
+            }
+            Page.LoadComplete += Apply;
+        }
+
+        /// <summary>On post back each part applies its changes and the part's personalizable properties
+        /// are saved; then the parts show the part's settings.</summary>
+        private void Apply(object sender, EventArgs e)
+        {
+            if (Page.IsPostBack)
+            {
+                foreach (Control part in parts)
+                    if (part is ToolPart) ((ToolPart)part).ApplyChanges(); else ((EditorPart)part).ApplyChanges();
+                XElement saved = Saved(SelectedWebPart.ID, true);
+                saved.RemoveNodes();
+                foreach (PropertyInfo property in SelectedWebPart.GetType().GetProperties().Where(p => p.CanRead && p.CanWrite && p.IsDefined(typeof(PersonalizableAttribute), true)))
+                {
+                    object value = property.GetValue(SelectedWebPart);
+                    if (value != null) saved.Add(new XElement("Property", new XAttribute("Name", property.Name), new XAttribute("Value", TypeDescriptor.GetConverter(property.PropertyType).ConvertToInvariantString(value))));
+                }
+                FarmStore.Save();
+            }
+            foreach (Control part in parts)
+                if (part is ToolPart) ((ToolPart)part).SyncChanges(); else ((EditorPart)part).SyncChanges();
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            if (parts.Count == 0) return;
+            writer.Write("<div class=\"ms-ToolPaneBody\">");
+            foreach (Control part in parts)
+            {
+                string title = part is ToolPart ? ((ToolPart)part).Title : ((EditorPart)part).Title;
+                if (!string.IsNullOrEmpty(title)) writer.Write("<div class=\"ms-TPHeader\">" + HttpUtility.HtmlEncode(title) + "</div>");
+                part.RenderControl(writer);
+            }
+            writer.Write("<input type=\"submit\" value=\"OK\" /></div>");
+        }
+    }
+}

@@ -1,0 +1,14 @@
+<%@ Page Language="C#" Inherits="Microsoft.SharePoint.WebControls.ListFormPage" %>
+<%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
+<%-- Stand-in for SharePoint's list forms: listform.aspx?List={list id}[&ID=item id]&ControlMode=New|Edit|Display. --%>
+<html>
+<head runat="server">
+    <title>List item</title>
+</head>
+<body>
+    <form id="aspnetForm" runat="server">
+        <SharePoint:FormDigest runat="server" />
+        <asp:PlaceHolder ID="Fields" runat="server" />
+    </form>
+</body>
+</html>
