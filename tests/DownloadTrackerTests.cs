@@ -7,6 +7,7 @@ using System.Text;
 using System.Web;
 using Microsoft.MSIT.DownloadTracker.Global;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace Backend.Tests
@@ -47,6 +48,7 @@ namespace Backend.Tests
             SPWeb web = SPContext.Current.Web;
             GlobalFunctions.EnableDownloadTracking(Library(web, "Docs", "report.pdf"));
             Library(web, "Other", "free.pdf");
+            HttpContext.Current = null;
 
             Process host = TestFarm.StartWebHost(farm);
             try
@@ -100,6 +102,19 @@ namespace Backend.Tests
             sub.ServerRelativeUrl = "/shows";
             sub.Update();
             Assert.AreEqual("/shows/Episodes", new SPSite("http://localhost:18080/").RootWeb.Lists["Download Tracker Lists Enabled"].Items[0]["Title"]);
+        }
+
+        [TestMethod]
+        public void FarmAndWebFeaturesSetUpConfigurationAndNewWebs()
+        {
+            Install();
+            new SPSite("http://localhost:18090/").RootWeb.Lists["Download Tracker Configuration"].Delete();
+            SPFarm.Local.Features.Add(new Guid("2f3a4b5c-6d7e-4f8a-9b0c-1d2e3f4a5b6c"));
+            Assert.AreEqual(2, new SPSite("http://localhost:18090/").RootWeb.Lists["Download Tracker Configuration"].ItemCount);
+
+            SPWeb web = SPContext.Current.Web.Webs.Add("news", "News", "", 1033, "STS#0", false, false);
+            web.Features.Add(new Guid("5c6d7e8f-9a0b-4c1d-8e2f-4a5b6c7d8e9f"));
+            Assert.AreEqual(SPEventReceiverType.WebMoved, new SPSite("http://localhost:18080/").OpenWeb("/news").EventReceivers.Cast<SPEventReceiverDefinition>().Single().Type);
         }
 
         [TestMethod]

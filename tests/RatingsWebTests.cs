@@ -140,6 +140,20 @@ namespace Backend.Tests
         }
 
         [TestMethod]
+        public void ToolPaneSettingsChangeWhatTheRaterReads()
+        {
+            string pane = "http://localhost:18080/RatingsDemo.aspx?ToolPaneView=2&MSOTlPn_SelectedWpId=Review";
+            string form = TestFarm.Http(pane, Alice).Body;
+            StringAssert.Contains(form, "<option selected=\"selected\" value=\"@DefaultSettings$\">");
+            Dictionary<string, string> fields = TestFarm.HiddenFields(form);
+            var texts = System.Text.RegularExpressions.Regex.Matches(form, "<input type=\"text\" value=\"[^\"]*\" name=\"([^\"]+)\"");
+            fields[texts[0].Groups[1].Value] = "source";
+            fields[texts[1].Groups[1].Value] = "episode";
+            TestFarm.Http(pane, Alice, fields);
+            StringAssert.Contains(TestFarm.Http("http://localhost:18080/RatingsDemo.aspx", Alice).Body, "'Review','source','episode',null,null,null,null);");
+        }
+
+        [TestMethod]
         public void RatingsAreEnabledAndDisabledForAList()
         {
             System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest("", "http://localhost:18080/default.aspx", ""), new System.Web.HttpResponse(new StringWriter()));

@@ -191,7 +191,7 @@ namespace Microsoft.SharePoint.WebPartPages
                     if (part is ToolPart) ((ToolPart)part).ApplyChanges(); else ((EditorPart)part).ApplyChanges();
                 XElement saved = Saved(SelectedWebPart.ID, true);
                 saved.RemoveNodes();
-                foreach (PropertyInfo property in SelectedWebPart.GetType().GetProperties().Where(p => p.CanRead && p.CanWrite && p.IsDefined(typeof(PersonalizableAttribute), true)))
+                foreach (PropertyInfo property in SelectedWebPart.GetType().GetProperties().Where(p => p.CanRead && p.CanWrite && (p.IsDefined(typeof(PersonalizableAttribute), true) || p.IsDefined(typeof(WebPartStorageAttribute), true))))
                 {
                     object value = property.GetValue(SelectedWebPart);
                     if (value != null) saved.Add(new XElement("Property", new XAttribute("Name", property.Name), new XAttribute("Value", TypeDescriptor.GetConverter(property.PropertyType).ConvertToInvariantString(value))));

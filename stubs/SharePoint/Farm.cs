@@ -56,6 +56,13 @@ namespace Microsoft.SharePoint
             }
         }
 
+        /// <summary>The element of the current farm file with the same ID as this one of an earlier load.</summary>
+        public static XElement Current(XElement stale)
+        {
+            string id = Attr(stale, "ID");
+            return Root.Descendants(stale.Name).FirstOrDefault(x => Attr(x, "ID") == id) ?? stale;
+        }
+
         /// <summary>A folder named in the farm file, relative to the farm file's folder.</summary>
         public static string MapFolder(string folder)
         {

@@ -88,7 +88,14 @@ namespace Microsoft.SharePoint
 
     public partial class SPList
     {
-        internal readonly XElement E;
+        private XElement e;
+
+        /// <summary>The list's element; after the farm file was reloaded, the same list in the new file.</summary>
+        internal XElement E
+        {
+            get { return e.Document == FarmStore.Root.Document ? e : (e = FarmStore.Current(e)); }
+            private set { e = value; }
+        }
         private readonly SPWeb web;
 
         internal SPList(XElement e, SPWeb web) { E = e; this.web = web; }

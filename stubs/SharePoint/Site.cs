@@ -11,7 +11,14 @@ namespace Microsoft.SharePoint
 {
     public partial class SPSite : IDisposable
     {
-        internal readonly XElement E;
+        private XElement e;
+
+        /// <summary>The site's element; after the farm file was reloaded, the same site in the new file.</summary>
+        internal XElement E
+        {
+            get { return e.Document == FarmStore.Root.Document ? e : (e = FarmStore.Current(e)); }
+            private set { e = value; }
+        }
         private readonly string requestPath;
 
         internal SPSite(XElement e) { E = e; requestPath = ServerRelativeUrl; }
@@ -84,7 +91,14 @@ namespace Microsoft.SharePoint
 
     public partial class SPWeb : IDisposable
     {
-        internal readonly XElement E;
+        private XElement e;
+
+        /// <summary>The web's element; after the farm file was reloaded, the same web in the new file.</summary>
+        internal XElement E
+        {
+            get { return e.Document == FarmStore.Root.Document ? e : (e = FarmStore.Current(e)); }
+            private set { e = value; }
+        }
         private readonly SPSite site;
 
         internal SPWeb(XElement e, SPSite site) { E = e; this.site = site; }

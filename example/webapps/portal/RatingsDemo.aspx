@@ -4,7 +4,8 @@
 <%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
 <%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebPartPages" Assembly="Microsoft.SharePoint" %>
 <%-- Example page of the web application: the ratings script bootstrap and the combined rating/review
-     web part, rating the item named by the query string: RatingsDemo.aspx?cs=<content source>&item=<item id>. --%>
+     web part, rating the item named by the query string: RatingsDemo.aspx?cs=<content source>&item=<item id>;
+     SharePoint's tool pane edits the part (?ToolPaneView=2&MSOTlPn_SelectedWpId=Review). --%>
 <html>
 <head runat="server">
     <title>Ratings</title>
@@ -18,6 +19,7 @@
             <ratings:ContentRatingReviewCombined ID="Review" runat="server" ParentConfiguration="@DefaultSettings$"
                 QuerystringParameterNameContentSourceId="cs" QuerystringParameterNameItemId="item" />
         </SharePoint:WebPartZone>
+        <SharePoint:ToolPane ID="ToolPane" runat="server" />
     </form>
 </body>
 </html>
