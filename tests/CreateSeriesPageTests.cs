@@ -14,8 +14,7 @@ namespace Backend.Tests
         [TestMethod]
         public void CreatesASeriesPageWithTheEnteredValues()
         {
-            string farm = TestFarm.Create();
-            TestFarm.Run("017_SharePointSolutionManager/bin/Debug/ssm.exe", "install \"" + Path.Combine(TestFarm.RepoRoot, "017_SharePointSolutionManager/Backend.package.xml") + "\" http://localhost:18080/", farm);
+            string farm = TestFarm.Install();
             SPWeb web = new SPSite("http://localhost:18080/").OpenWeb();
             SPList library = web.Lists[web.Lists.Add("Series", "", SPListTemplateType.DocumentLibrary)];
             library.Fields.Add("Speaker", SPFieldType.Text, false);

@@ -21,8 +21,7 @@ namespace Backend.Tests
 
         private static string Install()
         {
-            string farm = TestFarm.Create();
-            TestFarm.Run("017_SharePointSolutionManager/bin/Debug/ssm.exe", "install \"" + Path.Combine(TestFarm.RepoRoot, "017_SharePointSolutionManager/Backend.package.xml") + "\" http://localhost:18080/", farm);
+            string farm = TestFarm.Install();
             Request("http://localhost:18080/default.aspx");
             return farm;
         }

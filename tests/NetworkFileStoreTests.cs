@@ -23,8 +23,7 @@ namespace Backend.Tests
         [ClassInitialize]
         public static void Install(TestContext context)
         {
-            farm = TestFarm.Create();
-            TestFarm.Run("017_SharePointSolutionManager/bin/Debug/ssm.exe", "install \"" + Path.Combine(TestFarm.RepoRoot, "017_SharePointSolutionManager/Backend.package.xml") + "\" http://localhost:18080/", farm);
+            farm = TestFarm.Install();
             host = TestFarm.StartWebHost(farm);
         }
 

@@ -25,8 +25,7 @@ namespace Backend.Tests
         [ClassInitialize]
         public static void Install(TestContext context)
         {
-            string farm = TestFarm.Create();
-            TestFarm.Run("017_SharePointSolutionManager/bin/Debug/ssm.exe", "install \"" + Path.Combine(TestFarm.RepoRoot, "017_SharePointSolutionManager/Backend.package.xml") + "\" http://localhost:18080/", farm);
+            string farm = TestFarm.Install();
             SPWeb web = new SPSite("http://localhost:18080/").RootWeb;
             int alice = web.EnsureUser(Alice).ID;
             bob = web.EnsureUser("BACKEND\\bob").ID;

@@ -37,6 +37,14 @@ namespace Backend.Tests
             return dir;
         }
 
+        /// <summary>A new farm (Create) with the product installed by ssm, as the start command installs it.</summary>
+        public static string Install()
+        {
+            string farm = Create();
+            Run("017_SharePointSolutionManager/bin/Debug/ssm.exe", "install \"" + Path.Combine(RepoRoot, "017_SharePointSolutionManager/Backend.package.xml") + "\" http://localhost:18080/", farm);
+            return farm;
+        }
+
         private static void Copy(string from, string to)
         {
             Directory.CreateDirectory(to);
