@@ -10,25 +10,10 @@ namespace Backend.Tests
     /// <summary>010: the comment handler and the comment board page, through the web host after the
     /// product is installed.</summary>
     [TestClass]
-    public class CommentBoardTests
+    public class CommentBoardTests : InstalledFarmTests
     {
         private const string Handler = "http://localhost:18080/_layouts/AjaxCommentBoard/PostAjaxComments.ashx?RType=";
         private const string Board = "http://localhost:18080/CommentBoard.aspx";
-        private static string farm;
-        private static Process host;
-
-        [ClassInitialize]
-        public static void Install(TestContext context)
-        {
-            farm = TestFarm.Install();
-            host = TestFarm.StartWebHost(farm);
-        }
-
-        [ClassCleanup]
-        public static void Stop()
-        {
-            host.Kill();
-        }
 
         /// <summary>The fields the board's script posts, with the digest of the board page.</summary>
         private static Dictionary<string, string> Fields(string user, string article, params string[] more)

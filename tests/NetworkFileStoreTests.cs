@@ -14,30 +14,9 @@ namespace Backend.Tests
     /// <summary>012: the chunked upload page and the upload field on list forms, through the web host
     /// after the product is installed, with requests shaped as the Silverlight client (016) sends them.</summary>
     [TestClass]
-    public class NetworkFileStoreTests
+    public class NetworkFileStoreTests : InstalledFarmTests
     {
         private const string Page = "http://localhost:18080/_layouts/NetworkFileStore/UploadHandler.aspx";
-        private static string farm;
-        private static Process host;
-
-        [ClassInitialize]
-        public static void Install(TestContext context)
-        {
-            farm = TestFarm.Install();
-            host = TestFarm.StartWebHost(farm);
-        }
-
-        [ClassCleanup]
-        public static void Stop()
-        {
-            host.Kill();
-        }
-
-        [TestInitialize]
-        public void UseTheClassFarm()
-        {
-            Environment.SetEnvironmentVariable("SHAREPOINT_FARM", Path.Combine(farm, "farm.xml"));
-        }
 
         private static string Digest()
         {

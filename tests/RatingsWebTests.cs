@@ -12,32 +12,11 @@ namespace Backend.Tests
     /// <summary>009's ratings service and features and 005's administration pages, through the web host
     /// after the product is installed, as two users.</summary>
     [TestClass]
-    public class RatingsWebTests
+    public class RatingsWebTests : InstalledFarmTests
     {
         private const string Alice = "BACKEND\\alice";
         private const string Bob = "BACKEND\\bob";
         private const string Service = "http://localhost:18080/_layouts/Service.Ratings/";
-        private static string farm;
-        private static Process host;
-
-        [ClassInitialize]
-        public static void Install(TestContext context)
-        {
-            farm = TestFarm.Install();
-            host = TestFarm.StartWebHost(farm);
-        }
-
-        [ClassCleanup]
-        public static void Stop()
-        {
-            host.Kill();
-        }
-
-        [TestInitialize]
-        public void UseTheClassFarm()
-        {
-            Environment.SetEnvironmentVariable("SHAREPOINT_FARM", Path.Combine(farm, "farm.xml"));
-        }
 
         /// <summary>The form digest a page of the web gives its user.</summary>
         private static string Digest(string user)

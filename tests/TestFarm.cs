@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 // Each test class that starts the web host stops it before the next class starts its own.
 [assembly: Microsoft.VisualStudio.TestTools.UnitTesting.ClassCleanupExecution(Microsoft.VisualStudio.TestTools.UnitTesting.ClassCleanupBehavior.EndOfClass)]
@@ -126,6 +127,33 @@ namespace Backend.Tests
         {
             return Regex.Matches(html, "<input type=\"hidden\" name=\"([^\"]+)\"[^>]*value=\"([^\"]*)\"")
                 .Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
+        }
+    }
+
+    /// <summary>A test class whose tests run against one farm with the product installed, served by the
+    /// web host for as long as the class runs.</summary>
+    public abstract class InstalledFarmTests
+    {
+        protected static string farm;
+        private static Process host;
+
+        [ClassInitialize(InheritanceBehavior.BeforeEachDerivedClass)]
+        public static void InstallAndServe(TestContext context)
+        {
+            farm = TestFarm.Install();
+            host = TestFarm.StartWebHost(farm);
+        }
+
+        [ClassCleanup(InheritanceBehavior.BeforeEachDerivedClass)]
+        public static void StopServing()
+        {
+            host.Kill();
+        }
+
+        [TestInitialize]
+        public void UseTheClassFarm()
+        {
+            Environment.SetEnvironmentVariable("SHAREPOINT_FARM", Path.Combine(farm, "farm.xml"));
         }
     }
 }
