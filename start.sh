@@ -19,7 +19,7 @@ stubs/SqlServer/start.sh RatingStore 004_MicrosoftMSITRatings/Sql/RatingStore.sq
     EDS stubs/SqlServer/eds.sql > /dev/null
 mono stubs/WebHost/bin/Debug/WebHost.exe > run/webhost.log 2>&1 &
 host=$!
-trap 'kill $host 2>/dev/null; wait $host 2>/dev/null; stubs/SqlServer/stop.sh > /dev/null' EXIT
+trap 'kill $host 2>/dev/null || true; wait $host 2>/dev/null || true; stubs/SqlServer/stop.sh > /dev/null' EXIT
 until grep -q "WebHost: ready" run/webhost.log 2>/dev/null; do kill -0 $host; sleep 0.5; done
 mono 017_SharePointSolutionManager/bin/Debug/ssm.exe install 017_SharePointSolutionManager/Backend.package.xml http://localhost:18080/
 echo "Back end runs at http://localhost:18080/ (Central Administration: http://localhost:18090/); farm $SHAREPOINT_FARM, log run/webhost.log, install progress ssm.log."
