@@ -56,9 +56,11 @@ namespace Microsoft.SharePoint
             }
         }
 
-        /// <summary>The element of the current farm file with the same ID as this one of an earlier load.</summary>
+        /// <summary>The element itself while its farm file is the loaded one; after a reload, the element of
+        /// the current file with the same ID.</summary>
         public static XElement Current(XElement stale)
         {
+            if (stale.Document == Root.Document) return stale;
             string id = Attr(stale, "ID");
             return Root.Descendants(stale.Name).FirstOrDefault(x => Attr(x, "ID") == id) ?? stale;
         }

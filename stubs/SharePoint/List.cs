@@ -93,7 +93,7 @@ namespace Microsoft.SharePoint
         /// <summary>The list's element; after the farm file was reloaded, the same list in the new file.</summary>
         internal XElement E
         {
-            get { return e.Document == FarmStore.Root.Document ? e : (e = FarmStore.Current(e)); }
+            get { return e = FarmStore.Current(e); }
             private set { e = value; }
         }
         private readonly SPWeb web;

@@ -16,7 +16,7 @@ namespace Microsoft.SharePoint
         /// <summary>The site's element; after the farm file was reloaded, the same site in the new file.</summary>
         internal XElement E
         {
-            get { return e.Document == FarmStore.Root.Document ? e : (e = FarmStore.Current(e)); }
+            get { return e = FarmStore.Current(e); }
             private set { e = value; }
         }
         private readonly string requestPath;
@@ -96,7 +96,7 @@ namespace Microsoft.SharePoint
         /// <summary>The web's element; after the farm file was reloaded, the same web in the new file.</summary>
         internal XElement E
         {
-            get { return e.Document == FarmStore.Root.Document ? e : (e = FarmStore.Current(e)); }
+            get { return e = FarmStore.Current(e); }
             private set { e = value; }
         }
         private readonly SPSite site;
