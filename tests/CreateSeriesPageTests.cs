@@ -20,8 +20,10 @@ namespace Backend.Tests
             library.Fields.Add("Speaker", SPFieldType.Text, false);
             library.Fields["Speaker"].ShowInNewForm = true;
             library.Fields["Speaker"].Update();
+            library.Fields.Add("Episodes", SPFieldType.Number, true);
             SPContentType series = library.ContentTypes.Add(new SPContentType(library.ContentTypes["Document"], library.ContentTypes, "Series"));
             series.AddField(library.Fields["Speaker"]);
+            series.AddField(library.Fields["Episodes"]);
             series.Update();
             string page = "http://localhost:18080/_layouts/CreateSeriesPage.aspx?List=" + library.ID + "&ContentTypeId=" + series.Id + "&RootFolder=/Series&Source=/Series/Forms/AllItems.aspx";
 
@@ -32,6 +34,7 @@ namespace Backend.Tests
                 string form = TestFarm.Http(page, "BACKEND\\alice").Body;
                 StringAssert.Contains(form, "Speaker");
                 Dictionary<string, string> fields = TestFarm.HiddenFields(form);
+                StringAssert.Contains(TestFarm.Http(page, "BACKEND\\alice", new Dictionary<string, string>(fields) { { "btnOkay1", "OK" } }).Body, "Please supply a title.");
                 fields["tsc5282FBB87B8F44bfA1B81C2F65F616DE_Title$TextField"] = "My Series #1";
                 fields["tsc5282FBB87B8F44bfA1B81C2F65F616DE_Speaker$TextField"] = "Ada";
                 Dictionary<string, string> cancel = new Dictionary<string, string>(fields) { { "btnCancel1", "Cancel" } };
@@ -50,6 +53,7 @@ namespace Backend.Tests
             StringAssert.Contains(File.ReadAllText(Path.Combine(farm, "webapps/portal/Series/My_Series__1.aspx")), "<h1>Series</h1>");
             SPListItem item = new SPSite("http://localhost:18080/").OpenWeb().Lists["Series"].Items.Single();
             Assert.AreEqual("Ada", item["Speaker"]);
+            Assert.IsNull(item["Episodes"]);
             Assert.AreEqual(series.Id.ToString(), item["ContentTypeId"]);
         }
     }

@@ -45,7 +45,9 @@ namespace Backend.Tests
         {
             string farm = Install();
             SPWeb web = SPContext.Current.Web;
-            GlobalFunctions.EnableDownloadTracking(Library(web, "Docs", "report.pdf"));
+            SPList docs = Library(web, "Docs", "report.pdf");
+            docs.RootFolder.Files.Add("README", Encoding.UTF8.GetBytes("no extension"), true);
+            GlobalFunctions.EnableDownloadTracking(docs);
             Library(web, "Other", "free.pdf");
             HttpContext.Current = null;
 
@@ -55,6 +57,7 @@ namespace Backend.Tests
                 foreach (string user in new[] { "BACKEND\\alice", "BACKEND\\alice", "BACKEND\\bob" })
                     Assert.AreEqual(200, TestFarm.Http("http://localhost:18080/Docs/report.pdf", user).Status);
                 Assert.AreEqual(200, TestFarm.Http("http://localhost:18080/Other/free.pdf", "BACKEND\\bob").Status);
+                Assert.AreEqual(200, TestFarm.Http("http://localhost:18080/Docs/README", "BACKEND\\bob").Status);
             }
             finally
             {
@@ -64,6 +67,7 @@ namespace Backend.Tests
             SPListItem item = after.Lists["Docs"].Items[0];
             Assert.AreEqual(3.0, item["Total Downloads"]);
             Assert.AreEqual(2.0, item["Total Unique Downloads"]);
+            Assert.AreEqual(1.0, after.Lists["Docs"].Items[1]["Total Downloads"]);
             Assert.IsFalse(after.Lists["Other"].Fields.ContainsField("Total Downloads"));
         }
 
@@ -81,9 +85,17 @@ namespace Backend.Tests
             Assert.AreEqual("/Docs", tracked.Items[0]["Title"]);
             Assert.AreEqual(web.ID + "@" + docs.ID, tracked.Items[0]["WebId@ListId"]);
 
+            SPList store = web.Lists[web.Lists.Add("Reports", "", SPListTemplateType.GenericList)];
+            store.Fields.Add(new SPField(store.Fields, "UploadFilesField", "Files"));
+            GlobalFunctions.EnableDownloadTracking(web.Lists["Reports"]);
+            string storeUrl = "/_layouts/NetworkFileStore/UploadFolder/" + web.ID + "/" + store.ID;
+            Assert.AreEqual(storeUrl, web.Lists["Download Tracker Lists Enabled"].Items[1]["Title"]);
+
             GlobalFunctions.DisableDownloadTracking(docs);
+            GlobalFunctions.DisableDownloadTracking(web.Lists["Reports"]);
             Assert.IsFalse(web.Lists["Docs"].Fields.ContainsField("Total Downloads"));
-            Assert.AreEqual(0, web.Lists["Download Tracker Lists Enabled"].ItemCount);
+            Assert.AreEqual(0, web.Lists["Download Tracker Lists Enabled"].ItemCount, "tracking list");
+            CollectionAssert.DoesNotContain(Cache.GetCacheTrackingList(SPContext.Current.Site), storeUrl);
         }
 
         [TestMethod]
@@ -92,15 +104,21 @@ namespace Backend.Tests
             Install();
             SPWeb root = SPContext.Current.Web;
             SPWeb sub = root.Webs.Add("podcasts", "Podcasts", "", 1033, "STS#0", false, false);
+            root.Webs.Add("podcastsx", "Podcasts X", "", 1033, "STS#0", false, false);
             new SPSite("http://localhost:18080/").Features.Remove(SiteFeature);
             new SPSite("http://localhost:18080/").Features.Add(SiteFeature);
-            Request("http://localhost:18080/podcasts/default.aspx");
-            GlobalFunctions.EnableDownloadTracking(Library(SPContext.Current.Web, "Episodes", "e1.mp3"));
+            Assert.AreEqual(1, new SPSite("http://localhost:18080/").OpenWeb("/podcasts").EventReceivers.Count);
+            foreach (string url in new[] { "podcasts", "podcastsx" })
+            {
+                Request("http://localhost:18080/" + url + "/default.aspx");
+                GlobalFunctions.EnableDownloadTracking(Library(SPContext.Current.Web, "Episodes", "e1.mp3"));
+            }
 
             sub = new SPSite("http://localhost:18080/").OpenWeb("/podcasts");
             sub.ServerRelativeUrl = "/shows";
             sub.Update();
-            Assert.AreEqual("/shows/Episodes", new SPSite("http://localhost:18080/").RootWeb.Lists["Download Tracker Lists Enabled"].Items[0]["Title"]);
+            SPListItemCollection tracked = new SPSite("http://localhost:18080/").RootWeb.Lists["Download Tracker Lists Enabled"].Items;
+            CollectionAssert.AreEquivalent(new[] { "/shows/Episodes", "/podcastsx/Episodes" }, tracked.Cast<SPListItem>().Select(i => i["Title"]).ToArray());
         }
 
         [TestMethod]
@@ -119,6 +137,8 @@ namespace Backend.Tests
             SPWeb web = SPContext.Current.Web.Webs.Add("news", "News", "", 1033, "STS#0", false, false);
             web.Features.Add(new Guid("5c6d7e8f-9a0b-4c1d-8e2f-4a5b6c7d8e9f"));
             Assert.AreEqual(SPEventReceiverType.WebMoved, new SPSite("http://localhost:18080/").OpenWeb("/news").EventReceivers.Cast<SPEventReceiverDefinition>().Single().Type);
+            new SPSite("http://localhost:18080/").OpenWeb("/news").Features.Remove(new Guid("5c6d7e8f-9a0b-4c1d-8e2f-4a5b6c7d8e9f"));
+            Assert.AreEqual(0, new SPSite("http://localhost:18080/").OpenWeb("/news").EventReceivers.Count);
         }
 
         [TestMethod]

@@ -54,23 +54,34 @@ namespace Backend.Tests
             StringAssert.StartsWith(Chunk(digest, "../outside.txt", first, 0, true), "success=false&error=");
         }
 
-        [TestMethod]
-        public void AttachedFilesAreStoredShownAndDeletedWithTheirItem()
+        /// <summary>A list with the upload field, and a new item saved from its list form with the file XML
+        /// the client writes into the form's __LASTFOCUS field; returns the list.</summary>
+        private static SPList NewItem(string title, FileData file, string prefix)
         {
             SPWeb web = new SPSite("http://localhost:18080/").RootWeb;
-            SPList list = web.Lists[web.Lists.Add("Reports", "", SPListTemplateType.GenericList)];
+            SPList list = web.Lists[web.Lists.Add(title, "", SPListTemplateType.GenericList)];
             list.Fields.Add(new SPField(list.Fields, "UploadFilesField", "Files"));
-            string prefix = Guid.NewGuid().ToString();
-            Chunk(Digest(), prefix + "/report.txt", Encoding.UTF8.GetBytes("the report"), 0, true);
-
             FileXml blob = new FileXml(prefix, string.Empty, false, "1");
-            blob.Files.Add(new FileData { FileName = "report.txt", FileSize = "1", FileType = FileType.Local, FileAction = FileAction.Save });
+            blob.Files.Add(file);
             string form = "http://localhost:18080/_layouts/listform.aspx?List=" + list.ID + "&ControlMode=New";
-            Dictionary<string, string> fields = TestFarm.HiddenFields(TestFarm.Http(form, "BACKEND\\alice").Body);
+            string html = TestFarm.Http(form, "BACKEND\\alice").Body;
+            Assert.IsFalse(html.Contains("Field_Files$TextField"));
+            Dictionary<string, string> fields = TestFarm.HiddenFields(html);
+            Assert.IsTrue(fields.ContainsKey("__LASTFOCUS"));
             fields["Field_Title$TextField"] = "Quarterly";
             fields["__LASTFOCUS"] = HttpUtility.HtmlEncode(FileXml.Serialize(blob));
             fields["Save"] = "Save";
             Assert.AreEqual(200, TestFarm.Http(form, "BACKEND\\alice", fields).Status);
+            return list;
+        }
+
+        [TestMethod]
+        public void AttachedFilesAreStoredShownAndDeletedWithTheirItem()
+        {
+            string prefix = Guid.NewGuid().ToString();
+            Chunk(Digest(), prefix + "/report.txt", Encoding.UTF8.GetBytes("the report"), 0, true);
+            SPList list = NewItem("Reports", new FileData { FileName = "report.txt", FileSize = "1", FileType = FileType.Local, FileAction = FileAction.Save }, prefix);
+            SPWeb web = list.ParentWeb;
 
             SPListItem item = new SPSite("http://localhost:18080/").RootWeb.Lists["Reports"].Items[0];
             string stored = Path.Combine(farm, "webapps/portal/_layouts/NetworkFileStore/UploadFolder", web.ID.ToString(), list.ID.ToString(), item.ID.ToString());
@@ -83,6 +94,15 @@ namespace Backend.Tests
             delete["Delete"] = "Delete";
             TestFarm.Http(edit, "BACKEND\\alice", delete);
             Assert.IsFalse(Directory.Exists(stored));
+            Assert.AreEqual("Files", new SPSite("http://localhost:18080/").RootWeb.Lists["Reports"].Fields.GetFieldByInternalName("Files").Title);
+        }
+
+        [TestMethod]
+        public void ItemsWithLinksOnlyAreStored()
+        {
+            NewItem("Links", new FileData { FileName = "http://localhost/a.txt", FileSize = "0", FileType = FileType.Reference, FileAction = FileAction.Save }, Guid.NewGuid().ToString());
+            SPListItem item = new SPSite("http://localhost:18080/").RootWeb.Lists["Links"].Items[0];
+            Assert.AreEqual(item.ID.ToString(), FileXml.Deserialize(HttpUtility.HtmlDecode((string)item["NFS Xml Blob"])).UploadLocationPrefix);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 
 namespace Microsoft.SharePoint
@@ -13,10 +14,16 @@ namespace Microsoft.SharePoint
 
     public partial class SPField
     {
+        /// <summary>This object's copy of the schema: the properties set on it are stored by Update(), as
+        /// SharePoint stores a field's properties.</summary>
         internal XElement E;
+        /// <summary>The schema in the farm (not yet in a collection for a new field).</summary>
+        private XElement stored;
         private readonly SPFieldCollection fields;
 
-        internal SPField(XElement e, SPFieldCollection fields) { E = e; this.fields = fields; }
+        internal SPField(XElement e, SPFieldCollection fields) { Bind(e); this.fields = fields; }
+
+        internal void Bind(XElement e) { stored = e; E = new XElement(e); }
 
         public SPField(SPFieldCollection fields, string fieldName) : this(fields, "Text", fieldName) { }
 
@@ -46,7 +53,7 @@ namespace Microsoft.SharePoint
             {
                 string[] name = FarmStore.Attr(custom, "FieldTypeClass").Split(new[] { ',' }, 2);
                 SPField field = (SPField)Activator.CreateInstance(FarmStore.LoadType(name[1].Trim(), name[0].Trim()), fields, FarmStore.Attr(e, "Type"), FarmStore.Attr(e, "DisplayName"));
-                field.E = e;
+                field.Bind(e);
                 return field;
             }
             switch (FarmStore.Attr(e, "Type"))
@@ -69,20 +76,20 @@ namespace Microsoft.SharePoint
             {
                 case "Number":
                 case "Currency":
-                    return double.Parse(raw, CultureInfo.InvariantCulture);
+                    return raw == "" ? null : (object)double.Parse(raw, CultureInfo.InvariantCulture);
                 case "Integer":
                 case "Counter":
-                    return int.Parse(raw, CultureInfo.InvariantCulture);
+                    return raw == "" ? null : (object)int.Parse(raw, CultureInfo.InvariantCulture);
                 case "Boolean":
                     return raw == "1" || string.Equals(raw, "true", StringComparison.OrdinalIgnoreCase);
                 case "DateTime":
-                    return DateTime.Parse(raw, CultureInfo.InvariantCulture);
+                    return raw == "" ? null : (object)DateTime.Parse(raw, CultureInfo.InvariantCulture);
                 default:
                     return raw;
             }
         }
 
-        private void SetAttr(string name, object value) { E.SetAttributeValue(name, value is bool ? value.ToString().ToUpperInvariant() : value); }
+        internal void SetAttr(string name, object value) { E.SetAttributeValue(name, value is bool ? value.ToString().ToUpperInvariant() : value); }
 
         public Guid Id { get { return FarmStore.Id(E); } }
         public string InternalName { get { return FarmStore.Attr(E, "Name"); } }
@@ -118,11 +125,15 @@ namespace Microsoft.SharePoint
             get { return new WebControls.TextField { FieldName = InternalName }; }
         }
 
-        public virtual void Update() { FarmStore.Save(); }
+        public virtual void Update()
+        {
+            stored.ReplaceAttributes(E.Attributes());
+            FarmStore.Save();
+        }
 
         public void Delete()
         {
-            E.Remove();
+            stored.Remove();
             FarmStore.Save();
         }
 
@@ -141,9 +152,14 @@ namespace Microsoft.SharePoint
     {
         internal SPFieldMultiLineText(XElement e, SPFieldCollection fields) : base(e, fields) { }
         public SPFieldMultiLineText(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
-        public bool AppendOnly { get { return FarmStore.Flag(E, "AppendOnly"); } set { E.SetAttributeValue("AppendOnly", value.ToString().ToUpperInvariant()); } }
-        public bool RichText { get { return FarmStore.Flag(E, "RichText"); } set { E.SetAttributeValue("RichText", value.ToString().ToUpperInvariant()); } }
-        public int NumberOfLines { get { return int.Parse(FarmStore.Attr(E, "NumLines") ?? "6"); } set { E.SetAttributeValue("NumLines", value); } }
+        public bool AppendOnly { get { return FarmStore.Flag(E, "AppendOnly"); } set { SetAttr("AppendOnly", value); } }
+        public bool RichText { get { return FarmStore.Flag(E, "RichText"); } set { SetAttr("RichText", value); } }
+        public int NumberOfLines { get { return int.Parse(FarmStore.Attr(E, "NumLines") ?? "6"); } set { SetAttr("NumLines", value); } }
+
+        public override WebControls.BaseFieldControl FieldRenderingControl
+        {
+            get { return new WebControls.NoteField { FieldName = InternalName }; }
+        }
     }
 
     public partial class SPFieldNumber : SPField
@@ -167,7 +183,7 @@ namespace Microsoft.SharePoint
         public SPUrlFieldFormatType DisplayFormat
         {
             get { return FarmStore.Attr(E, "Format") == "Image" ? SPUrlFieldFormatType.Image : SPUrlFieldFormatType.Hyperlink; }
-            set { E.SetAttributeValue("Format", value.ToString()); }
+            set { SetAttr("Format", value.ToString()); }
         }
         public SPFieldUrl(SPFieldCollection fields, string fieldName) : base(fields, "URL", fieldName) { }
         public SPFieldUrl(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
@@ -190,7 +206,20 @@ namespace Microsoft.SharePoint
         }
 
         private IEnumerable<XElement> All { get { return owner.Elements("Field").Where(filter); } }
-        private SPField Wrap(XElement e) { return e == null ? null : SPField.Wrap(e, this); }
+
+        /// <summary>The field objects a list object has handed out: as in SharePoint, list.Fields[name] gives
+        /// the same object each time, so list.Fields[name].Title = ...; list.Fields[name].Update() stores it.</summary>
+        private static readonly ConditionalWeakTable<SPList, Dictionary<XElement, SPField>> handedOut = new ConditionalWeakTable<SPList, Dictionary<XElement, SPField>>();
+
+        private SPField Wrap(XElement e)
+        {
+            if (e == null) return null;
+            if (List == null) return SPField.Wrap(e, this);
+            Dictionary<XElement, SPField> known = handedOut.GetOrCreateValue(List);
+            SPField field;
+            if (!known.TryGetValue(e, out field)) known[e] = field = SPField.Wrap(e, this);
+            return field;
+        }
 
         public int Count { get { return All.Count(); } }
         public SPField this[int index] { get { return Wrap(All.ElementAt(index)); } }
@@ -239,9 +268,10 @@ namespace Microsoft.SharePoint
         {
             if (ContainsField(field.Title)) throw new SPException("A duplicate field name \"" + field.Title + "\" was found.");
             owner.Add(field.E);
-            field.E = owner.Elements("Field").Last();
+            XElement added = owner.Elements("Field").Last();
+            field.Bind(added);
             FarmStore.Save();
-            SPField.Wrap(field.E, this).OnAdded(SPAddFieldOptions.Default);
+            SPField.Wrap(added, this).OnAdded(SPAddFieldOptions.Default);
             return field.InternalName;
         }
 

@@ -35,25 +35,30 @@ namespace Microsoft.SharePoint.WebControls
 
         protected TextBox TextBox { get { EnsureChildControls(); return (TextBox)FindControl("TextField"); } }
 
-        /// <summary>The posted text in New/Edit (the control's input), else the item's value.</summary>
+        /// <summary>The posted text in New/Edit (the control's input; null when empty), else the item's value.</summary>
         public virtual object Value
         {
             get
             {
                 if (valueSet) return value;
-                if (ControlMode != SPControlMode.Display && TextBox != null) return TextBox.Text;
+                if (ControlMode != SPControlMode.Display && TextBox != null) return TextBox.Text == "" ? null : TextBox.Text;
                 return ItemFieldValue;
             }
             set { this.value = value; valueSet = true; if (TextBox != null) TextBox.Text = Convert.ToString(value); }
         }
 
+        /// <summary>The input of the control's template in New/Edit (TextField, NumberField, NoteField have
+        /// one); a control deriving from BaseFieldControl itself has only what it adds.</summary>
         protected override void CreateChildControls()
         {
-            if (ControlMode == SPControlMode.Display) return;
-            TextBox box = new TextBox { ID = "TextField" };
+            TextBox box = ControlMode == SPControlMode.Display ? null : Input();
+            if (box == null) return;
+            box.ID = "TextField";
             if (ControlMode == SPControlMode.Edit) box.Text = Convert.ToString(ItemFieldValue);
             Controls.Add(box);
         }
+
+        internal virtual TextBox Input() { return null; }
 
         /// <summary>The control's children (its display template), else the field's value.</summary>
         protected virtual void RenderFieldForDisplay(HtmlTextWriter output)
@@ -71,9 +76,12 @@ namespace Microsoft.SharePoint.WebControls
         public virtual void UpdateFieldValueInItem() { ItemFieldValue = Value; }
     }
 
-    public partial class TextField : BaseFieldControl { }
+    public partial class TextField : BaseFieldControl { internal override TextBox Input() { return new TextBox(); } }
 
-    public partial class NumberField : BaseFieldControl { }
+    public partial class NumberField : BaseFieldControl { internal override TextBox Input() { return new TextBox(); } }
+
+    /// <summary>A multi-line text field's control: a text area, so line breaks are posted.</summary>
+    public partial class NoteField : TextField { internal override TextBox Input() { return new TextBox { TextMode = TextBoxMode.MultiLine, Rows = 6 }; } }
 
     /// <summary>The hidden form digest a page posts back; SPUtility.ValidateFormDigest checks it.</summary>
     public partial class FormDigest : Control

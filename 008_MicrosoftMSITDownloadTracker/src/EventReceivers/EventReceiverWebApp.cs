@@ -49,11 +49,11 @@ namespace Microsoft.MSIT.DownloadTracker.EventReceivers
                 string updatedWebUrl = null;
                 foreach (string item in trackingListCopy)
                 {
-                    // if the item is the web's url
-                    if (item.StartsWith(oldWebUrl, StringComparison.InvariantCultureIgnoreCase))
+                    // if the item is under the web's url
+                    if (item.StartsWith(oldWebUrl + "/", StringComparison.InvariantCultureIgnoreCase))
                     {
                         // move tracking to the new page
-                        updatedWebUrl = item.Replace(oldWebUrl, newWebUrl);
+                        updatedWebUrl = newWebUrl + item.Substring(oldWebUrl.Length);
 
                         // write to log
                         GlobalFunctions.WriteToLog("\"WebMoved\" event receiver calling UpdateCacheAndMOSSTrackingList: oldWebUrl=" + oldWebUrl + ", newWebUrl=" + newWebUrl, EventLogEntryType.Information);

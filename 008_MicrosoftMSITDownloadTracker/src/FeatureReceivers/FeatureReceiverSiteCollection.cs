@@ -24,19 +24,8 @@ namespace Microsoft.MSIT.DownloadTracker.FeatureReceivers
             #endregion
 
             #region Event receiver Process for each web
-            // Each web from AllWebs is a new instance and must be disposed inside the loop, even
-            // if adding the receiver throws.
-            foreach (SPWeb web in site.AllWebs)
-            {
-                try
-                {
-                    GlobalFunctions.AddWebMovedEventReceiver(web);
-                }
-                finally
-                {
-                    GlobalFunctions.DisposeWeb(web);
-                }
-            }
+            // AddWebMovedEventReceiver recurses into the sub-webs, so the root web reaches every web once.
+            GlobalFunctions.AddWebMovedEventReceiver(site.RootWeb);
             #endregion
 
             #region Updating Cache of assets

@@ -41,8 +41,7 @@ namespace Microsoft.MSIT.DownloadTracker.FeatureReceivers
                 web = properties.Feature.Parent as SPWeb;
                 if (Cache.IsSiteCollectionDownloadTrackerEnabled(web.Site, web))
                 {
-                    // Deactivation also adds the WebMoved receiver when tracking is enabled.
-                    GlobalFunctions.AddWebMovedEventReceiver(web);
+                    GlobalFunctions.RemoveWebMovedEventReceiver(web);
                 }
             }
             finally

@@ -110,12 +110,19 @@ namespace Microsoft.MSIT.DownloadTracker.Global
 
         public static void RemoveCacheEntryList(SPSite site, SPList list)
         {
-            GetCacheTrackingList(site).Remove(list.RootFolder.ServerRelativeUrl);
+            GetCacheTrackingList(site).Remove(TrackingUrl(list));
         }
 
         public static void RemoveMOSSEntryList(SPSite site, SPList list)
         {
-            RemoveMOSSEntryList(site, list.RootFolder.ServerRelativeUrl);
+            RemoveMOSSEntryList(site, TrackingUrl(list));
+        }
+
+        /// <summary>The URL a list is tracked under, as EnableDownloadTracking added it: the root folder, or
+        /// NFS_UPLOAD_URL_PATH/{webId}/{listId} for a network-file-store list.</summary>
+        private static string TrackingUrl(SPList list)
+        {
+            return list.Fields.ContainsField(GlobalConstants.NFS_XML_BLOB_COLUMN_NAME) ? string.Format(GlobalConstants.NFS_UPLOAD_URL_PATH + "/{0}/{1}", list.ParentWeb.ID, list.ID) : list.RootFolder.ServerRelativeUrl;
         }
 
         private static void RemoveMOSSEntryList(SPSite site, string listRootFolderServerRelativeUrl)

@@ -37,7 +37,7 @@ namespace Microsoft.MSIT.DownloadTracker.TrackingFilter
                 //like when files are stored in the database having an url like:
                 //http://MOSS/_layouts/WSSDownloadTracker/GetFile.aspx?siteId={471910DD-6B20-481C-8500-967138EB05BF}&path=Shared%20Documents/DS-20-05-18-001.pdf&readbinary=0
                 //If '.pdf' is not excluded the file would be tracked in addition to DownloadTracker table. 
-                string[] excludedExtenstions = EnvironmentFactory.GetEnvironment().OptOutFileExtensions.Split(',');
+                string[] excludedExtenstions = EnvironmentFactory.GetEnvironment().OptOutFileExtensions.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                 foreach (string excludedExtension in excludedExtenstions)
                 {

@@ -123,7 +123,7 @@ namespace Microsoft.MSIT.NetworkFileStore.Global
 
                                 // Delete all items in that folder no longer used
                                 List<string> fileDeleteNames = new List<string>();
-                                string[] destSavedFiles = Directory.GetFiles(desRootSaveFolder);
+                                string[] destSavedFiles = Directory.Exists(desRootSaveFolder) ? Directory.GetFiles(desRootSaveFolder) : null;
 
                                 if (destSavedFiles != null && destSavedFiles.Length > 0)
                                 {

@@ -8,6 +8,7 @@
 <body>
     <form id="aspnetForm" runat="server">
         <SharePoint:FormDigest runat="server" />
+        <input type="hidden" name="__LASTFOCUS" id="__LASTFOCUS" value="" />
         <asp:PlaceHolder ID="Fields" runat="server" />
     </form>
 </body>
