@@ -94,7 +94,7 @@ namespace Backend.Tests
             GlobalFunctions.DisableDownloadTracking(docs);
             GlobalFunctions.DisableDownloadTracking(web.Lists["Reports"]);
             Assert.IsFalse(web.Lists["Docs"].Fields.ContainsField("Total Downloads"));
-            Assert.AreEqual(0, web.Lists["Download Tracker Lists Enabled"].ItemCount, "tracking list");
+            Assert.AreEqual(0, web.Lists["Download Tracker Lists Enabled"].ItemCount);
             CollectionAssert.DoesNotContain(Cache.GetCacheTrackingList(SPContext.Current.Site), storeUrl);
         }
 
