@@ -104,13 +104,9 @@ namespace Backend.Tests
         }
 
         [TestMethod]
-        public void FarmSiteAndWebFeaturesSetUpConfigurationAndNewWebs()
+        public void SiteAndWebFeaturesSetUpConfigurationAndNewWebs()
         {
             Install();
-            new SPSite("http://localhost:18090/").RootWeb.Lists["Download Tracker Configuration"].Delete();
-            SPFarm.Local.Features.Add(new Guid("2f3a4b5c-6d7e-4f8a-9b0c-1d2e3f4a5b6c"));
-            Assert.AreEqual(2, new SPSite("http://localhost:18090/").RootWeb.Lists["Download Tracker Configuration"].ItemCount);
-
             SPSite site = new SPSite("http://localhost:18080/");
             site.Features.Add(new Guid("6d7e8f9a-0b1c-4d2e-9f3a-5b6c7d8e9f0a"));
             site.Features.Add(new Guid("7e8f9a0b-1c2d-4e3f-8a4b-6c7d8e9f0a1b"));

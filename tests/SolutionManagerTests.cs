@@ -1,4 +1,5 @@
 using System.IO;
+using Microsoft.SharePoint;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace Backend.Tests
@@ -18,9 +19,16 @@ namespace Backend.Tests
         public void InstallDeploysSolutionsAndActivatesFeatures()
         {
             string farm = TestFarm.Create();
+            SPListCollection admin = new SPSite("http://localhost:18090/").RootWeb.Lists;
+            admin["Content Rating Store Configuration Settings"].Delete();
+            admin["Download Tracker Configuration"].Delete();
             StringAssert.Contains(TestFarm.Run(Ssm, "install \"" + Package + "\" " + Url, farm), "Installation starting");
             StringAssert.Contains(WebConfig(farm), "path=\"ScriptResource.axd\"");
             Assert.IsTrue(File.Exists(Path.Combine(farm, "webapps/portal/bin/Microsoft.MSIT.Foundation.SilverLight.dll")));
+            // The farm features, activated as their solutions are deployed, created the lists again.
+            admin = new SPSite("http://localhost:18090/").RootWeb.Lists;
+            Assert.AreEqual(4, admin["Content Rating Store Configuration Settings"].ItemCount);
+            Assert.AreEqual(2, admin["Download Tracker Configuration"].ItemCount);
         }
 
         [TestMethod]

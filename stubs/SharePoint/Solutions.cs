@@ -98,6 +98,18 @@ namespace Microsoft.SharePoint.Administration
                 FarmStore.Root.Add(new XElement("FeatureDefinition", new XAttribute("ID", id), new XAttribute("File", file), new XAttribute("Solution", Name)));
             }
             FarmStore.Save();
+            // SharePoint activates the solution's Farm-scoped features as it deploys it, unless they say
+            // ActivateOnDefault="FALSE".
+            SPFeatureCollection farmFeatures = SPFarm.Local.Features;
+            foreach (SPFeatureDefinition feature in FeatureDefinitions)
+                if (feature.Scope == SPFeatureScope.Farm && !"FALSE".Equals(FarmStore.Attr(feature.Xml, "ActivateOnDefault"), StringComparison.OrdinalIgnoreCase)
+                    && farmFeatures[feature.Id] == null)
+                    farmFeatures.Add(feature.Id);
+        }
+
+        private IEnumerable<SPFeatureDefinition> FeatureDefinitions
+        {
+            get { return Manifest.Descendants(ns + "FeatureManifest").Select(m => new SPFeatureDefinition(Path.Combine(Folder, FarmStore.Attr(m, "Location").Replace('\\', '/')))).ToList(); }
         }
 
         public void Retract(DateTime when)
@@ -112,6 +124,10 @@ namespace Microsoft.SharePoint.Administration
                 foreach (string file in Files(app)) File.Delete(file.Split('|')[1]);
                 E.Elements("Deployment").Where(d => FarmStore.Attr(d, "WebApplication") == app.Id.ToString()).Remove();
             }
+            // Retracted from the last web application, its Farm-scoped features are deactivated with it.
+            if (!Deployed)
+                foreach (SPFeatureDefinition feature in FeatureDefinitions.Where(f => f.Scope == SPFeatureScope.Farm && SPFarm.Local.Features[f.Id] != null))
+                    SPFarm.Local.Features.Remove(feature.Id);
             if (!Deployed) FarmStore.Root.Elements().Where(d => (d.Name == "FeatureDefinition" || d.Name == "FieldType") && FarmStore.Attr(d, "Solution") == Name).Remove();
             FarmStore.Save();
         }
