@@ -43,7 +43,7 @@ namespace WebHost
                 string folder = ((string)e.Attribute("Folder")).Replace('\\', '/');
                 folder = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(farm), folder));
                 if (!ports.Add(url.Port)) { Console.Error.WriteLine("WebHost: port " + url.Port + " is used twice, skipping " + url); continue; }
-                var app = new WebApp((string)e.Attribute("Name") ?? url.ToString(), url.Port, folder);
+                var app = new WebApp((string)e.Attribute("Name") ?? url.ToString(), url.Port, folder, farm, (string)e.Attribute("ID"));
                 try { app.Start(); }
                 catch (Exception ex)
                 {
@@ -64,7 +64,7 @@ namespace WebHost
         /// <summary>One web application: its listener and its ASP.NET AppDomain.</summary>
         sealed class WebApp
         {
-            readonly string name, folder;
+            readonly string name, folder, farm, id;
             readonly int port;
             readonly HttpListener listener = new HttpListener();
             readonly ReaderWriterLockSlim gate = new ReaderWriterLockSlim();  // requests read, Reload writes
@@ -74,7 +74,10 @@ namespace WebHost
             DateTime changed;
             readonly List<FileSystemWatcher> watchers = new List<FileSystemWatcher>();
 
-            public WebApp(string name, int port, string folder) { this.name = name; this.port = port; this.folder = folder; }
+            public WebApp(string name, int port, string folder, string farm, string id)
+            {
+                this.name = name; this.port = port; this.folder = folder; this.farm = farm; this.id = id;
+            }
 
             public void Start()
             {
@@ -180,6 +183,14 @@ namespace WebHost
 
             ResponseData Run(RequestData data)
             {
+                string welcome = WelcomePage(data.Path);
+                if (welcome != null)
+                {
+                    // SharePoint sends a request for a web to its welcome page (a publishing web's, set on it).
+                    var moved = new ResponseData { Status = 302, Body = new byte[0] };
+                    moved.Headers.Add(new[] { "Location", welcome });
+                    return moved;
+                }
                 string doc = DefaultDocument(data.Path);
                 if (doc != null && !data.Path.EndsWith("/"))
                 {
@@ -211,8 +222,23 @@ namespace WebHost
 
             string DefaultDocument(string path)
             {
-                string dir = Path.Combine(folder, path.TrimStart('/'));
+                string dir = Path.Combine(folder, WorkerRequest.Layouts(path).TrimStart('/'));
                 return Directory.Exists(dir) ? DefaultDocuments.FirstOrDefault(d => File.Exists(Path.Combine(dir, d))) : null;
+            }
+
+            /// <summary>The server-relative URL of the welcome page of the web at this path (the farm file's
+            /// WelcomePage of that Web), or null.</summary>
+            string WelcomePage(string path)
+            {
+                if (Path.GetExtension(path) != "") return null;
+                try
+                {
+                    XElement web = XDocument.Load(farm).Descendants("WebApplication").Where(a => (string)a.Attribute("ID") == id).Descendants("Web")
+                        .FirstOrDefault(w => string.Equals(((string)w.Attribute("ServerRelativeUrl")).TrimEnd('/'), path.TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
+                    string page = (string)web?.Attribute("WelcomePage");
+                    return string.IsNullOrEmpty(page) ? null : ((string)web.Attribute("ServerRelativeUrl")).TrimEnd('/') + "/" + page;
+                }
+                catch (Exception e) when (e is IOException || e is System.Xml.XmlException) { return null; }  // being written
             }
 
             RequestData ToRequestData(HttpListenerRequest req)
