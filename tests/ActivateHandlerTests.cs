@@ -14,21 +14,14 @@ namespace Backend.Tests
         [TestMethod]
         public void InstallRegistersReceiversOnPodcastListsOnly()
         {
-            string farm = TestFarm.Create();
-            SPWeb web = new SPSite("http://localhost:18080/").OpenWeb();
-            foreach (string title in new[] { "Podcasts", "Tasks" })
-            {
-                SPList list = web.Lists[web.Lists.Add(title, "", SPListTemplateType.GenericList)];
-                list.ContentTypesEnabled = true;
-                list.ContentTypes.Add(new SPContentType(list.ContentTypes["Item"], list.ContentTypes, title == "Podcasts" ? "PKS Podcast" : "Task"));
-            }
+            string farm = TestFarm.Create();  // with a PKS Podcast list and an ALTAVEX Podcast list
             string package = Path.Combine(TestFarm.RepoRoot, "017_SharePointSolutionManager/Backend.package.xml");
             TestFarm.Run(Ssm, "install \"" + package + "\" http://localhost:18080/", farm);
 
-            web = new SPSite("http://localhost:18080/").OpenWeb();
+            SPWeb web = new SPSite("http://localhost:18080/").OpenWeb();
             CollectionAssert.AreEquivalent(new[] { SPEventReceiverType.ItemAdded, SPEventReceiverType.ItemUpdated, SPEventReceiverType.ItemDeleting },
-                web.Lists["Podcasts"].EventReceivers.Select(r => r.Type).ToArray());
-            Assert.AreEqual(0, web.Lists["Tasks"].EventReceivers.Count);
+                web.Lists["PKS Podcasts"].EventReceivers.Select(r => r.Type).ToArray());
+            Assert.AreEqual(0, web.Lists["Podcasts"].EventReceivers.Count);
             Assert.IsNotNull(web.Lists.TryGetList("PKS Configuration Settings"));
             TestFarm.Run(Ssm, "uninstall \"" + package + "\" http://localhost:18080/", farm);
             string log = File.ReadAllText(Path.Combine(farm, "logs/uls.log"));

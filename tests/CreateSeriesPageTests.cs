@@ -15,14 +15,8 @@ namespace Backend.Tests
         public void CreatesASeriesPageWithTheEnteredValues()
         {
             string farm = TestFarm.Install();
-            SPWeb web = new SPSite("http://localhost:18080/").OpenWeb();
-            SPList library = web.Lists[web.Lists.Add("Series", "", SPListTemplateType.DocumentLibrary)];
-            library.Fields.Add("Speaker", SPFieldType.Text, false);
-            library.Fields["Speaker"].ShowInNewForm = true;
-            library.Fields["Speaker"].Update();
-            SPContentType series = library.ContentTypes.Add(new SPContentType(library.ContentTypes["Document"], library.ContentTypes, "Series"));
-            series.AddField(library.Fields["Speaker"]);
-            series.Update();
+            SPList library = new SPSite("http://localhost:18080/").OpenWeb().Lists["Series"];
+            SPContentType series = library.ContentTypes["Series"];
             string page = "http://localhost:18080/_layouts/CreateSeriesPage.aspx?List=" + library.ID + "&ContentTypeId=" + series.Id + "&RootFolder=/Series&Source=/Series/Forms/AllItems.aspx";
 
             Process host = TestFarm.StartWebHost(farm);

@@ -155,15 +155,23 @@ namespace Backend.Tests
         }
 
         [TestMethod]
-        public void FarmFeatureCreatesTheStoreConfigurationWhenMissing()
+        public void FarmFeatureKeepsTheStoreConfigurationAnAdministratorEntered()
         {
             string own = TestFarm.Create();
             SPFarm.Local.Solutions.Add(Path.Combine(own, "out/wsp/Microsoft.MSIT.Ratings.Web.wsp")).Deploy(DateTime.Now, true, true);
-            SPWeb admin = new SPSite("http://localhost:18090/").RootWeb;
-            admin.Lists["Content Rating Store Configuration Settings"].Delete();
-            SPFarm.Local.Features.Add(new Guid("6f7a8b9c-0d1e-4f2a-9b3c-4d5e6f7a8b9c"));
-            admin = new SPSite("http://localhost:18090/").RootWeb;
-            Assert.AreEqual(4, admin.Lists["Content Rating Store Configuration Settings"].ItemCount);
+            Assert.IsNotNull(SPFarm.Local.Features[new Guid("6f7a8b9c-0d1e-4f2a-9b3c-4d5e6f7a8b9c")]);
+            SPListItemCollection settings = new SPSite("http://localhost:18090/").RootWeb.Lists["Content Rating Store Configuration Settings"].Items;
+            Assert.AreEqual(4, settings.Count);
+            StringAssert.StartsWith((string)settings[0]["Value"], "Data Source=127.0.0.1,14330;");
+        }
+
+        [TestMethod]
+        public void ListFormsOfASubWebOpenUnderItsUrl()
+        {
+            SPList talks = new SPSite("http://localhost:18080/").OpenWeb("/talks").Lists["Talks"];
+            string form = "/_layouts/listform.aspx?List=" + talks.ID + "&ID=1&ControlMode=Display";
+            StringAssert.Contains(TestFarm.Http("http://localhost:18080/talks" + form, Alice).Body, "','@DefaultSettings$','{" + talks.ParentWeb.ID + "}');");
+            Assert.AreNotEqual(200, TestFarm.Http("http://localhost:18080" + form, Alice).Status);
         }
 
         [TestMethod]

@@ -10,17 +10,6 @@ namespace Backend.Tests
     {
         private const string Tool = "018_UpdateDownloadData/bin/Debug/UpdateDownloadData.exe";
 
-        /// <summary>A list with the podcast content type and one item with download counts.</summary>
-        private static SPList CreatePodcasts(SPWeb web)
-        {
-            SPList list = web.Lists[web.Lists.Add("Podcasts", "", SPListTemplateType.GenericList)];
-            list.Fields.Add("Total Downloads", SPFieldType.Number, false);
-            list.Fields.Add("Total Unique Downloads", SPFieldType.Number, false);
-            list.ContentTypes.Add(new SPContentType(list.ContentTypes["Item"], list.ContentTypes, "ALTAVEX Podcast"));
-            SetCounts(list.Items.Add(), 12, 5);
-            return list;
-        }
-
         private static void SetCounts(SPListItem item, int total, int unique)
         {
             item["Title"] = "Episode";
@@ -32,23 +21,20 @@ namespace Backend.Tests
         [TestMethod]
         public void BackupThenRestoreTheDownloadCounts()
         {
-            string farm = TestFarm.Create();
-            SPWeb web = new SPSite("http://localhost:18080/").OpenWeb();
-            CreatePodcasts(web);
-
+            string farm = TestFarm.Create();  // its Podcasts list has the podcast content type and download counts
             TestFarm.Run(Tool, "", farm, "1\n");
-            web = new SPSite("http://localhost:18080/").OpenWeb();
+            SPWeb web = new SPSite("http://localhost:18080/").OpenWeb();
             SPListItem archived = web.Lists["Archivedownloaddata_Podcasts"].Items[0];
             Assert.AreEqual("1", archived["Title"]);
-            Assert.AreEqual("12", archived["Total Downloads"]);
-            Assert.AreEqual("5", archived["Unique Downloads"]);
+            Assert.AreEqual("120", archived["Total Downloads"]);
+            Assert.AreEqual("45", archived["Unique Downloads"]);
 
             SetCounts(web.Lists["Podcasts"].GetItemById(1), 0, 0);
             TestFarm.Run(Tool, "", farm, "2\n");
             web = new SPSite("http://localhost:18080/").OpenWeb();
             SPListItem restored = web.Lists["Podcasts"].GetItemById(1);
-            Assert.AreEqual(12.0, restored["Total Downloads"]);
-            Assert.AreEqual(5.0, restored["Total Unique Downloads"]);
+            Assert.AreEqual(120.0, restored["Total Downloads"]);
+            Assert.AreEqual(45.0, restored["Total Unique Downloads"]);
             StringAssert.Contains(File.ReadAllText(Path.Combine(farm, "Upgrade.log")), "is updated Successfully");
         }
 
