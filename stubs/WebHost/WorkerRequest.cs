@@ -48,6 +48,7 @@ namespace WebHost
         }
 
         public string User => req.User;
+        public string AuthType => req.AuthType;
 
         // SharePoint serves its _layouts folder under every web: /<web>/_layouts/x is the web application's
         // /_layouts/x, run with that web as SPContext.Current.Web (which comes from the request URL).
@@ -58,7 +59,6 @@ namespace WebHost
             int i = path.IndexOf("/_layouts/", StringComparison.OrdinalIgnoreCase);
             return i > 0 ? path.Substring(i) : path;
         }
-        public string AuthType => req.AuthType;
 
         // "/a/b.asmx/Method": the file path is the first prefix that is a file; the rest is path info.
         void SplitPath(string path, out string file, out string info)
