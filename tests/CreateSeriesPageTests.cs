@@ -15,16 +15,8 @@ namespace Backend.Tests
         public void CreatesASeriesPageWithTheEnteredValues()
         {
             string farm = TestFarm.Install();
-            SPWeb web = new SPSite("http://localhost:18080/").OpenWeb();
-            SPList library = web.Lists[web.Lists.Add("Series", "", SPListTemplateType.DocumentLibrary)];
-            library.Fields.Add("Speaker", SPFieldType.Text, false);
-            library.Fields["Speaker"].ShowInNewForm = true;
-            library.Fields["Speaker"].Update();
-            library.Fields.Add("Episodes", SPFieldType.Number, true);
-            SPContentType series = library.ContentTypes.Add(new SPContentType(library.ContentTypes["Document"], library.ContentTypes, "Series"));
-            series.AddField(library.Fields["Speaker"]);
-            series.AddField(library.Fields["Episodes"]);
-            series.Update();
+            SPList library = new SPSite("http://localhost:18080/").OpenWeb().Lists["Series"];
+            SPContentType series = library.ContentTypes["Series"];
             string page = "http://localhost:18080/_layouts/CreateSeriesPage.aspx?List=" + library.ID + "&ContentTypeId=" + series.Id + "&RootFolder=/Series&Source=/Series/Forms/AllItems.aspx";
 
             Process host = TestFarm.StartWebHost(farm);
@@ -53,7 +45,7 @@ namespace Backend.Tests
             StringAssert.Contains(File.ReadAllText(Path.Combine(farm, "webapps/portal/Series/My_Series__1.aspx")), "<h1>Series</h1>");
             SPListItem item = new SPSite("http://localhost:18080/").OpenWeb().Lists["Series"].Items.Single();
             Assert.AreEqual("Ada", item["Speaker"]);
-            Assert.IsNull(item["Episodes"]);
+            Assert.IsNull(item["Season"]);
             Assert.AreEqual(series.Id.ToString(), item["ContentTypeId"]);
         }
     }
