@@ -2,7 +2,8 @@
 // ContentByQueryWebPart) with the XSLT argument wrapper of its data form base, and for the web part page's
 // tool pane and web part property store: the tool pane (?ToolPaneView=2&MSOTlPn_SelectedWpId=<part id>)
 // shows the selected part's tool parts and editor parts, applies and saves them on post back, and the
-// zone gives each part its saved properties (<WebPart Page ID><Property Name Value/></WebPart> in the web).
+// zone gives each part its saved properties (<WebPart Page ID><Property Name Value/></WebPart> in the web;
+// a list of strings as <Property Name><Value/>...</Property>).
 // Mono's EditorPart has no setter for its web part and zone: the tool pane sets them as the zone would.
 using System;
 using System.Collections.Generic;
@@ -134,9 +135,18 @@ namespace Microsoft.SharePoint.WebPartPages
                 foreach (XElement p in saved.Elements("Property"))
                 {
                     PropertyInfo property = part.GetType().GetProperty(FarmStore.Attr(p, "Name"));
-                    property.SetValue(part, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(FarmStore.Attr(p, "Value")));
+                    property.SetValue(part, property.PropertyType == typeof(List<string>) ? p.Elements("Value").Select(v => v.Value).ToList()
+                        : TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(FarmStore.Attr(p, "Value")));
                 }
             base.AddParsedSubObject(obj);
+        }
+
+        /// <summary>A saved property: its value as invariant text, a list of strings as Value elements.</summary>
+        internal static XElement SavedProperty(PropertyInfo property, object value)
+        {
+            List<string> list = value as List<string>;
+            if (list != null) return new XElement("Property", new XAttribute("Name", property.Name), list.Select(v => new XElement("Value", v)));
+            return new XElement("Property", new XAttribute("Name", property.Name), new XAttribute("Value", TypeDescriptor.GetConverter(property.PropertyType).ConvertToInvariantString(value)));
         }
     }
 
@@ -194,7 +204,7 @@ namespace Microsoft.SharePoint.WebPartPages
                 foreach (PropertyInfo property in SelectedWebPart.GetType().GetProperties().Where(p => p.CanRead && p.CanWrite && (p.IsDefined(typeof(PersonalizableAttribute), true) || p.IsDefined(typeof(WebPartStorageAttribute), true))))
                 {
                     object value = property.GetValue(SelectedWebPart);
-                    if (value != null) saved.Add(new XElement("Property", new XAttribute("Name", property.Name), new XAttribute("Value", TypeDescriptor.GetConverter(property.PropertyType).ConvertToInvariantString(value))));
+                    if (value != null) saved.Add(WebPartZone.SavedProperty(property, value));
                 }
                 FarmStore.Save();
             }

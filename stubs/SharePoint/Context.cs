@@ -1,5 +1,6 @@
 // Stand-in for SharePoint's request context: SPContext.Current is found from HttpContext.Current
-// (site and web from the request URL, list and item from its List and ID parameters).
+// (site and web from the request URL, list and item from its List and ID parameters, else the
+// requested page's own item when a library holds the page).
 using System;
 using System.Web;
 
@@ -43,7 +44,8 @@ namespace Microsoft.SharePoint
             get
             {
                 string id = http.Request.QueryString["List"];
-                return string.IsNullOrEmpty(id) ? null : Web.Lists[new Guid(id)];
+                if (string.IsNullOrEmpty(id)) return PageItem == null ? null : PageItem.ParentList;
+                return Web.Lists[new Guid(id)];
             }
         }
 
@@ -53,9 +55,13 @@ namespace Microsoft.SharePoint
             {
                 string id = http.Request.QueryString["ID"];
                 int number;
+                if (id == null && http.Request.QueryString["List"] == null) return PageItem;
                 return List == null || !int.TryParse(id, out number) ? null : List.GetItemById(number);
             }
         }
+
+        /// <summary>The item of the requested page when a library holds it (a web part page).</summary>
+        private SPListItem PageItem { get { return Web.GetListItem(http.Request.Url.AbsolutePath); } }
 
         /// <summary>Edit while SharePoint's tool pane is open on the page (ToolPaneView), else Display.</summary>
         public SPFormContext FormContext

@@ -130,17 +130,53 @@ namespace Microsoft.SharePoint.WebPartPages
         public string FriendlyName { get; private set; }
     }
 
-    /// <summary>SharePoint's web part: an ASP.NET web part with tool parts.</summary>
+    /// <summary>SharePoint's web part: an ASP.NET web part with tool parts. Its WebPartManager is
+    /// SharePoint's (Mono's System.Web has none) and its tag is the zone's chrome (Mono's WebPart
+    /// cannot render its own).</summary>
     public partial class WebPart : System.Web.UI.WebControls.WebParts.WebPart
     {
         public virtual ToolPart[] GetToolParts()
         {
             return new ToolPart[] { new WebPartToolPart(), new CustomPropertyToolPart() };
         }
+
+        public new SPWebPartManager WebPartManager { get { return Page == null ? null : new SPWebPartManager(Page); } }
+
+        public override void RenderBeginTag(HtmlTextWriter writer)
+        {
+            writer.Write("<div id=\"" + ClientID + "\" class=\"ms-WPBody\">");
+        }
+
+        public override void RenderEndTag(HtmlTextWriter writer)
+        {
+            writer.Write("</div>");
+        }
+    }
+
+    /// <summary>SharePoint's web part manager of a page: FindControl finds the page's web parts by ID.</summary>
+    public partial class SPWebPartManager : Control
+    {
+        private readonly Page page;
+
+        internal SPWebPartManager(Page page) { this.page = page; }
+
+        public override Control FindControl(string id) { return Find(page, id); }
+
+        private static Control Find(Control parent, string id)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (child is System.Web.UI.WebControls.WebParts.WebPart && child.ID == id) return child;
+                Control found = Find(child, id);
+                if (found != null) return found;
+            }
+            return null;
+        }
     }
 
     /// <summary>Holds a page's web parts and renders each in its chrome (a div with the part's id and
-    /// its contents), as SharePoint's zones do; Mono's WebPart cannot render its own tag.</summary>
+    /// its contents; a SharePoint web part's RenderBeginTag/RenderEndTag), as SharePoint's zones do;
+    /// Mono's WebPart cannot render its own tag.</summary>
     [ParseChildren(false), PersistChildren(true)]
     public partial class WebPartZone : Control
     {
@@ -154,9 +190,12 @@ namespace Microsoft.SharePoint.WebPartPages
                     continue;
                 }
                 if (!part.Visible) continue;
-                writer.Write("<div id=\"" + part.ClientID + "\" class=\"ms-WPBody\">");
+                WebPart sharePointPart = part as WebPart;
+                if (sharePointPart != null) sharePointPart.RenderBeginTag(writer);
+                else writer.Write("<div id=\"" + part.ClientID + "\" class=\"ms-WPBody\">");
                 foreach (Control child in part.Controls) child.RenderControl(writer);
-                writer.Write("</div>");
+                if (sharePointPart != null) sharePointPart.RenderEndTag(writer);
+                else writer.Write("</div>");
             }
         }
     }

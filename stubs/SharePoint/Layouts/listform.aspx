@@ -4,6 +4,8 @@
 <html>
 <head runat="server">
     <title>List item</title>
+    <script type="text/javascript" src="/_layouts/1033/core.js"></script>
+    <SharePoint:DelegateControl runat="server" ControlId="AdditionalPageHead" AllowMultipleControls="true" />
 </head>
 <body>
     <form id="aspnetForm" runat="server">

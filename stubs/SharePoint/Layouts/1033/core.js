@@ -3,3 +3,5 @@
 var browseris = { ie5up: false, win32: false };
 function IsAccessibilityFeatureEnabled() { return false; }
 function HelpWindowKey(key) { }
+// The list context a page's scripts fill in (ctx.listName, ctx.HttpPath).
+function ContextInfo() { }
