@@ -131,6 +131,52 @@ namespace Backend.Tests
             StringAssert.Contains(TestFarm.Http("http://localhost:18080/RatingsDemo.aspx", Alice).Body, "'Review','source','episode',null,null,null,null);");
         }
 
+        private const string Pages = "c0746c88-1a9d-4842-9d01-5cca78ce90ab";
+        private const string Episode = "http://localhost:18080/Pages/Episode.aspx";
+
+        [TestMethod]
+        public void PagesOfARatedLibraryAreRatedAsTheirItem()
+        {
+            string source = "{d8cfad81-49b8-4a7a-92ee-e01c7ad29702}@{" + Pages + "}";
+            string item = "rateditems/" + source + "/1";
+            if (TestFarm.Http(Service + item, Bob).Status == 404)
+                Assert.AreEqual(200, Post("rateditems/" + source + "/x", Bob, "<RatedItem><itemId>1</itemId><title>Episode 1</title><url>/Pages/Episode.aspx</url><rollUp></rollUp></RatedItem>").Status);
+            var own = TestFarm.Http(Service + item + "/user", Bob);
+            var rated = Post(item + "/x", Bob, Rating(own.Status == 200 ? RatingId(own.Body) : 0, 4, ""));
+            Assert.AreEqual(200, rated.Status, rated.Body);
+            XmlDocument ratedItem = Get(item, Bob);
+            string average = double.Parse(ratedItem.SelectSingleNode("/RatedItem/averageRating").InnerText, System.Globalization.CultureInfo.InvariantCulture).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+            StringAssert.Contains(TestFarm.Http(Episode, Alice).Body, "LoadContentRatingReview('@DefaultSettings$','Rating','Rater','','','" + source + "','1','"
+                + average + "','" + ratedItem.SelectSingleNode("/RatedItem/totalRatings").InnerText + "');");
+        }
+
+        [TestMethod]
+        public void ListFormsLoadTheRatingsClientThroughThePageHead()
+        {
+            string form = TestFarm.Http("http://localhost:18080/_layouts/listform.aspx?List=" + Pages + "&ID=1&ControlMode=Display", Alice).Body;
+            StringAssert.Contains(form, "var _servicePrefix = '/_layouts/Service.Ratings';");
+            Assert.IsTrue(form.IndexOf("src=\"/ContentRatingResourceFiles/Scripts/Ratings.js\"") < form.IndexOf("renderListRatingControl('{" + Pages + "}'"));
+            StringAssert.Contains(form, "ctx = new ContextInfo();ctx.listName = '{" + Pages + "}';");
+        }
+
+        [TestMethod]
+        public void RoleBrokerShowsItsPartsToItsGroupsOnly()
+        {
+            StringAssert.Contains(TestFarm.Http(Episode, Alice).Body, "<div id=\"Reviews\"");
+            Assert.IsFalse(TestFarm.Http(Episode, Bob).Body.Contains("<div id=\"Rater\""));
+
+            string pane = Episode + "?ToolPaneView=2&MSOTlPn_SelectedWpId=Broker";
+            string form = TestFarm.Http(pane, Alice).Body;
+            Dictionary<string, string> fields = TestFarm.HiddenFields(form);
+            var boxes = System.Text.RegularExpressions.Regex.Matches(form, "<textarea[^>]* name=\"([^\"]+)\"");
+            fields[boxes[0].Groups[1].Value] = "Reviews";
+            fields[boxes[1].Groups[1].Value] = "Episode Reviewers";
+            TestFarm.Http(pane, Alice, fields);
+            string bobs = TestFarm.Http(Episode, Bob).Body;
+            Assert.IsTrue(bobs.Contains("<div id=\"Rater\"") && !bobs.Contains("<div id=\"Reviews\""), bobs);
+            StringAssert.Contains(TestFarm.Http(Episode, Alice).Body, "<div id=\"Reviews\"");
+        }
+
         [TestMethod]
         public void RatingsAreEnabledAndDisabledForAList()
         {

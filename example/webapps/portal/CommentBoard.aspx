@@ -15,6 +15,7 @@
 <html>
 <head runat="server">
     <title>Comments</title>
+    <SharePoint:DelegateControl runat="server" ControlId="AdditionalPageHead" AllowMultipleControls="true" />
 </head>
 <body>
     <form id="aspnetForm" runat="server">

@@ -3,6 +3,7 @@
 <%@ Register TagPrefix="cqp" Namespace="Microsoft.ObviDor.ContentQueryProviders" Assembly="Microsoft.ObviDor" %>
 <%@ Register TagPrefix="cqfs" Namespace="Microsoft.ObviDor.ContentQueryFilterSort" Assembly="Microsoft.ObviDor" %>
 <%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebPartPages" Assembly="Microsoft.SharePoint" %>
+<%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
 <%-- Example page of the web application: 002's content query parts over the site's "Catalog" list
      (Title, Category, Price) with the "Categories" list's titles as filter values, placed as SharePoint's
      web part page would: filter, sort and reset links over "Results"; "Paged", paged by its qualifier "p"
@@ -22,6 +23,7 @@
 <html>
 <head runat="server">
     <title>Catalog</title>
+    <SharePoint:DelegateControl runat="server" ControlId="AdditionalPageHead" AllowMultipleControls="true" />
 </head>
 <body>
     <form id="aspnetForm" runat="server">

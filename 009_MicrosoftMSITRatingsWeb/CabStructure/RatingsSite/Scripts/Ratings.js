@@ -72,7 +72,7 @@ function RatingsRender(container, configuration, contentSourceId, itemId, title,
             RatingsRequest('GET', item, null, function (status, rated) {
                 if (status == 404) {
                     var register = '<RatedItem><itemId>' + RatingsXml(itemId) + '</itemId><title>' + RatingsXml(title) + '</title><url>' + RatingsXml(url) + '</url><rollUp></rollUp></RatedItem>';
-                    RatingsRequest('POST', '/rateditems/' + contentSourceId + '/x', register, function (s, created) { if (!RatingsFailed(container, s, created)) show(created); });
+                    RatingsRequest('POST', '/rateditems/' + contentSourceId + '/x', register, function (s, created) { if (!RatingsFailed(container, s, created)) { show(created); reviews(); } });
                 } else if (!RatingsFailed(container, status, rated)) {
                     show(rated);
                     reviews();
@@ -105,19 +105,18 @@ function RatingsRender(container, configuration, contentSourceId, itemId, title,
                     fill('.ratings-review-comment', RatingsText(ratings[r], 'comment'));
                     fill('.ratings-review-author', RatingsText(ratings[r], 'displayName'));
                     fill('.ratings-review-role', RatingsText(ratings[r], 'jobRole'));
-                    fill('.ratings-review-date', RatingsText(ratings[r], 'createdDate'));
+                    fill('.ratings-review-date', new Date(Number(RatingsText(ratings[r], 'createdDate'))).toLocaleDateString());
                     fill('.ratings-review-positive', RatingsText(ratings[r], 'positiveevals'));
                     fill('.ratings-review-total', RatingsText(ratings[r], 'totalevals'));
-                    var ratingId = RatingsText(ratings[r], 'ratingid');
-                    var helpful = function (answer) {
+                    var helpful = function (ratingId, answer) {
                         return function () {
                             RatingsRequest('POST', '/rateditems/' + contentSourceId + '/x/' + ratingId + '/x/' + answer, '', function (s, evaluated) { if (!RatingsFailed(container, s, evaluated)) reviews(); });
                             return false;
                         };
                     };
                     var yes = review.querySelector('.ratings-review-yes'), no = review.querySelector('.ratings-review-no');
-                    if (yes) yes.onclick = helpful(true);
-                    if (no) no.onclick = helpful(false);
+                    if (yes) yes.onclick = helpful(RatingsText(ratings[r], 'ratingid'), true);
+                    if (no) no.onclick = helpful(RatingsText(ratings[r], 'ratingid'), false);
                     list.appendChild(review);
                 }
                 var pageNumber = container.querySelector('.ratings-review-page');
