@@ -132,7 +132,7 @@ namespace Backend.Tests
         }
 
         private const string Pages = "c0746c88-1a9d-4842-9d01-5cca78ce90ab";
-        private const string Episode = "http://localhost:18080/Pages/Episode.aspx";
+        private const string Episode = "http://localhost:18080/SitePages/Episode.aspx";
 
         [TestMethod]
         public void PagesOfARatedLibraryAreRatedAsTheirItem()
@@ -140,7 +140,7 @@ namespace Backend.Tests
             string source = "{d8cfad81-49b8-4a7a-92ee-e01c7ad29702}@{" + Pages + "}";
             string item = "rateditems/" + source + "/1";
             if (TestFarm.Http(Service + item, Bob).Status == 404)
-                Assert.AreEqual(200, Post("rateditems/" + source + "/x", Bob, "<RatedItem><itemId>1</itemId><title>Episode 1</title><url>/Pages/Episode.aspx</url><rollUp></rollUp></RatedItem>").Status);
+                Assert.AreEqual(200, Post("rateditems/" + source + "/x", Bob, "<RatedItem><itemId>1</itemId><title>Episode 1</title><url>/SitePages/Episode.aspx</url><rollUp></rollUp></RatedItem>").Status);
             var own = TestFarm.Http(Service + item + "/user", Bob);
             var rated = Post(item + "/x", Bob, Rating(own.Status == 200 ? RatingId(own.Body) : 0, 4, ""));
             Assert.AreEqual(200, rated.Status, rated.Body);

@@ -44,7 +44,7 @@ namespace Microsoft.SharePoint
             get
             {
                 string id = http.Request.QueryString["List"];
-                if (string.IsNullOrEmpty(id)) return PageItem == null ? null : PageItem.ParentList;
+                if (string.IsNullOrEmpty(id)) { SPListItem page = PageItem; return page == null ? null : page.ParentList; }
                 return Web.Lists[new Guid(id)];
             }
         }

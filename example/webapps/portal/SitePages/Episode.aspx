@@ -2,7 +2,7 @@
 <%@ Register TagPrefix="ratings" Namespace="Microsoft.MSIT.Ratings.Web.WebParts" Assembly="Microsoft.MSIT.Ratings.Web" %>
 <%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
 <%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebPartPages" Assembly="Microsoft.SharePoint" %>
-<%-- Example web part page held by the site's "Pages" library (its item 1, which has the Rating column):
+<%-- Example web part page held by the site's "Site Pages" library (its item 1, which has the Rating column):
      the rater and the reviews rate the page itself (RateCurrentPage); the role broker before them shows
      them only to the groups it lists (saved with the page in example/farm.xml: the "Episode Reviewers"
      site group). SharePoint's tool pane edits a part (?ToolPaneView=2&MSOTlPn_SelectedWpId=Broker). --%>
