@@ -1,8 +1,9 @@
 // Stand-in for SharePoint Server's Content Query web part (Microsoft.SharePoint.Publishing.WebControls.
 // ContentByQueryWebPart) with the XSLT argument wrapper of its data form base, and for the web part page's
 // tool pane and web part property store: the tool pane (?ToolPaneView=2&MSOTlPn_SelectedWpId=<part id>)
-// shows the selected part's tool parts and editor parts, applies and saves them on post back, and the
-// zone gives each part its saved properties (<WebPart Page ID><Property Name Value/></WebPart> in the web).
+// shows the selected web part's tool parts, editor parts and a grid of its WebBrowsable personalizable
+// properties, applies and saves them on post back, and the zone gives each part its saved properties
+// (<WebPart Page ID><Property Name Value/></WebPart> in the web; a List<string> as <Item>s).
 // Mono's EditorPart has no setter for its web part and zone: the tool pane sets them as the zone would.
 using System;
 using System.Collections.Generic;
@@ -134,7 +135,8 @@ namespace Microsoft.SharePoint.WebPartPages
                 foreach (XElement p in saved.Elements("Property"))
                 {
                     PropertyInfo property = part.GetType().GetProperty(FarmStore.Attr(p, "Name"));
-                    property.SetValue(part, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(FarmStore.Attr(p, "Value")));
+                    property.SetValue(part, property.PropertyType == typeof(List<string>) ? p.Elements("Item").Select(i => i.Value).ToList()
+                        : TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(FarmStore.Attr(p, "Value")));
                 }
             base.AddParsedSubObject(obj);
         }
@@ -143,6 +145,7 @@ namespace Microsoft.SharePoint.WebPartPages
     public partial class ToolPane
     {
         private readonly List<Control> parts = new List<Control>();
+        private System.Web.UI.WebControls.WebParts.WebPart selected;
 
         /// <summary>The saved properties of a part of the requested page, in the request's web.</summary>
         internal static XElement Saved(string id, bool create)
@@ -154,22 +157,29 @@ namespace Microsoft.SharePoint.WebPartPages
             return saved;
         }
 
+        /// <summary>Any web part's tool pane: a SharePoint part's tool parts, the editor parts of any part.</summary>
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
             string id = Page.Request.Params["MSOTlPn_SelectedWpId"];
             if (Page.Request.QueryString["ToolPaneView"] == null || id == null) return;
-            SelectedWebPart = SelectedWebPart ?? (WebPart)Page.FindControl(id);
-            foreach (ToolPart part in SelectedWebPart.GetToolParts())
-            {
-                part.ParentToolPane = this;
-                parts.Add(part);
-            }
-            // Mono's ASP.NET web part is not IWebEditable (.NET's is): only a part that says it is has editor parts.
-            if (SelectedWebPart.GetType().GetInterfaces().Contains(typeof(IWebEditable)))
-                foreach (EditorPart part in ((IWebEditable)SelectedWebPart).CreateEditorParts())
+            selected = SelectedWebPart ?? (System.Web.UI.WebControls.WebParts.WebPart)Page.FindControl(id);
+            SelectedWebPart = selected as WebPart;
+            if (SelectedWebPart != null)
+                foreach (ToolPart part in SelectedWebPart.GetToolParts())
                 {
-                    typeof(EditorPart).GetField("webPartToEdit", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(part, SelectedWebPart);
+                    part.ParentToolPane = this;
+                    parts.Add(part);
+                }
+            // Mono's ASP.NET web part is not IWebEditable and has no CreateEditorParts (.NET's has both): a
+            // part that says it is IWebEditable, else one that has its own CreateEditorParts, has editor parts.
+            MethodInfo create = selected.GetType().GetMethod("CreateEditorParts", Type.EmptyTypes);
+            EditorPartCollection editors = selected.GetType().GetInterfaces().Contains(typeof(IWebEditable)) ? ((IWebEditable)selected).CreateEditorParts()
+                : create == null ? null : (EditorPartCollection)create.Invoke(selected, null);
+            if (editors != null)
+                foreach (EditorPart part in editors)
+                {
+                    typeof(EditorPart).GetField("webPartToEdit", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(part, selected);
                     typeof(EditorPart).GetField("zone", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(part, this);
                     parts.Add(part);
                 }
@@ -181,20 +191,44 @@ namespace Microsoft.SharePoint.WebPartPages
             Page.LoadComplete += Apply;
         }
 
-        /// <summary>On post back each part applies its changes and the part's personalizable properties
-        /// are saved; then the parts show the part's settings.</summary>
+        /// <summary>The properties of the selected part that the pane's grid edits, as SharePoint's property
+        /// grid does: WebBrowsable and personalizable text, numbers, yes/no and choices (enums).</summary>
+        private IEnumerable<PropertyInfo> Grid
+        {
+            get
+            {
+                return selected.GetType().GetProperties().Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0
+                    && p.GetCustomAttributes(typeof(WebBrowsableAttribute), true).Cast<WebBrowsableAttribute>().Any(a => a.Browsable)
+                    && p.GetCustomAttributes(typeof(PersonalizableAttribute), true).Cast<PersonalizableAttribute>().Any(a => a.IsPersonalizable)
+                    && (p.PropertyType == typeof(string) || p.PropertyType == typeof(bool) || p.PropertyType.IsEnum
+                        || (Type.GetTypeCode(p.PropertyType) >= TypeCode.SByte && Type.GetTypeCode(p.PropertyType) <= TypeCode.Decimal)));
+            }
+        }
+
+        private string GridField(PropertyInfo property) { return UniqueID + "$" + property.Name; }
+
+        private string GridText(PropertyInfo property) { return TypeDescriptor.GetConverter(property.PropertyType).ConvertToInvariantString(property.GetValue(selected)) ?? ""; }
+
+        /// <summary>On post back each part applies its changes, then the grid's fields posted with other text
+        /// than the part has (a text box drops line breaks), and the part's personalizable properties are
+        /// saved; then the parts show the part's settings.</summary>
         private void Apply(object sender, EventArgs e)
         {
             if (Page.IsPostBack)
             {
+                Func<string, string> flat = text => text.Replace("\r", "").Replace("\n", "");
+                List<PropertyInfo> changed = Grid.Where(p => Page.Request.Form[GridField(p)] != null && flat(Page.Request.Form[GridField(p)]) != flat(GridText(p))).ToList();
                 foreach (Control part in parts)
                     if (part is ToolPart) ((ToolPart)part).ApplyChanges(); else ((EditorPart)part).ApplyChanges();
-                XElement saved = Saved(SelectedWebPart.ID, true);
+                foreach (PropertyInfo property in changed)
+                    property.SetValue(selected, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(Page.Request.Form[GridField(property)]));
+                XElement saved = Saved(selected.ID, true);
                 saved.RemoveNodes();
-                foreach (PropertyInfo property in SelectedWebPart.GetType().GetProperties().Where(p => p.CanRead && p.CanWrite && (p.IsDefined(typeof(PersonalizableAttribute), true) || p.IsDefined(typeof(WebPartStorageAttribute), true))))
+                foreach (PropertyInfo property in selected.GetType().GetProperties().Where(p => p.CanRead && p.CanWrite && (p.IsDefined(typeof(PersonalizableAttribute), true) || p.IsDefined(typeof(WebPartStorageAttribute), true))))
                 {
-                    object value = property.GetValue(SelectedWebPart);
-                    if (value != null) saved.Add(new XElement("Property", new XAttribute("Name", property.Name), new XAttribute("Value", TypeDescriptor.GetConverter(property.PropertyType).ConvertToInvariantString(value))));
+                    object value = property.GetValue(selected);
+                    if (value is List<string>) saved.Add(new XElement("Property", new XAttribute("Name", property.Name), ((List<string>)value).Select(v => new XElement("Item", v))));
+                    else if (value != null) saved.Add(new XElement("Property", new XAttribute("Name", property.Name), new XAttribute("Value", TypeDescriptor.GetConverter(property.PropertyType).ConvertToInvariantString(value))));
                 }
                 FarmStore.Save();
             }
@@ -202,17 +236,34 @@ namespace Microsoft.SharePoint.WebPartPages
                 if (part is ToolPart) ((ToolPart)part).SyncChanges(); else ((EditorPart)part).SyncChanges();
         }
 
+        /// <summary>The parts, each under its title, the grid, and OK; the builder dialogs' script (CTP.js).</summary>
         protected override void Render(HtmlTextWriter writer)
         {
-            if (parts.Count == 0) return;
-            writer.Write("<div class=\"ms-ToolPaneBody\">");
+            if (selected == null) return;
+            writer.Write("<script type=\"text/javascript\" src=\"/_layouts/1033/CTP.js\"></script><div class=\"ms-ToolPaneBody\">");
             foreach (Control part in parts)
             {
                 string title = part is ToolPart ? ((ToolPart)part).Title : ((EditorPart)part).Title;
                 if (!string.IsNullOrEmpty(title)) writer.Write("<div class=\"ms-TPHeader\">" + HttpUtility.HtmlEncode(title) + "</div>");
                 part.RenderControl(writer);
             }
-            writer.Write("<input type=\"submit\" value=\"OK\" /></div>");
+            writer.Write("<div class=\"ms-TPHeader\">Properties</div><table class=\"ms-TPBody\">");
+            foreach (PropertyInfo property in Grid)
+            {
+                WebDisplayNameAttribute name = (WebDisplayNameAttribute)Attribute.GetCustomAttribute(property, typeof(WebDisplayNameAttribute), true);
+                string field = HttpUtility.HtmlAttributeEncode(GridField(property)), text = GridText(property);
+                writer.Write("<tr><td><label for=\"" + field + "\">" + HttpUtility.HtmlEncode(name == null ? property.Name : name.DisplayName) + "</label></td><td>");
+                if (property.PropertyType == typeof(bool) || property.PropertyType.IsEnum)
+                {
+                    writer.Write("<select name=\"" + field + "\" id=\"" + field + "\">");
+                    foreach (string option in property.PropertyType.IsEnum ? Enum.GetNames(property.PropertyType) : new[] { "True", "False" })
+                        writer.Write("<option " + (option == text ? "selected=\"selected\" " : "") + "value=\"" + option + "\">" + option + "</option>");
+                    writer.Write("</select>");
+                }
+                else writer.Write("<input type=\"text\" name=\"" + field + "\" id=\"" + field + "\" value=\"" + HttpUtility.HtmlAttributeEncode(text) + "\" />");
+                writer.Write("</td></tr>");
+            }
+            writer.Write("</table><input type=\"submit\" value=\"OK\" /></div>");
         }
     }
 }

@@ -48,7 +48,7 @@ namespace Microsoft.MSIT.AjaxCommentBoard.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to _catalogs/masterpage/Skins/AjaxCommentBoard/Skins/.
+        ///   Looks up a localized string similar to BasicEditToolPartSkin.ascx.
         /// </summary>
         internal static string BasicEditToolPart_SkinPath {
             get {

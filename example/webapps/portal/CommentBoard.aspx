@@ -3,12 +3,12 @@
 <%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
 <%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebPartPages" Assembly="Microsoft.SharePoint" %>
 <%-- Example page of the web application: the comment board's two web parts, placed as SharePoint's
-     web part page would place them, with the Xsl property set and the post part connected to the
-     display part. --%>
+     web part page would place them, with the base XSL where the part has none saved and the post part
+     connected to the display part; the tool pane edits a part (?ToolPaneView=2&MSOTlPn_SelectedWpId=Comments). --%>
 <script runat="server">
     protected void Page_Load(object sender, EventArgs e)
     {
-        Comments.Xsl = System.IO.File.ReadAllText(Server.MapPath("~/Skins/AjaxCommentBoard/AjaxCommentBoard_BaseXsl.xsl"));
+        if (string.IsNullOrEmpty(Comments.Xsl)) Comments.Xsl = System.IO.File.ReadAllText(Server.MapPath("~/Skins/AjaxCommentBoard/AjaxCommentBoard_BaseXsl.xsl"));
         Post.GetDiscussionResultsControls(Comments);
     }
 </script>
@@ -24,6 +24,7 @@
             <cb:DisplayComments ID="Comments" runat="server" SortColumns="Created" RowLimit="5" ResultsPaging="5" DisplayPagination="true" DisplaySorting="true" />
             <cb:PostComments ID="Post" runat="server" ShowAnonymousCheckBox="true" />
         </SharePoint:WebPartZone>
+        <SharePoint:ToolPane ID="ToolPane" runat="server" />
     </form>
 </body>
 </html>
