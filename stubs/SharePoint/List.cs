@@ -453,14 +453,26 @@ namespace Microsoft.SharePoint
                 values.SetAttributeValue("ID", id);
                 values.SetAttributeValue("UniqueId", Guid.NewGuid());
                 Set(list.Fields.GetFieldByInternalName("Created"), DateTime.Now);
+                if (Raw("Author") == null) Set("Author", CurrentUserId());
             }
             if (stamp) Set(list.Fields.GetFieldByInternalName("Modified"), DateTime.Now);
+            if (stamp) Set("Editor", CurrentUserId() ?? Raw("Editor"));
             XElement copy = new XElement(values);
             bool added = stored == null;
             if (added) items.Add(copy); else stored.ReplaceWith(copy);
             stored = copy;
             FarmStore.Save();
             Events.Fire(this, added ? SPEventReceiverType.ItemAdded : SPEventReceiverType.ItemUpdated);
+        }
+
+        /// <summary>The id of the request's user in the User Information List (the request's context adds
+        /// it first, SPWeb.EnsureUser), else null: Created By and Modified By.</summary>
+        private string CurrentUserId()
+        {
+            System.Web.HttpContext http = System.Web.HttpContext.Current;
+            SPList users = http == null || http.User == null ? null : list.ParentWeb.Site.RootWeb.Lists.TryGetList("User Information List");
+            XElement user = users == null ? null : FarmStore.Child(users.E, "Items").Elements("Item").FirstOrDefault(u => string.Equals(Raw(u, "Name"), http.User.Identity.Name, StringComparison.OrdinalIgnoreCase));
+            return user == null ? null : FarmStore.Attr(user, "ID");
         }
 
         public void Delete()
