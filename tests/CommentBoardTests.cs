@@ -2,13 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace Backend.Tests
 {
-    /// <summary>010: the comment handler and the comment board page, through the web host after the
-    /// product is installed.</summary>
+    /// <summary>010: the comment handler, the comment board page and its tool pane, through the web host
+    /// after the product is installed.</summary>
     [TestClass]
     public class CommentBoardTests : InstalledFarmTests
     {
@@ -66,6 +68,21 @@ namespace Backend.Tests
             StringAssert.Contains(page, "CommentPost.InitPostWebpart('','/','False','Post','Comments');");
             StringAssert.Contains(page, "__txtEditor__");
             StringAssert.Contains(page, "Post_DiscussionPost___anonyCheck");
+        }
+
+        [TestMethod]
+        public void ToolPaneEditorChangesTheBoardsXslAndTheChangeIsKept()
+        {
+            string pane = Board + "?ToolPaneView=2&MSOTlPn_SelectedWpId=Comments";
+            string html = TestFarm.Http(pane, "BACKEND\\alice").Body;
+            StringAssert.Contains(html, "onclick=\"WP_DetectAndLaunchConfigurationEditor_Comments_editorCommentBoardPart1()\"");
+            Match xsl = Regex.Match(html, "name=\"(Comments_editorCommentBoardPart1\\$\\w+\\$tbConfiguration)\"[^>]*value=\"([^\"]*)\"");
+            Dictionary<string, string> fields = TestFarm.HiddenFields(html);
+            fields[xsl.Groups[1].Value] = WebUtility.HtmlDecode(xsl.Groups[2].Value).Replace("<xsl:value-of select=\"DiscussionCreatedAccount\" />", "<b><xsl:value-of select=\"DiscussionCreatedAccount\" /></b>");
+            Assert.AreEqual(200, TestFarm.Http(pane, "BACKEND\\alice", fields).Status);
+
+            TestFarm.Http(Handler + "postcomments", "BACKEND\\alice", Fields("BACKEND\\alice", Board, "CommentBody", "In bold", "Anonymous", "false"), Board);
+            StringAssert.Contains(TestFarm.Http(Board, "BACKEND\\bob").Body, "<b>BACKEND\\alice</b>");
         }
     }
 }

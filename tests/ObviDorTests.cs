@@ -12,8 +12,8 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 namespace Backend.Tests
 {
     /// <summary>002: the content query parts, their editors, providers and filter/sort links on the example
-    /// page ObviDor.aspx, through the web host after the product is installed, over a "Catalog" list and
-    /// a "Categories" list made here.</summary>
+    /// page ObviDor.aspx, through the web host after the product is installed, over the example farm's
+    /// "Catalog" list (alice's Alpha and Delta, bob's Bravo and Charlie) and its "Categories" list.</summary>
     [TestClass]
     public class ObviDorTests
     {
@@ -26,18 +26,7 @@ namespace Backend.Tests
         public static void Install(TestContext context)
         {
             string farm = TestFarm.Install();
-            SPWeb web = new SPSite("http://localhost:18080/").RootWeb;
-            int alice = web.EnsureUser(Alice).ID;
-            bob = web.EnsureUser("BACKEND\\bob").ID;
-            SPList categories = web.Lists[web.Lists.Add("Categories", "", SPListTemplateType.GenericList)];
-            foreach (string title in new[] { "Books", "Music" }) Add(categories, title);
-            SPList catalog = web.Lists[web.Lists.Add("Catalog", "", SPListTemplateType.GenericList)];
-            catalog.Fields.Add("Category", SPFieldType.Text, false);
-            catalog.Fields.Add("Price", SPFieldType.Number, false);
-            Add(catalog, "Alpha", "Category", "Books", "Price", 10, "Author", alice);
-            Add(catalog, "Bravo", "Category", "Music", "Price", 20, "Author", bob);
-            Add(catalog, "Charlie", "Category", "Books", "Price", 30, "Author", bob);
-            Add(catalog, "Delta", "Category", "Music", "Price", 5, "Author", alice);
+            bob = new SPSite("http://localhost:18080/").RootWeb.EnsureUser("BACKEND\\bob").ID;
             host = TestFarm.StartWebHost(farm);
         }
 
@@ -45,14 +34,6 @@ namespace Backend.Tests
         public static void Stop()
         {
             host.Kill();
-        }
-
-        private static void Add(SPList list, string title, params object[] values)
-        {
-            SPListItem item = list.Items.Add();
-            item["Title"] = title;
-            for (int i = 0; i < values.Length; i += 2) item[(string)values[i]] = values[i + 1];
-            item.Update();
         }
 
         /// <summary>A part's markup on the page requested with this query string.</summary>
@@ -97,6 +78,43 @@ namespace Backend.Tests
             for (int i = 0; i < changes.Length; i += 2) form[changes[i]] = changes[i + 1];
             Assert.AreEqual(200, TestFarm.Http(url, Alice, form).Status);
             return before;
+        }
+
+        [TestMethod]
+        public void AnItemAddedThroughTheListFormIsItsAuthorsOwn()
+        {
+            string form = "http://localhost:18080/_layouts/listform.aspx?List=" + new SPSite("http://localhost:18080/").RootWeb.Lists["Catalog"].ID + "&ControlMode=New";
+            Dictionary<string, string> fields = TestFarm.HiddenFields(TestFarm.Http(form, Alice).Body);
+            fields["Field_Title$TextField"] = "Echo";
+            fields["Field_Category$TextField"] = "Music";
+            fields["Field_Price$TextField"] = "15";
+            fields["Save"] = "Save";
+            TestFarm.Http(form, Alice, fields);
+            try
+            {
+                Assert.AreEqual("Bravo,Echo,Delta", Titles(Part("FO1=Eq&FF1=Category&FT1=Text&FV1=Music&SF1=Price&SO1=FALSE", "Results")));
+                Assert.AreEqual("Alpha,Delta,Echo", Titles(Part("", "Provided")));
+                Assert.AreEqual("Bravo,Charlie", Titles(Part("", "Provided", "BACKEND\\bob")));
+            }
+            finally
+            {
+                new SPSite("http://localhost:18080/").RootWeb.Lists["Catalog"].Items.First(i => i.Title == "Echo").Delete();
+            }
+        }
+
+        [TestMethod]
+        public void OrChosenInTheToolPaneWidensTheProvidedQuery()
+        {
+            Dictionary<string, string> before = Edit("Logical", "ToolPane$Operation", "OR");
+            try
+            {
+                Assert.AreEqual("AND", before["ToolPane$Operation"]);
+                Assert.AreEqual("Alpha,Charlie,Delta", Titles(Part("cat=Books", "Provided")));
+            }
+            finally
+            {
+                Edit("Logical", "ToolPane$Operation", "AND");
+            }
         }
 
         [TestMethod]
