@@ -57,7 +57,12 @@ AjaxCommentDisplayObject.prototype.Value = function (suffix) {
     return element ? element.value : '';
 };
 
-// The pager's links are First/Prev/1..n/Next/Last, ids ending in __PAGERCONTROL__ (top) or _B_ (bottom).
+AjaxCommentDisplayObject.prototype.Pages = function () {
+    return Math.max(1, Math.ceil((parseInt(this.Value('__TOTAL__'), 10) || 0) / (parseInt(this.Value('__ROWLIMIT__'), 10) || 1)));
+};
+
+// The pager's links are First/Prev/1..n/Next/Last, ids ending in __PAGERCONTROL__ (top) or _B_ (bottom);
+// the server renders a fixed number of page links: those past the last page are hidden.
 AjaxCommentDisplayObject.prototype.BindPager = function () {
     var self = this;
     var links = document.getElementsByTagName('a');
@@ -67,12 +72,22 @@ AjaxCommentDisplayObject.prototype.BindPager = function () {
         links[i].onclick = (function (name) {
             return function () {
                 var current = parseInt(self.Value('__CURRENTPAGE__'), 10) || 1;
-                var pages = Math.max(1, Math.ceil((parseInt(self.Value('__TOTAL__'), 10) || 0) / (parseInt(self.Value('__ROWLIMIT__'), 10) || 1)));
+                var pages = self.Pages();
                 var page = name == 'FIRST' ? 1 : name == 'LAST' ? pages : name == 'PREV' ? current - 1 : name == 'NEXT' ? current + 1 : parseInt(name, 10);
                 self.Load(Math.min(Math.max(page, 1), pages));
                 return false;
             };
         })(id.substr(this.clientId.length + 1).split('__PAGERCONTROL__')[0]);
+    }
+    this.ShowPageLinks();
+};
+
+AjaxCommentDisplayObject.prototype.ShowPageLinks = function () {
+    var links = document.getElementsByTagName('a'), pages = this.Pages();
+    for (var i = 0; i < links.length; i++) {
+        var id = links[i].id || '';
+        var number = parseInt(id.substr(this.clientId.length + 1), 10);
+        if (id.indexOf(this.clientId) == 0 && id.indexOf('__PAGERCONTROL__') > 0 && !isNaN(number)) links[i].style.display = number <= pages ? '' : 'none';
     }
 };
 
@@ -97,6 +112,7 @@ AjaxCommentDisplayObject.prototype.Show = function (page, html, total) {
     AjaxCommentBoardElement(this.clientId, 'DisplaySpan').innerHTML = html;
     AjaxCommentBoardElement(this.clientId, '__CURRENTPAGE__').value = page;
     AjaxCommentBoardElement(this.clientId, '__TOTAL__').value = total;
+    this.ShowPageLinks();
 };
 
 AjaxCommentDisplayObject.prototype.Load = function (page) {
