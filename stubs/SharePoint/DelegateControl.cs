@@ -4,7 +4,6 @@
 // element manifests), the lowest Sequence first, all of them only with AllowMultipleControls.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Web.UI;
 using System.Xml.Linq;
@@ -26,15 +25,9 @@ namespace Microsoft.SharePoint.WebControls
             IEnumerable<SPFeature> features = SPFarm.Local.Features.Concat(context.Site.WebApplication.Features)
                 .Concat(context.Site.Features).Concat(context.Web.Features);
             List<XElement> controls = new List<XElement>();
-            foreach (SPFeature feature in features)
-            {
-                XElement installed = FarmStore.Root.Elements("FeatureDefinition").FirstOrDefault(d => FarmStore.Id(d) == feature.DefinitionId);
-                if (installed == null) continue;
-                SPFeatureDefinition definition = new SPFeatureDefinition(FarmStore.Attr(installed, "File"));
-                foreach (XElement manifest in definition.Xml.Descendants(ns + "ElementManifest"))
-                    controls.AddRange(XElement.Load(Path.Combine(definition.Folder, FarmStore.Attr(manifest, "Location").Replace('\\', '/')))
-                        .Elements(ns + "Control").Where(c => FarmStore.Attr(c, "Id") == ControlId));
-            }
+            foreach (SPFeatureDefinition definition in features.Select(f => SPFeatureDefinition.Installed(f.DefinitionId)).Where(d => d != null))
+                foreach (XElement elements in definition.ElementManifests)
+                    controls.AddRange(elements.Elements(ns + "Control").Where(c => FarmStore.Attr(c, "Id") == ControlId));
             controls = controls.OrderBy(c => int.Parse(FarmStore.Attr(c, "Sequence") ?? "100")).ToList();
             foreach (XElement control in AllowMultipleControls ? controls : controls.Take(1))
                 Controls.Add(FarmStore.Attr(control, "ControlSrc") != null ? Page.LoadControl(FarmStore.Attr(control, "ControlSrc"))

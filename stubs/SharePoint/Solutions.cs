@@ -90,24 +90,23 @@ namespace Microsoft.SharePoint.Administration
                     FarmStore.Root.Add(new XElement("FieldType", new XAttribute("TypeName", name), new XAttribute("Solution", Name),
                         type.Elements("Field").Where(f => FarmStore.Attr(f, "Name") != "TypeName").Select(f => new XAttribute(FarmStore.Attr(f, "Name"), f.Value))));
                 }
-            foreach (XElement manifest in Manifest.Descendants(ns + "FeatureManifest"))
+            List<SPFeatureDefinition> features = FeatureDefinitions;
+            foreach (SPFeatureDefinition feature in features)
             {
-                string file = Path.Combine(Folder, FarmStore.Attr(manifest, "Location").Replace('\\', '/'));
-                Guid id = new Guid(FarmStore.Attr(XElement.Load(file), "Id"));
-                FarmStore.Root.Elements("FeatureDefinition").Where(d => FarmStore.Id(d) == id).Remove();
-                FarmStore.Root.Add(new XElement("FeatureDefinition", new XAttribute("ID", id), new XAttribute("File", file), new XAttribute("Solution", Name)));
+                FarmStore.Root.Elements("FeatureDefinition").Where(d => FarmStore.Id(d) == feature.Id).Remove();
+                FarmStore.Root.Add(new XElement("FeatureDefinition", new XAttribute("ID", feature.Id), new XAttribute("File", feature.FeatureFile), new XAttribute("Solution", Name)));
             }
             FarmStore.Save();
             // SharePoint activates the solution's Farm-scoped features as it deploys it, unless they say
             // ActivateOnDefault="FALSE".
             SPFeatureCollection farmFeatures = SPFarm.Local.Features;
-            foreach (SPFeatureDefinition feature in FeatureDefinitions)
+            foreach (SPFeatureDefinition feature in features)
                 if (feature.Scope == SPFeatureScope.Farm && !"FALSE".Equals(FarmStore.Attr(feature.Xml, "ActivateOnDefault"), StringComparison.OrdinalIgnoreCase)
                     && farmFeatures[feature.Id] == null)
                     farmFeatures.Add(feature.Id);
         }
 
-        private IEnumerable<SPFeatureDefinition> FeatureDefinitions
+        private List<SPFeatureDefinition> FeatureDefinitions
         {
             get { return Manifest.Descendants(ns + "FeatureManifest").Select(m => new SPFeatureDefinition(Path.Combine(Folder, FarmStore.Attr(m, "Location").Replace('\\', '/')))).ToList(); }
         }
@@ -185,19 +184,27 @@ namespace Microsoft.SharePoint
     {
         private static readonly XNamespace ns = "http://schemas.microsoft.com/sharepoint/";
         internal readonly XElement Xml;
-        internal readonly string Folder;
+        internal readonly string Folder, FeatureFile;
 
         internal SPFeatureDefinition(string file)
         {
             Xml = XElement.Load(file);
             Folder = Path.GetDirectoryName(file);
+            FeatureFile = file;
+        }
+
+        /// <summary>The feature installed in the farm with this id, else null.</summary>
+        internal static SPFeatureDefinition Installed(Guid id)
+        {
+            XElement d = FarmStore.Root.Elements("FeatureDefinition").FirstOrDefault(e => FarmStore.Id(e) == id);
+            return d == null ? null : new SPFeatureDefinition(FarmStore.Attr(d, "File"));
         }
 
         internal static SPFeatureDefinition Find(Guid id)
         {
-            XElement d = FarmStore.Root.Elements("FeatureDefinition").FirstOrDefault(e => FarmStore.Id(e) == id);
-            if (d == null) throw new SPException("Feature '" + id + "' is not installed in this farm, and cannot be added to this scope.");
-            return new SPFeatureDefinition(FarmStore.Attr(d, "File"));
+            SPFeatureDefinition definition = Installed(id);
+            if (definition == null) throw new SPException("Feature '" + id + "' is not installed in this farm, and cannot be added to this scope.");
+            return definition;
         }
 
         public Guid Id { get { return new Guid(FarmStore.Attr(Xml, "Id")); } }
@@ -230,10 +237,8 @@ namespace Microsoft.SharePoint
         internal void ProvisionModules(SPWeb web)
         {
             string webFolder = web.Folder;
-            foreach (XElement manifest in Xml.Descendants(ns + "ElementManifest"))
+            foreach (XElement elements in ElementManifests)
             {
-                string file = Path.Combine(Folder, FarmStore.Attr(manifest, "Location").Replace('\\', '/'));
-                XElement elements = XElement.Load(file);
                 foreach (XElement field in elements.Elements(ns + "Field").Where(f => !web.Fields.Any(c => c.Id == new Guid(FarmStore.Attr(f, "ID")))))
                 {
                     XElement column = new XElement("Field", field.Attributes());
@@ -246,6 +251,12 @@ namespace Microsoft.SharePoint
                         SPSolution.Copy(source, Path.Combine(webFolder, FarmStore.Attr(module, "Url") ?? "", FarmStore.Attr(f, "Url")));
                     }
             }
+        }
+
+        /// <summary>The feature's element manifests (elements.xml), loaded.</summary>
+        internal IEnumerable<XElement> ElementManifests
+        {
+            get { return Xml.Descendants(ns + "ElementManifest").Select(m => XElement.Load(Path.Combine(Folder, FarmStore.Attr(m, "Location").Replace('\\', '/')))); }
         }
     }
 

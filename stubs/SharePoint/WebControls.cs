@@ -150,15 +150,9 @@ namespace Microsoft.SharePoint.WebPartPages
 
         public new SPWebPartManager WebPartManager { get { return Page == null ? null : new SPWebPartManager(Page); } }
 
-        public override void RenderBeginTag(HtmlTextWriter writer)
-        {
-            writer.Write("<div id=\"" + ClientID + "\" class=\"ms-WPBody\">");
-        }
+        public override void RenderBeginTag(HtmlTextWriter writer) { WebPartZone.RenderChromeBegin(writer, this); }
 
-        public override void RenderEndTag(HtmlTextWriter writer)
-        {
-            writer.Write("</div>");
-        }
+        public override void RenderEndTag(HtmlTextWriter writer) { WebPartZone.RenderChromeEnd(writer); }
     }
 
     /// <summary>SharePoint's web part manager of a page: FindControl finds the page's web parts by ID.</summary>
@@ -199,13 +193,16 @@ namespace Microsoft.SharePoint.WebPartPages
                 }
                 if (!part.Visible) continue;
                 WebPart sharePointPart = part as WebPart;
-                if (sharePointPart != null) sharePointPart.RenderBeginTag(writer);
-                else writer.Write("<div id=\"" + part.ClientID + "\" class=\"ms-WPBody\">");
+                if (sharePointPart != null) sharePointPart.RenderBeginTag(writer); else RenderChromeBegin(writer, part);
                 foreach (Control child in part.Controls) child.RenderControl(writer);
-                if (sharePointPart != null) sharePointPart.RenderEndTag(writer);
-                else writer.Write("</div>");
+                if (sharePointPart != null) sharePointPart.RenderEndTag(writer); else RenderChromeEnd(writer);
             }
         }
+
+        /// <summary>A part's chrome: a div with the part's id and its contents.</summary>
+        internal static void RenderChromeBegin(HtmlTextWriter writer, Control part) { writer.Write("<div id=\"" + part.ClientID + "\" class=\"ms-WPBody\">"); }
+
+        internal static void RenderChromeEnd(HtmlTextWriter writer) { writer.Write("</div>"); }
     }
 
     public partial class ToolPane : Control

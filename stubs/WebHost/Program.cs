@@ -230,7 +230,7 @@ namespace WebHost
             /// WelcomePage of that Web), or null.</summary>
             string WelcomePage(string path)
             {
-                if (Path.GetExtension(path) != "" || WorkerRequest.Layouts(path) != path || path.StartsWith("/_layouts/", StringComparison.OrdinalIgnoreCase)) return null;
+                if (Path.GetExtension(path) != "" || path.IndexOf("/_layouts/", StringComparison.OrdinalIgnoreCase) >= 0) return null;
                 try
                 {
                     XElement web = XDocument.Load(farm).Descendants("WebApplication").Where(a => (string)a.Attribute("ID") == id).Descendants("Web")
