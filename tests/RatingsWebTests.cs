@@ -194,6 +194,10 @@ namespace Backend.Tests
             string form = TestFarm.Http("http://localhost:18080/_layouts/listform.aspx?List=" + list.ID + "&ID=" + item.ID + "&ControlMode=Display", Alice).Body;
             StringAssert.Contains(form, "renderListRatingControl('{" + list.ID + "}','','" + item.ID + "',\"Episode%201\",'Lists/");
             StringAssert.Contains(form, "','Podcasts','{" + web.ID + "}');");
+            item["Rating"] = "it's <b>";
+            item.Update();
+            StringAssert.Contains(TestFarm.Http("http://localhost:18080/_layouts/listform.aspx?List=" + list.ID + "&ID=" + item.ID + "&ControlMode=Display", Alice).Body,
+                "renderListRatingControl('{" + list.ID + "}','it\\u0027s \\u003cb\\u003e','");
 
             Microsoft.MSIT.Ratings.Web.RatingsFieldHelper.DisableRatingsForList(list, true, true);
             Assert.IsFalse(web.Lists[list.ID].Fields.ContainsField("Rating"));
@@ -209,6 +213,20 @@ namespace Backend.Tests
             SPListItemCollection settings = new SPSite("http://localhost:18090/").RootWeb.Lists["Content Rating Store Configuration Settings"].Items;
             Assert.AreEqual(4, settings.Count);
             StringAssert.StartsWith((string)settings[0]["Value"], "Data Source=127.0.0.1,14330;");
+        }
+
+        [TestMethod]
+        public void WebApplicationFeatureRegistersTheServiceInItsOwnWebApplicationOnly()
+        {
+            string own = TestFarm.Create();
+            SPFarm.Local.Solutions.Add(Path.Combine(own, "out/wsp/Microsoft.MSIT.Ratings.Web.wsp")).Deploy(DateTime.Now, true, true);
+            Guid services = new Guid("7a8b9c0d-1e2f-4a3b-8c4d-5e6f7a8b9c0d");
+            SPWebApplication.Lookup(new Uri("http://localhost:18080/")).Features.Add(services);
+            Assert.IsFalse(File.ReadAllText(Path.Combine(own, "webapps/central/web.config")).Contains("*.Ratings/*"));
+            SPWebApplication central = SPWebApplication.Lookup(new Uri("http://localhost:18090/"));
+            central.Features.Add(services);
+            central.Features.Remove(services);
+            StringAssert.Contains(File.ReadAllText(Path.Combine(own, "webapps/portal/web.config")), "*.Ratings/*");
         }
 
         [TestMethod]
@@ -248,6 +266,10 @@ namespace Backend.Tests
 
             Dictionary<string, string> delete = TestFarm.HiddenFields(TestFarm.Http(edit, Alice).Body);
             delete["btnDelete"] = "Delete";
+            Dictionary<string, string> forged = new Dictionary<string, string>(delete);
+            forged.Remove("__REQUESTDIGEST");
+            Assert.IsFalse(TestFarm.Http(edit, Alice, forged).Body.Contains("ClosePopUp('true');"));
+            Assert.AreEqual("1", Get(item, Alice).SelectSingleNode("/RatedItem/totalRatings").InnerText);
             StringAssert.Contains(TestFarm.Http(edit, Alice, delete).Body, "ClosePopUp('true');");
             Assert.AreEqual("0", Get(item, Alice).SelectSingleNode("/RatedItem/totalRatings").InnerText);
         }

@@ -149,6 +149,9 @@ namespace Microsoft.MSIT.Ratings.Administration
 				// the first load; otherwise the lookup gets their empty or design-time text.
 				using (Business.RatedItem item = Business.RatingContentSource.GetItem(lblNamespaceValue.Text, lblItemIDValue.Text))
 				{
+					// As on save, a request without a valid form digest throws and is logged before
+					// the rating is deleted.
+					SPUtility.ValidateFormDigest();
 					item.Ratings.DeleteById(ratingId);
 				}
 				return true;

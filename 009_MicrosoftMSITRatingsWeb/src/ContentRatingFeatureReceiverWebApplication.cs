@@ -62,7 +62,7 @@ namespace Microsoft.MSIT.Ratings.Web
             List<SPWebConfigModification> modificationCollection = new List<SPWebConfigModification>();
 
 
-            foreach (SPWebConfigModification mod in SPWebService.ContentService.WebConfigModifications)
+            foreach (SPWebConfigModification mod in webApp.WebConfigModifications)
             {
                 // Only entries whose owner matches this receiver's type name are removed, which is
                 // why AddModifications stamps the same owner on each entry.
@@ -74,19 +74,19 @@ namespace Microsoft.MSIT.Ratings.Web
 
             foreach (SPWebConfigModification mod in modificationCollection)
             {                
-                SPWebService.ContentService.WebConfigModifications.Remove(mod);
+                webApp.WebConfigModifications.Remove(mod);
             }
 
             // Apply
-            SPWebService.ContentService.Update();
+            webApp.Update();
             // Update persists the removal; ApplyWebConfigModifications then rewrites web.config on
             // the servers so the handler entries disappear.
-            SPWebService.ContentService.ApplyWebConfigModifications();
+            webApp.WebService.ApplyWebConfigModifications();
         }
 
         /// <summary>
-        /// The modifications are added to the farm-wide content service, so they apply to every web
-        /// application and not only to the parent passed in.
+        /// The modifications are added to the parent web application only, so other web
+        /// applications keep or lack the handlers as their own activation says.
         /// </summary>
         private void AddModifications(SPWebApplication webApp)
         {
@@ -101,8 +101,8 @@ namespace Microsoft.MSIT.Ratings.Web
             modification.Value = @"<add path=""*.Ratings/*,*.Ratings/*/*,*.Ratings/*/*/*,*.Ratings/*/*/*/*,*.Ratings/*/*/*/*/*,*.Ratings/*/*/*/*/*/*"" type=""Microsoft.MSIT.Ratings.Web.WebService.HttpHandler,Microsoft.MSIT.Ratings.Web, Version=1.0.0.0, Culture=neutral,PublicKeyToken=039e36666027bfc6"" verb=""*"" />";
             modification.Owner = this.GetType().FullName;
 
-            SPWebService.ContentService.WebConfigModifications.Add(modification);
-            SPWebService.ContentService.Update();
+            webApp.WebConfigModifications.Add(modification);
+            webApp.Update();
 
             modification = new SPWebConfigModification();
 
@@ -114,14 +114,14 @@ namespace Microsoft.MSIT.Ratings.Web
             modification.Value = string.Format("<add path=\"*AjaxCommentBoard/PostAjaxComments.ashx\" type=\"{0},{1}\" verb=\"*\"/>", typeof(PostAjaxComments).FullName, typeof(PostAjaxComments).Assembly.FullName);
             modification.Owner = this.GetType().FullName;
 
-            SPWebService.ContentService.WebConfigModifications.Add(modification);
-            SPWebService.ContentService.Update();
+            webApp.WebConfigModifications.Add(modification);
+            webApp.Update();
 
           
             
             // Nothing reaches web.config until this call; the Update calls above only persist the
             // modification list.
-            SPWebService.ContentService.ApplyWebConfigModifications();
+            webApp.WebService.ApplyWebConfigModifications();
         }
 
 

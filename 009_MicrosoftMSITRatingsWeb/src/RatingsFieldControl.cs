@@ -33,10 +33,12 @@ namespace Microsoft.MSIT.Ratings.Web
                     }
                     string listConfigName = RatingsFieldHelper.FetchListConfigurationName(Web.ID, ListId);
 
+                    // The title is URI-encoded (the script decodes it); the other text values are
+                    // written as JavaScript string contents so quotes and markup stay inside them.
                     string result = "<script>" +
-                        "renderListRatingControl('{" + ListId + "}','" + _fieldValue + "','" + ItemId + "',\"" +
-                        Microsoft.JScript.GlobalObject.encodeURIComponent(ListItem["Title"]) + "\",'" + ListItem.Url + "','" +
-                        listConfigName + "','{" + Web.ID + "}');" + 
+                        "renderListRatingControl('{" + ListId + "}','" + HttpUtility.JavaScriptStringEncode(_fieldValue) + "','" + ItemId + "',\"" +
+                        Microsoft.JScript.GlobalObject.encodeURIComponent(ListItem["Title"]) + "\",'" + HttpUtility.JavaScriptStringEncode(ListItem.Url) + "','" +
+                        HttpUtility.JavaScriptStringEncode(listConfigName) + "','{" + Web.ID + "}');" + 
                         "</script>";
                     Controls.Add(new LiteralControl(result));
                 }

@@ -66,21 +66,24 @@ namespace Microsoft.MSIT.Ratings.Web
 
         /// <summary>
         /// Reads with elevated privileges so users without rights on the configuration list can
-        /// still load settings; the site is captured beforehand and the result comes back through
-        /// the closure variable.
+        /// still load settings; the site is opened again by its id inside the elevated block, so it
+        /// carries the system account, and the result comes back through the closure variable.
         /// </summary>
         private static Dictionary<string, string> GetConfigurationDictionary(string configurationListName,
                                                                                 string configurationName)
         {
             Dictionary<string, string> configurationDictionary = null;
-            SPSite site = SPContext.Current.Site;
+            Guid siteId = SPContext.Current.Site.ID;
             SPSecurity.RunWithElevatedPrivileges(delegate
                                                             {
-                                                                var configurationManager = new ConfigurationManager();
-                                                                configurationDictionary =
-                                                                    configurationManager.GetConfiguration(site,
-                                                                                                            configurationListName,
-                                                                                                            configurationName);
+                                                                using (SPSite site = new SPSite(siteId))
+                                                                {
+                                                                    var configurationManager = new ConfigurationManager();
+                                                                    configurationDictionary =
+                                                                        configurationManager.GetConfiguration(site,
+                                                                                                                configurationListName,
+                                                                                                                configurationName);
+                                                                }
                                                             });
             return configurationDictionary;
         }
@@ -91,10 +94,13 @@ namespace Microsoft.MSIT.Ratings.Web
         /// </summary>
         private static void SetConfiguration(Dictionary<string, string> configuration, string configurationName)
         {
-            SPSite site = SPContext.Current.Site;
+            Guid siteId = SPContext.Current.Site.ID;
             SPSecurity.RunWithElevatedPrivileges(delegate
             {
-                _configurationManager.SetConfiguration(site, "Content Rating Configuration Settings", configurationName, ConfigurationUpdateMode.DeleteItemsNotInUpdate, configuration);
+                using (SPSite site = new SPSite(siteId))
+                {
+                    _configurationManager.SetConfiguration(site, "Content Rating Configuration Settings", configurationName, ConfigurationUpdateMode.DeleteItemsNotInUpdate, configuration);
+                }
             });
         }
 

@@ -171,9 +171,10 @@ namespace Microsoft.MSIT.Ratings.Web.WebParts
             }
 
             javaScript = javaScript + ",'" + this.ClientID + "','" + QuerystringParameterNameContentSourceId + "','" + QuerystringParameterNameItemId + "'";            
-            // In design mode this returns null, and the later AddWebPartId call then concatenates
-            // onto null, which yields just ");".
+            // In design mode this returns null (a label is shown instead), and no script is
+            // registered.
             javaScript = AddContentSourceIdItemIdAverageTotal(javaScript);            
+            if (javaScript == null) return;
             javaScript = AddWebPartId(javaScript);
             Page.ClientScript.RegisterStartupScript(this.GetType(), "Initialization" + this.ClientID, javaScript, true);
         }
