@@ -74,6 +74,11 @@ namespace Backend.Tests
             XmlDocument page = Get(item + "/x?page=1&size=1&sort=rating&dir=asc", Bob);
             Assert.AreEqual(1, page.SelectNodes("//Rating").Count);
             Assert.AreEqual("meh", page.SelectSingleNode("//Rating/comment").InnerText);
+
+            // The helper resolves a service URL of either scheme to the ratings, not to a file.
+            System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest("", "http://localhost:18080/default.aspx", ""), new System.Web.HttpResponse(new StringWriter()))
+                { User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(Bob), null) };
+            StringAssert.Contains(Microsoft.MSIT.Ratings.Web.RatingsFieldHelper.GetWebResponse("https://localhost:18080/_layouts/Service.Ratings/" + item + "/"), "<comment>meh</comment>");
         }
 
         [TestMethod]
@@ -165,16 +170,24 @@ namespace Backend.Tests
             StringAssert.Contains(TestFarm.Http(Episode, Alice).Body, "<div id=\"Reviews\"");
             Assert.IsFalse(TestFarm.Http(Episode, Bob).Body.Contains("<div id=\"Rater\""));
 
-            string pane = Episode + "?ToolPaneView=2&MSOTlPn_SelectedWpId=Broker";
-            string form = TestFarm.Http(pane, Alice).Body;
-            Dictionary<string, string> fields = TestFarm.HiddenFields(form);
-            var boxes = System.Text.RegularExpressions.Regex.Matches(form, "<textarea[^>]* name=\"([^\"]+)\"");
-            fields[boxes[0].Groups[1].Value] = "Reviews";
-            fields[boxes[1].Groups[1].Value] = "Episode Reviewers";
-            TestFarm.Http(pane, Alice, fields);
-            string bobs = TestFarm.Http(Episode, Bob).Body;
-            Assert.IsTrue(bobs.Contains("<div id=\"Rater\"") && !bobs.Contains("<div id=\"Reviews\""), bobs);
-            StringAssert.Contains(TestFarm.Http(Episode, Alice).Body, "<div id=\"Reviews\"");
+            // The same page with the broker placed after the parts it lists, not yet set up.
+            string markup = File.ReadAllText(Path.Combine(farm, "webapps/portal/SitePages/Episode.aspx")), broker = "<ratings:RoleBrokerWebPart ID=\"Broker\" runat=\"server\" />";
+            File.WriteAllText(Path.Combine(farm, "webapps/portal/SitePages/BrokerLast.aspx"), markup.Replace(broker, "").Replace("</SharePoint:WebPartZone>", broker + "</SharePoint:WebPartZone>"));
+            string last = "http://localhost:18080/SitePages/BrokerLast.aspx";
+            StringAssert.Contains(TestFarm.Http(last, Bob).Body, "<div id=\"Reviews\"");
+            foreach (string page in new[] { Episode, last })
+            {
+                string pane = page + "?ToolPaneView=2&MSOTlPn_SelectedWpId=Broker";
+                string form = TestFarm.Http(pane, Alice).Body;
+                Dictionary<string, string> fields = TestFarm.HiddenFields(form);
+                var boxes = System.Text.RegularExpressions.Regex.Matches(form, "<textarea[^>]* name=\"([^\"]+)\"");
+                fields[boxes[0].Groups[1].Value] = "Reviews";
+                fields[boxes[1].Groups[1].Value] = "Episode Reviewers";
+                TestFarm.Http(pane, Alice, fields);
+                string bobs = TestFarm.Http(page, Bob).Body;
+                Assert.IsTrue(bobs.Contains("<div id=\"Rater\"") && !bobs.Contains("<div id=\"Reviews\""), bobs);
+                StringAssert.Contains(TestFarm.Http(page, Alice).Body, "<div id=\"Reviews\"");
+            }
         }
 
         [TestMethod]

@@ -110,27 +110,17 @@ namespace Microsoft.MSIT.Ratings.Web
         /// </summary>
         public static List<string> GetFileNames(string filesPath)
         {
+            // The root web belongs to the context's site, which disposes it.
             SPWeb thisWeb = null;
-            try
-            {
-                thisWeb = SPContext.Current.Site.RootWeb;
-                SPFolder spFolder = thisWeb.GetFolder(filesPath);
-                SPFileCollection spFiles = spFolder.Files;
+            thisWeb = SPContext.Current.Site.RootWeb;
+            SPFolder spFolder = thisWeb.GetFolder(filesPath);
+            SPFileCollection spFiles = spFolder.Files;
 
-                List<string> fileNames = new List<string>(spFiles.Count);
-                foreach (SPFile file in spFiles)
-                    fileNames.Add(file.Name);
-                fileNames.Sort();
-                return fileNames;
-            }
-            finally
-            {
-                // we were not in a spcontext so we created opened a new site/web - we must dispose it
-                if (thisWeb != null && SPContext.Current != null && !thisWeb.Equals(SPContext.Current.Web))
-                {
-                    thisWeb.Dispose();
-                }
-            }
+            List<string> fileNames = new List<string>(spFiles.Count);
+            foreach (SPFile file in spFiles)
+                fileNames.Add(file.Name);
+            fileNames.Sort();
+            return fileNames;
         }
 
         /// <summary>
@@ -160,33 +150,23 @@ namespace Microsoft.MSIT.Ratings.Web
             SetConfiguration(dictConfig, "{" + list.ParentWeb.ID + "}@{" + list.ID + "}");
             if (!list.Fields.ContainsField("Rating"))
             {
+                // The root web belongs to the context's site, which disposes it.
                 SPWeb thisWeb = null;
-                try
-                {
-                    thisWeb = SPContext.Current.Site.RootWeb;
-                    SPField ratingField = thisWeb.Fields.GetFieldByInternalName("Rating");
-                    list.Fields.Add(ratingField);
-                    SPField averageRatingField = thisWeb.Fields.GetFieldByInternalName("AverageRating");
-                    list.Fields.Add(averageRatingField);
-                    SPField totalRatingField = thisWeb.Fields.GetFieldByInternalName("TotalRatings");
-                    list.Fields.Add(totalRatingField);
+                thisWeb = SPContext.Current.Site.RootWeb;
+                SPField ratingField = thisWeb.Fields.GetFieldByInternalName("Rating");
+                list.Fields.Add(ratingField);
+                SPField averageRatingField = thisWeb.Fields.GetFieldByInternalName("AverageRating");
+                list.Fields.Add(averageRatingField);
+                SPField totalRatingField = thisWeb.Fields.GetFieldByInternalName("TotalRatings");
+                list.Fields.Add(totalRatingField);
 
-                    // The list has to be updated before the fields are added to the default view.
-                    list.Update();
-                    SPView view = list.DefaultView;
-                    view.ViewFields.Add(ratingField);
-                    view.ViewFields.Add(averageRatingField);
-                    view.ViewFields.Add(totalRatingField);
-                    view.Update();
-                }
-                finally
-                {
-                    // we were not in a spcontext so we created opened a new site/web - we must dispose it
-                    if (thisWeb != null && SPContext.Current != null && !thisWeb.Equals(SPContext.Current.Web))
-                    {
-                        thisWeb.Dispose();
-                    }
-                }
+                // The list has to be updated before the fields are added to the default view.
+                list.Update();
+                SPView view = list.DefaultView;
+                view.ViewFields.Add(ratingField);
+                view.ViewFields.Add(averageRatingField);
+                view.ViewFields.Add(totalRatingField);
+                view.Update();
             }
 
         }
@@ -263,7 +243,7 @@ namespace Microsoft.MSIT.Ratings.Web
         {
             SPWeb thisweb = SPContext.Current.Site.RootWeb;
             String response = String.Empty;
-            if (!resourcePath.StartsWith(SCHEME + "://"))
+            if (!resourcePath.StartsWith(SCHEME + "://") && !resourcePath.StartsWith(Uri.UriSchemeHttps + "://"))
             {
                 response = GetFileResponse(resourcePath);
             }
@@ -277,20 +257,10 @@ namespace Microsoft.MSIT.Ratings.Web
         private static string GetFileResponse(string filePath)
         {
             string responseFileString = null;
+            // The root web belongs to the context's site, which disposes it.
             SPWeb thisWeb = null;
-            try
-            {
-                thisWeb = SPContext.Current.Site.RootWeb;
-                responseFileString = thisWeb.GetFileAsString(filePath);
-            }
-            finally
-            {
-                // we were not in a spcontext so we created opened a new site/web - we must dispose it
-                if (thisWeb != null && SPContext.Current != null && !thisWeb.Equals(SPContext.Current.Web))
-                {
-                    thisWeb.Dispose();
-                }
-            }
+            thisWeb = SPContext.Current.Site.RootWeb;
+            responseFileString = thisWeb.GetFileAsString(filePath);
             return responseFileString;
         }
 
@@ -322,7 +292,7 @@ namespace Microsoft.MSIT.Ratings.Web
             if (String.IsNullOrEmpty(skinPath))
             {
                 // The skin path is only built from configuration when the caller gives none.
-                skinPath = Path.Combine(SPContext.Current.Site.ServerRelativeUrl + "/ContentRatingResourceFiles/Skins/Raters", configurationDict["RaterSkin"]);
+                skinPath = Path.Combine(SPContext.Current.Site.ServerRelativeUrl.TrimEnd('/') + "/ContentRatingResourceFiles/Skins/Raters", configurationDict["RaterSkin"]);
             }
 
             Control skinControl = LoadControl(skinPath);

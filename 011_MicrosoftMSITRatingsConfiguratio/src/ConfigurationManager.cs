@@ -430,8 +430,8 @@ namespace Microsoft.MSIT.Ratings.Configuration
 
             try
             {
-                // RootWeb belongs to the SPSite, and it is disposed below only when it is not the
-                // current request context's web.
+                // RootWeb belongs to the SPSite, which disposes it; the returned list keeps using it
+                // as its parent web.
                 rootWeb = site.RootWeb;
 
                 list = rootWeb.Lists[listName];
@@ -442,33 +442,6 @@ namespace Microsoft.MSIT.Ratings.Configuration
                 // Any failure in the lookup, not only a missing list, leads to a create attempt;
                 // if a list with that name exists, creation throws.
                 list = CreateConfigurationList(site, listName);
-            }
-            finally
-            {
-                // make sure the web we opened gets closed unless that web is the context's
-                // web.
-                try
-                {
-                    // Ensure that if the current SPContext is available, it is not disposed off. This causes NullReferenceExceptions in various parts of SharePoint
-                    if ((rootWeb != null) && (SPContext.Current != null) && (!rootWeb.Equals(SPContext.Current.Web)))
-                    {
-                        rootWeb.Dispose();
-                    }
-                }
-                catch
-                {
-                    // Disposing failed; try once more and suppress all errors.
-                    try
-                    {
-                        if (rootWeb != null)
-                        {
-                            rootWeb.Dispose();
-                        }
-                    }
-                    catch
-                    {
-                    }
-                }
             }
 
             return list;
@@ -485,49 +458,39 @@ namespace Microsoft.MSIT.Ratings.Configuration
             SPWeb rootWeb = null;
             SPList list = null;
 
-            try
-            {
-                rootWeb = site.RootWeb;
-                // The title and description come from listName, so each named list is a separate
-                // generic list in the root web.
-                Guid listId = rootWeb.Lists.Add(listName, string.Format(CultureInfo.InvariantCulture, "{0} Configuration Data List", listName), SPListTemplateType.GenericList);
-                list = rootWeb.Lists[listId];
-                // Only the display title of the built-in Title column changes; its internal name
-                // stays "Title", which the queries use.
-                list.Fields["Title"].Title = Constants.ConfigurationNameFieldDisplayName;
-                list.Fields["Title"].Update();
+            // RootWeb belongs to the SPSite, which disposes it; the returned list keeps using it.
+            rootWeb = site.RootWeb;
+            // The title and description come from listName, so each named list is a separate
+            // generic list in the root web.
+            Guid listId = rootWeb.Lists.Add(listName, string.Format(CultureInfo.InvariantCulture, "{0} Configuration Data List", listName), SPListTemplateType.GenericList);
+            list = rootWeb.Lists[listId];
+            // Only the display title of the built-in Title column changes; its internal name
+            // stays "Title", which the queries use.
+            list.Fields["Title"].Title = Constants.ConfigurationNameFieldDisplayName;
+            list.Fields["Title"].Update();
 
-                // Key and Value are multi-line Note fields, so values longer than a single line of
-                // text fit.
-                list.Fields.Add(Constants.ConfigurationKeyField, SPFieldType.Note, true);
-                list.Fields.Add(Constants.ConfigurationValueField, SPFieldType.Note, true);
+            // Key and Value are multi-line Note fields, so values longer than a single line of
+            // text fit.
+            list.Fields.Add(Constants.ConfigurationKeyField, SPFieldType.Note, true);
+            list.Fields.Add(Constants.ConfigurationValueField, SPFieldType.Note, true);
 
-                SPFieldMultiLineText field = list.Fields[Constants.ConfigurationValueField] as SPFieldMultiLineText;
-                // Plain text that is not append-only makes the value replaceable in a single write
-                // and lets it be read back as a plain string.
-                field.AppendOnly = false;
-                field.RichText = false;
-                field.Required = true;
-                field.Update();
+            SPFieldMultiLineText field = list.Fields[Constants.ConfigurationValueField] as SPFieldMultiLineText;
+            // Plain text that is not append-only makes the value replaceable in a single write
+            // and lets it be read back as a plain string.
+            field.AppendOnly = false;
+            field.RichText = false;
+            field.Required = true;
+            field.Update();
 
-                StringCollection viewFields = new StringCollection();
-                viewFields.Add("Title");
-                viewFields.Add(Constants.ConfigurationKeyField);
-                viewFields.Add(Constants.ConfigurationValueField);
+            StringCollection viewFields = new StringCollection();
+            viewFields.Add("Title");
+            viewFields.Add(Constants.ConfigurationKeyField);
+            viewFields.Add(Constants.ConfigurationValueField);
 
-                // The arguments are an empty query, a row limit of 25, paging on, and making this
-                // the default view.
-                list.Views.Add("ConfigurationData", viewFields, "", 25, true, true, SPViewCollection.SPViewType.Html, false);
-                list.Update();
-            }
-            finally
-            {
-                // Ensure that if the current SPContext is available, it is not disposed off. This causes NullReferenceExceptions in various parts of SharePoint
-                if ((rootWeb != null) && (SPContext.Current != null) && (!rootWeb.Equals(SPContext.Current.Web)))
-                {
-                    rootWeb.Dispose();
-                }
-            }
+            // The arguments are an empty query, a row limit of 25, paging on, and making this
+            // the default view.
+            list.Views.Add("ConfigurationData", viewFields, "", 25, true, true, SPViewCollection.SPViewType.Html, false);
+            list.Update();
 
             return list;
         }

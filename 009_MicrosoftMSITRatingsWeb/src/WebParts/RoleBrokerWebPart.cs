@@ -50,15 +50,14 @@ namespace Microsoft.MSIT.Ratings.Web.WebParts
         }
 
         /// <summary>
-        /// <para>Shows or hides the page web parts according to the current user's administration group membership before rendering.</para>
+        /// <para>Shows or hides the page web parts according to the current user's administration group membership before any part renders.</para>
         /// </summary>
-        public override void RenderBeginTag(HtmlTextWriter writer)
+        protected override void OnPreRender(EventArgs e)
         {
             Control controlManager = null;
 
-            // Both collections are enumerated without null checks, so each must be set before the
-            // part renders.
-            foreach (string pageWebPart in PageWebPartCollection)
+            // A collection not yet set is taken as empty, so a newly added part changes nothing.
+            foreach (string pageWebPart in PageWebPartCollection ?? new List<string>())
             {
                 // Entries are control IDs looked up through the WebPartManager; IDs that are not
                 // found are skipped.
@@ -68,7 +67,7 @@ namespace Microsoft.MSIT.Ratings.Web.WebParts
                 {
                     // A part becomes visible as soon as the user is in any listed group; otherwise
                     // it ends hidden. An empty group list leaves visibility unchanged.
-                    foreach (string webGroup in AdministrationGroupCollection)
+                    foreach (string webGroup in AdministrationGroupCollection ?? new List<string>())
                     {
                         if (UserIsInGroup(webGroup))
                         {
@@ -82,7 +81,7 @@ namespace Microsoft.MSIT.Ratings.Web.WebParts
                     }
                 }
             }
-            base.RenderBeginTag(writer);
+            base.OnPreRender(e);
         }
 
         private static bool UserIsInGroup(string administrationGroup)
