@@ -199,6 +199,36 @@ namespace Backend.Tests
             Assert.AreEqual("Charlie", Titles(Part("FO1=Eq&FF1=Category&FT1=Text&FV1=Books&FO2=Geq&FF2=Price&FT2=Number&FV2=20", "Results")));
             Assert.AreEqual("Charlie,Alpha,Bravo,Delta", Titles(Part("SF1=Category&SO1=TRUE&SF2=Price&SO2=FALSE", "Results")));
             Assert.AreEqual("Bravo,Charlie", Titles(Part("FO1=Eq&FF1=Category&FT1=Text&FV1=Music&pFO1=Gt&pFF1=Price&pFT1=Number&pFV1=10", "Paged")));
+            Assert.AreEqual("Bravo,Delta", Titles(Part("FO1=Eq&FF1=Category&FV1=Music", "Results")));
+        }
+
+        [TestMethod]
+        public void FilterGroupsShowTheirOwnListsTitlesAndTheEditorsTextAsText()
+        {
+            SPWeb web = new SPSite("http://localhost:18080/").RootWeb;
+            SPList cats = web.Lists[web.Lists.Add("Cat", "", SPListTemplateType.GenericList)];
+            cats.Items.Add().Update();
+            SPListItem tabby = cats.Items.Add();
+            tabby["Title"] = "Tabby";
+            tabby.Update();
+            Dictionary<string, string> before = Edit("Filter", "ToolPane$FilterSortParam", "<b>Kinds</b>|Catalog|Title|Eq|Text;Cats|Cat|alogTitle|Eq|Text");
+            Edit("Reset", "ToolPane$FilterSortParam", "<b>Reset</b>");
+            try
+            {
+                string filter = Part("", "Filter");
+                StringAssert.Contains(filter, "<div class=\"iscbq-filter-title\">&lt;b&gt;Kinds&lt;/b&gt;</div>");
+                string kinds = filter.Substring(0, filter.IndexOf(">Cats<")), catsGroup = filter.Substring(kinds.Length);
+                StringAssert.Contains(kinds, ">Alpha</a>");
+                StringAssert.Contains(catsGroup, ">Tabby</a>");
+                Assert.IsFalse(catsGroup.Contains(">Alpha</a>"), catsGroup);
+                StringAssert.Contains(Part("", "Reset"), "cleanFilterSortQS('All');\">&lt;b&gt;Reset&lt;/b&gt;</a>");
+            }
+            finally
+            {
+                Edit("Filter", "ToolPane$FilterSortParam", before["ToolPane$FilterSortParam"]);
+                Edit("Reset", "ToolPane$FilterSortParam", "Reset Filter Options");
+                cats.Delete();
+            }
         }
 
         [TestMethod]

@@ -540,7 +540,7 @@ namespace Microsoft.ObviDor
             int counter = 1;
             // Filter terms are read as FOn, FFn, FTn and FVn until the first missing FOn. An
             // operator or field type that does not parse as an enum name is kept as typed and then
-            // escaped like the other parts.
+            // escaped like the other parts; a missing one is written empty.
             while (fieldOperator != null)
             {
                 try
@@ -566,7 +566,7 @@ namespace Microsoft.ObviDor
                 {
                     // Lookup fields are compared on their displayed value, so the value is always
                     // sent with type Text whatever type the address gave.
-                    if (fieldType.Equals(SPFieldType.Lookup.ToString(), StringComparison.CurrentCultureIgnoreCase))
+                    if (string.Equals(fieldType, SPFieldType.Lookup.ToString(), StringComparison.CurrentCultureIgnoreCase))
                     {
                         whereClause = string.Format(CultureInfo.InvariantCulture, 
                             "<And><{0}><FieldRef Name='{1}' LookupValue='TRUE' /><Value Type='Text'>{2}</Value></{0}>{3}</And>",
@@ -580,7 +580,7 @@ namespace Microsoft.ObviDor
                 }
                 else
                 {
-                    if (fieldType.Equals(SPFieldType.Lookup.ToString(), StringComparison.CurrentCultureIgnoreCase))
+                    if (string.Equals(fieldType, SPFieldType.Lookup.ToString(), StringComparison.CurrentCultureIgnoreCase))
                     {
                         whereClause = string.Format(CultureInfo.InvariantCulture,
                             "<{0}><FieldRef Name='{1}' LookupValue='TRUE' /><Value Type='Text'>{2}</Value></{0}>", fieldOperator, fieldName, fieldValue);

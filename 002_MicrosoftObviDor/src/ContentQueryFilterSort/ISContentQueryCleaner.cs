@@ -34,9 +34,8 @@ namespace Microsoft.ObviDor.ContentQueryFilterSort
 
             Literal cleanerWrap = new Literal();
             // The type goes to the script by enum name ("Filter", "Sort" or "All"), so renaming a
-            // member changes what the script receives; the message is written into the HTML
-            // without encoding.
-            cleanerWrap.Text = string.Format(_html, string.Format(_js, CleanType.ToString()), FilterSortParam);
+            // member changes what the script receives; the message is HTML-encoded.
+            cleanerWrap.Text = string.Format(_html, string.Format(_js, CleanType.ToString()), HttpUtility.HtmlEncode(FilterSortParam));
             this.Controls.Add(cleanerWrap);            
         }
 

@@ -108,19 +108,18 @@ namespace Microsoft.ObviDor.ContentQueryFilterSort
                     sb.Append("<div class=\"iscbq-filter-group\">");
 
                     sb.Append("<div class=\"iscbq-filter-title\">");
-                    // The title is written into the HTML without encoding.
-                    sb.Append(_filterTitle);
+                    // The title is HTML-encoded, so it shows as text.
+                    sb.Append(HttpUtility.HtmlEncode(_filterTitle));
                     sb.Append("</div>");
 
                     try
                     {
                         sb.Append("<div class=\"iscbq-filter-items\">");
 
-                        // The key joins list and field names without a separator, so list "AB"
-                        // with field "C" shares a key with list "A" with field "BC". The cache is
-                        // application-wide, so every user and page sees the same values until they
-                        // expire.
-                        string cacheKey = _listName + _fieldName;                       
+                        // The cache is application-wide, so the key names the site collection,
+                        // the list and field ('|' cannot occur in them) and the user, whose
+                        // permissions decide which items are read.
+                        string cacheKey = string.Join("|", SPContext.Current.Site.ID, _listName, _fieldName, HttpContext.Current.User.Identity.Name);
                         List<string> valueItems = new List<string>();
 
                         if (HttpContext.Current.Cache[cacheKey] == null)
@@ -131,7 +130,7 @@ namespace Microsoft.ObviDor.ContentQueryFilterSort
                                 // Values always come from the list's "Title" column, whatever
                                 // field is configured; duplicates are dropped while the first-seen
                                 // order is kept.
-                                string itemValue = item["Title"].ToString().Trim();
+                                string itemValue = Convert.ToString(item["Title"]).Trim();
                                 if (!valueItems.Contains(itemValue))
                                     valueItems.Add(itemValue);
                             }
