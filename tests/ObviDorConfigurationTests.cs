@@ -18,10 +18,13 @@ namespace Backend.Tests
         {
             string farm = TestFarm.Create();
             SPFarm.Local.Solutions.Add(Path.Combine(farm, "out/wsp/Microsoft.ObviDor.Configuration.wsp")).Deploy(DateTime.Now, true, true);
-            SPSite site = new SPSite("http://localhost:18080/");
+            // The site collection opened at its sub-web's address keeps its lists in the root web.
+            SPSite site = new SPSite("http://localhost:18080/talks");
             site.Features.Add(new Guid("3e4f5a6b-7c8d-4e9f-8a0b-2c3d4e5f6a7b"));
             site.Features.Add(new Guid("4f5a6b7c-8d9e-4f0a-9b1c-3d4e5f6a7b8c"));
             Assert.AreEqual("10", new ConfigurationManager().GetConfiguration(site, "ObviDor")["ConfigurationCacheDuration"]);
+            new ConfigurationManager().SetConfiguration(site, "Settings", "Colors", new Dictionary<string, string> { { "Color", "red" } });
+            Assert.AreEqual("red", new ConfigurationManager().GetConfiguration(site, "Settings", "Colors")["Color"]);
         }
 
         [TestMethod]

@@ -229,42 +229,41 @@ namespace Microsoft.ObviDor.Configuration {
         }
 
         internal static SPList CreateConfigurationList(SPSite site, string listName) {
-            using (SPWeb web = site.OpenWeb()) {
-                // The list is created in the web returned by OpenWeb, while lookups read from
-                // RootWeb.
-                Guid listId = web.Lists.Add(listName, string.Format("{0} Configuration Data List", listName), SPListTemplateType.GenericList);
-                SPList configurationList = web.Lists[listId];
+            // The list is created in the root web, where lookups read it. The root web belongs to
+            // the site object, so it is not disposed here.
+            SPWeb web = site.RootWeb;
+            Guid listId = web.Lists.Add(listName, string.Format("{0} Configuration Data List", listName), SPListTemplateType.GenericList);
+            SPList configurationList = web.Lists[listId];
 
-                //Rename the Title field to be ConfigurationName
-                configurationList.Fields["Title"].Title = Constants.ConfigurationNameFieldDisplayName;
-                configurationList.Fields["Title"].Update();
+            //Rename the Title field to be ConfigurationName
+            configurationList.Fields["Title"].Title = Constants.ConfigurationNameFieldDisplayName;
+            configurationList.Fields["Title"].Update();
 
 
-                //Add other fields for keys and values
-                configurationList.Fields.Add(Constants.ConfigurationKeyField, SPFieldType.Note, true);
-                configurationList.Fields.Add(Constants.ConfigurationValueField, SPFieldType.Note, true);
+            //Add other fields for keys and values
+            configurationList.Fields.Add(Constants.ConfigurationKeyField, SPFieldType.Note, true);
+            configurationList.Fields.Add(Constants.ConfigurationValueField, SPFieldType.Note, true);
 
-                //Update the new Value field to be a required multiline text
-                SPFieldMultiLineText valueField = configurationList.Fields[Constants.ConfigurationValueField] as SPFieldMultiLineText;
-                // Values are stored as plain, editable multiline text, so reads get raw strings
-                // instead of markup or appended history.
-                valueField.AppendOnly = false;
-                valueField.RichText = false;
-                valueField.Required = true;
-                valueField.Update();
+            //Update the new Value field to be a required multiline text
+            SPFieldMultiLineText valueField = configurationList.Fields[Constants.ConfigurationValueField] as SPFieldMultiLineText;
+            // Values are stored as plain, editable multiline text, so reads get raw strings
+            // instead of markup or appended history.
+            valueField.AppendOnly = false;
+            valueField.RichText = false;
+            valueField.Required = true;
+            valueField.Update();
 
-                //Remove unwanted fields from the default view
-                StringCollection viewFields = new StringCollection();
-                viewFields.Add(Constants.ConfigurationNameField);
-                viewFields.Add(Constants.ConfigurationKeyField);
-                viewFields.Add(Constants.ConfigurationValueField);
+            //Remove unwanted fields from the default view
+            StringCollection viewFields = new StringCollection();
+            viewFields.Add(Constants.ConfigurationNameField);
+            viewFields.Add(Constants.ConfigurationKeyField);
+            viewFields.Add(Constants.ConfigurationValueField);
 
-                //Create the default view of configuration values
-                configurationList.Views.Add(Constants.ConfigurationList, viewFields, "", 25, true, true, SPViewCollection.SPViewType.Html, false);
-                configurationList.Update();
+            //Create the default view of configuration values
+            configurationList.Views.Add(Constants.ConfigurationList, viewFields, "", 25, true, true, SPViewCollection.SPViewType.Html, false);
+            configurationList.Update();
 
-                return configurationList;
-            }
+            return configurationList;
         }
 
     }

@@ -25,12 +25,10 @@ namespace Microsoft.ObviDor.Configuration {
             }
 
             try {
-                // Check for existing configuration list.
-                using (SPWeb web = site.OpenWeb()) {
-                    // The lookup is only a probe for existence. The indexer throws when the list
-                    // is missing, which sends control to the catch that creates it.
-                    SPList list = web.Lists[Constants.ConfigurationList];
-                }
+                // Check for existing configuration list in the root web, where it is created.
+                // The lookup is only a probe for existence. The indexer throws when the list
+                // is missing, which sends control to the catch that creates it.
+                SPList list = site.RootWeb.Lists[Constants.ConfigurationList];
 
             }
             catch {
