@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -14,10 +15,19 @@ namespace Backend.Tests
     [TestClass]
     public class SiteProvisioningTests
     {
-        private static SPWeb Deploy()
+        /// <summary>A new farm with the solution deployed, from a copy whose site structure gets this list
+        /// definition first when one is given; returns the root web.</summary>
+        private static SPWeb Deploy(string list = null)
         {
-            string farm = TestFarm.Create();
-            SPFarm.Local.Solutions.Add(Path.Combine(farm, "out/wsp/Microsoft.ObviDor.Sharepoint.Solutions.wsp")).Deploy(DateTime.Now, true, true);
+            string farm = TestFarm.Create(), wsp = Path.Combine(farm, "out/wsp/Microsoft.ObviDor.Sharepoint.Solutions.wsp");
+            if (list != null)
+            {
+                Process.Start("cp", "-r \"" + wsp + "\" \"" + farm + "\"").WaitForExit();
+                wsp = Path.Combine(farm, Path.GetFileName(wsp));
+                string config = Path.Combine(wsp, "SiteStructure/SiteStructure.xml");
+                File.WriteAllText(config, File.ReadAllText(config).Replace("<lists>", "<lists>" + list));
+            }
+            SPFarm.Local.Solutions.Add(wsp).Deploy(DateTime.Now, true, true);
             return new SPSite("http://localhost:18080/").RootWeb;
         }
 
@@ -25,9 +35,10 @@ namespace Backend.Tests
         public void StructureFeatureBuildsWebsListsViewsAndHeadings()
         {
             Guid structure = new Guid("0b1c2d3e-4f5a-4b6c-9d7e-9f0a1b2c3d4e");
-            Deploy().Features.Add(structure);
+            Deploy("<list value=\"Notes\" template=\"None\" listTemplate=\"Custom List\" />").Features.Add(structure);
             SPWeb projects = new SPSite("http://localhost:18080/").OpenWeb("/projects");
             Assert.AreEqual("Projects", projects.Title);
+            Assert.AreEqual(0, projects.Lists["Notes"].ItemCount);
             SPList milestones = projects.Lists["Milestones"];
             Assert.AreEqual(SPFieldType.DateTime, milestones.Fields["Due"].Type);
             Assert.AreEqual("Kick-off", milestones.Items.Cast<SPListItem>().Single().Title);

@@ -286,6 +286,8 @@ namespace Microsoft.ObviDor.Sharepoint.Solutions
         private int AddContentTypes(XmlNode node, SPList list)
         {
             int count = 0;
+            // A list without a contentTypes element keeps its template's types.
+            if (node == null) return count;
             XmlNodeList contentTypeNodes = node.SelectNodes("contentType");
 
             foreach (XmlNode contentTypeNode in contentTypeNodes)

@@ -29,7 +29,7 @@ namespace Microsoft.ObviDor.Sharepoint.Solutions
                 XmlReaderSettings settings = new XmlReaderSettings();
                 // CloseInput makes closing the reader also close the file stream opened below.
                 settings.CloseInput = true;
-                reader = XmlReader.Create(File.Open(configPath,FileMode.Open), settings);
+                reader = XmlReader.Create(File.Open(configPath, FileMode.Open, FileAccess.Read, FileShare.Read), settings);
 
                 // Only the first Page element is used; with none, nothing changes.
                 if (reader.ReadToFollowing("Page"))
