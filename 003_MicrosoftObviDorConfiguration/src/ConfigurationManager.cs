@@ -217,13 +217,8 @@ namespace Microsoft.ObviDor.Configuration {
                 // create the list.
                 configurationList = CreateConfigurationList(site, listName);
             }
-            finally {
-                // The root web is disposed only when a request context exists and it is not the
-                // context's own web. Outside a request context it is left open.
-                if (web != null && SPContext.Current != null && !web.Equals(SPContext.Current.Web)) {
-                    web.Dispose();
-                }
-            }
+            // The root web belongs to the site object, which disposes it; the returned list keeps
+            // using it as its parent web.
 
             return configurationList;
         }
