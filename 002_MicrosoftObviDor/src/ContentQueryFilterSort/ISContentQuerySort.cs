@@ -31,9 +31,10 @@ namespace Microsoft.ObviDor.ContentQueryFilterSort
             private string _html;
             public SortNode(string sortName, string sortField, bool ascDefault, bool ascCurrent, bool selected)
             {
-                // The field is written into a JS string literal and the name into the HTML,
-                // neither encoded; the default order goes as a bare JS boolean ("true"/"false").
-                string js = string.Format(_js, sortField, ascDefault.ToString().ToLower());
+                // The field is written into a JS string literal and the name into the HTML, each
+                // encoded for its place; the default order goes as a bare JS boolean ("true"/"false").
+                string js = string.Format(_js, HttpUtility.JavaScriptStringEncode(sortField), ascDefault.ToString().ToLower());
+                sortName = HttpUtility.HtmlEncode(sortName);
 
                 string htmlTemp = string.Empty;
                 string imgHtml = string.Empty;
