@@ -43,6 +43,24 @@ namespace Backend.Tests
         }
 
         [TestMethod]
+        public void FailedStepsAreLoggedAndTheRunGoesOn()
+        {
+            // No site collection at the URL: each step logs its error and the run still reaches the end.
+            string farm = TestFarm.Create();
+            StringAssert.DoesNotMatch(TestFarm.Run(Ssm, "install \"" + Package + "\" http://localhost:18081/", farm), new System.Text.RegularExpressions.Regex("Unhandled"));
+            StringAssert.Contains(File.ReadAllText(Path.Combine(farm, "ssm.log")), "Adding web.config keys");
+            // A file where a solution's layouts folder goes: its deployment and retraction jobs fail.
+            farm = TestFarm.Create();
+            Directory.CreateDirectory(Path.Combine(farm, "webapps/portal/_layouts"));
+            File.WriteAllText(Path.Combine(farm, "webapps/portal/_layouts/NetworkFileStore"), "");
+            TestFarm.Run(Ssm, "install \"" + Package + "\" " + Url, farm);
+            StringAssert.Contains(WebConfig(farm), "path=\"ScriptResource.axd\"");
+            TestFarm.Run(Ssm, "uninstall \"" + Package + "\" " + Url, farm);
+            Assert.IsFalse(WebConfig(farm).Contains("ScriptResource.axd"));
+            StringAssert.Contains(File.ReadAllText(Path.Combine(farm, "ssm.log")), "The retraction job of Microsoft.MSIT.NetworkFileStore.wsp ended as Failed");
+        }
+
+        [TestMethod]
         public void BadArgumentsPrintTheUsage()
         {
             string farm = TestFarm.Create();

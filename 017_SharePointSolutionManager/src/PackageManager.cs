@@ -106,13 +106,11 @@ namespace SharePointSolutionManager
 		
 		public void ActivateFeature(string feature, string url, string scope)
 		{
-			
-			// The site is opened before the GUID is parsed, so a bad URL throws outside the catch
-			// below.
-			using (SPSite site = new SPSite(url))
+			Guid _feature = Guid.Empty;
+			try
 			{
-				Guid _feature = Guid.Empty;
-				try
+				// A bad URL throws here and is logged below like any other failure.
+				using (SPSite site = new SPSite(url))
 				{
 					_feature = new Guid(feature);
 					
@@ -146,10 +144,10 @@ namespace SharePointSolutionManager
 						break;
 					}
 				}
-				catch (Exception e)
-				{
-					log.Log("Error[ActivateFeature]: {0}\r\nStackTrace:\r\n{1}\r\n", e.Message, e.StackTrace);
-				}
+			}
+			catch (Exception e)
+			{
+				log.Log("Error[ActivateFeature]: {0}\r\nStackTrace:\r\n{1}\r\n", e.Message, e.StackTrace);
 			}
 		}
 		
@@ -343,10 +341,15 @@ namespace SharePointSolutionManager
 			ExecuteTimerJobs();
 			try
 			{
-				// Polls once a second with no time limit; a job that ends in any state other than
-				// Succeeded keeps this looping.
+				// Polls once a second until the job has succeeded; a job that failed or was aborted
+				// ends the wait and is logged.
 				while (s.JobStatus != SPRunningJobStatus.Succeeded)
 				{
+					if (s.JobStatus == SPRunningJobStatus.Failed || s.JobStatus == SPRunningJobStatus.Aborted)
+					{
+						log.Log("Error[DeploySolution]: The deployment job of {0} ended as {1}.\r\n", name, s.JobStatus);
+						break;
+					}
 					Thread.Sleep(1000);
 				}
 			}
@@ -383,9 +386,14 @@ namespace SharePointSolutionManager
 			ExecuteTimerJobs();
 			try
 			{
-				// Same unbounded once-a-second wait as in DeploySolution, here for retraction.
+				// Same once-a-second wait as in DeploySolution, here for retraction.
 				while (s.JobStatus != SPRunningJobStatus.Succeeded)
 				{
+					if (s.JobStatus == SPRunningJobStatus.Failed || s.JobStatus == SPRunningJobStatus.Aborted)
+					{
+						log.Log("Error[RetractSolution]: The retraction job of {0} ended as {1}.\r\n", name, s.JobStatus);
+						break;
+					}
 					Thread.Sleep(1000);
 				}
 			}

@@ -62,7 +62,9 @@ namespace Microsoft.SharePoint.Administration
         private XElement Manifest { get { return XElement.Load(Path.Combine(Folder, "manifest.xml")); } }
         public Guid SolutionId { get { return Id; } }
         public bool Deployed { get { return E.Elements("Deployment").Any(); } }
-        public SPRunningJobStatus JobStatus { get { return SPRunningJobStatus.Succeeded; } }
+        /// <summary>How the last deploy or retract job ended: Failed when it could not write or remove one of
+        /// the solution's files (as SharePoint's timer job then ends), else Succeeded.</summary>
+        public SPRunningJobStatus JobStatus { get { return FarmStore.Flag(E, "JobFailed") ? SPRunningJobStatus.Failed : SPRunningJobStatus.Succeeded; } }
         public IEnumerable<SPWebApplication> DeployedWebApplications
         {
             get { return E.Elements("Deployment").Select(d => FarmStore.WebApplications.First(a => FarmStore.Attr(a, "ID") == FarmStore.Attr(d, "WebApplication"))).Select(a => new SPWebApplication(a)); }
@@ -75,9 +77,11 @@ namespace Microsoft.SharePoint.Administration
 
         public void Deploy(DateTime when, bool globalInstallWPPackDlls, Collection<SPWebApplication> webApplications, bool force)
         {
+            E.SetAttributeValue("JobFailed", null);
             foreach (SPWebApplication app in webApplications)
             {
-                foreach (string file in Files(app)) Copy(file.Split('|')[0], file.Split('|')[1]);
+                try { foreach (string file in Files(app)) Copy(file.Split('|')[0], file.Split('|')[1]); }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { JobFailed(); return; }
                 string id = app.Id.ToString();
                 if (!E.Elements("Deployment").Any(d => FarmStore.Attr(d, "WebApplication") == id))
                     E.Add(new XElement("Deployment", new XAttribute("WebApplication", id)));
@@ -118,9 +122,11 @@ namespace Microsoft.SharePoint.Administration
 
         public void Retract(DateTime when, Collection<SPWebApplication> webApplications)
         {
+            E.SetAttributeValue("JobFailed", null);
             foreach (SPWebApplication app in webApplications)
             {
-                foreach (string file in Files(app)) File.Delete(file.Split('|')[1]);
+                try { foreach (string file in Files(app)) File.Delete(file.Split('|')[1]); }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { JobFailed(); return; }
                 E.Elements("Deployment").Where(d => FarmStore.Attr(d, "WebApplication") == app.Id.ToString()).Remove();
             }
             // Retracted from the last web application, its Farm-scoped features are deactivated with it.
@@ -128,6 +134,14 @@ namespace Microsoft.SharePoint.Administration
                 foreach (SPFeatureDefinition feature in FeatureDefinitions.Where(f => f.Scope == SPFeatureScope.Farm && SPFarm.Local.Features[f.Id] != null))
                     SPFarm.Local.Features.Remove(feature.Id);
             if (!Deployed) FarmStore.Root.Elements().Where(d => (d.Name == "FeatureDefinition" || d.Name == "FieldType") && FarmStore.Attr(d, "Solution") == Name).Remove();
+            FarmStore.Save();
+        }
+
+        /// <summary>The job stops at a file it can't write or remove; Deploy and Retract return, as they only
+        /// schedule the job in SharePoint, and JobStatus tells.</summary>
+        private void JobFailed()
+        {
+            E.SetAttributeValue("JobFailed", "TRUE");
             FarmStore.Save();
         }
 
