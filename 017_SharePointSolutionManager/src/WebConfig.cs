@@ -130,12 +130,15 @@ namespace SharePointSolutionManager
 					}
 				}
 				
+				// Update stores the changed entries before they are applied.
 				if (global)
 				{
+					globalConfig.Update();
 					globalConfig.ApplyWebConfigModifications();
 				}
 				else
 				{
+					localConfig.Update();
 					// Applying runs through the farm's content service, which updates every web
 					// application, not only this one.
 					localConfig.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
