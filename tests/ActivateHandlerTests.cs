@@ -24,6 +24,7 @@ namespace Backend.Tests
             Assert.AreEqual(0, web.Lists["Podcasts"].EventReceivers.Count);
             Assert.IsNotNull(web.Lists.TryGetList("PKS Configuration Settings"));
             TestFarm.Run(Ssm, "uninstall \"" + package + "\" http://localhost:18080/", farm);
+            Assert.AreEqual(0, new SPSite("http://localhost:18080/").OpenWeb().Lists["PKS Podcasts"].EventReceivers.Count);
             string log = File.ReadAllText(Path.Combine(farm, "logs/uls.log"));
             StringAssert.Contains(log, "Created PKS Configuration Settings");
             StringAssert.Contains(log, "PSMS Item Update handlers deactivated");

@@ -51,8 +51,9 @@ namespace ActivateHandler
             if (properties != null && properties.Feature != null && properties.Feature.Parent != null)
             {
                 // The cast assumes a web-scoped feature; a feature of any other scope fails here
-                // with an invalid cast rather than reaching the error branches.
-                using (SPWeb web = (SPWeb)properties.Feature.Parent)
+                // with an invalid cast rather than reaching the error branches. The web belongs to
+                // SharePoint, which still uses it after this call, so it is not disposed here.
+                SPWeb web = (SPWeb)properties.Feature.Parent;
                 {
                     // The cast cannot yield null once Parent passed the check above, so the else
                     // branches below are not reached.
@@ -117,8 +118,8 @@ namespace ActivateHandler
 
                                                 list.EventReceivers.Add(SPEventReceiverType.ItemAdded, assemblyName, listReceiverName);
                                                 // The receivers are added on every activation
-                                                // without checking for existing ones, so
-                                                // reactivating the feature can register duplicates.
+                                                // without checking for existing ones;
+                                                // deactivation removes them again.
                                                 wasItemAddedSet = true;
 
                                                 list.EventReceivers.Add(SPEventReceiverType.ItemUpdated, assemblyName, listReceiverName);
@@ -238,11 +239,23 @@ namespace ActivateHandler
         /// <param name="properties">Represents the properties of a feature event.</param>
         public override void FeatureDeactivating(SPFeatureReceiverProperties properties)
         {
-            // Only logs; the receivers added on activation are left on the lists.
+            // Removes the receivers that activation added to the web's lists.
             string deactivatedSuccess = "Deactivating PSMS Item Update handlers";
             string successMessage = "PSMS Item Update handlers deactivated";
             Logger logger = Logger.CreateDefaultLogger(loggerSource);
             logger.Write(EventLogEntryType.Information, deactivatedSuccess);
+            SPWeb web = (SPWeb)properties.Feature.Parent;
+            foreach (SPList list in web.Lists)
+            {
+                SPEventReceiverDefinitionCollection receivers = list.EventReceivers;
+                for (int i = receivers.Count - 1; i >= 0; i--)
+                {
+                    if (receivers[i].Class == listReceiverName)
+                    {
+                        receivers[i].Delete();
+                    }
+                }
+            }
             logger.Write(EventLogEntryType.Information, successMessage);
         }
 
