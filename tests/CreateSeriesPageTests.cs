@@ -37,6 +37,8 @@ namespace Backend.Tests
                 var created = TestFarm.Http(page, "BACKEND\\alice", fields);
                 Assert.AreEqual(302, created.Status, created.Body);
                 Assert.AreEqual("/Series/Forms/AllItems.aspx", created.Location);
+                // The same title again: the page is kept and the form shows why nothing was created.
+                StringAssert.Contains(TestFarm.Http(page, "BACKEND\\alice", fields).Body, "already exists");
             }
             finally
             {

@@ -314,7 +314,17 @@ namespace ALTAVEX.CustomPages
                 }
             }
 
-            SPFile newPage = fld.Files.Add((fld.Url + "/" + LayoutFileName), SeriesLayoutText, true);
+            // An existing page of the same name is kept: the error is shown and nothing is created.
+            SPFile newPage;
+            try
+            {
+                newPage = fld.Files.Add((fld.Url + "/" + LayoutFileName), SeriesLayoutText, false);
+            }
+            catch (SPException ex)
+            {
+                ThrowError(ex.Message);
+                return;
+            }
             fld.Update();
 
             SPListItem item = myList.Items[newPage.UniqueId];
