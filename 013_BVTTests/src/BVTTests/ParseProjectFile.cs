@@ -93,8 +93,9 @@ namespace BVTTests
                                     .Elements(xName_outputType)
                                     .First().Value;
 
+                // Project references are relative to this project's folder.
                 var _projectrefs = from proj_refs in _projectObj.Elements(XName_itemgroup).Elements(XName_project)
-                                   select Path.GetFullPath(proj_refs.Attribute("Include").Value);
+                                   select Path.GetFullPath(Path.Combine(Path.GetDirectoryName(_projectFilePath), proj_refs.Attribute("Include").Value));
 
 
                 List<string> _projrefs = _projectrefs.ToList();
