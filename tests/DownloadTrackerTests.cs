@@ -69,6 +69,15 @@ namespace Backend.Tests
             Assert.AreEqual(2.0, item["Total Unique Downloads"]);
             Assert.AreEqual(1.0, after.Lists["Docs"].Items[1]["Total Downloads"]);
             Assert.IsFalse(after.Lists["Other"].Fields.ContainsField("Total Downloads"));
+
+            // The module is registered in the web application that has the feature, and only there.
+            Guid module = new Guid("3a4b5c6d-7e8f-4a9b-8c0d-2e3f4a5b6c7d");
+            Func<string, bool> registered = app => File.ReadAllText(Path.Combine(farm, "webapps", app, "web.config")).Contains("DownloadTrackerHttpModule");
+            Assert.IsFalse(registered("central"));
+            SPWebService.ContentService.WebApplications.Single(a => a.IsAdministrationWebApplication).Features.Add(module);
+            SPWebApplication.Lookup(new Uri("http://localhost:18080/")).Features.Remove(module);
+            Assert.IsTrue(registered("central"));
+            Assert.IsFalse(registered("portal"));
         }
 
         [TestMethod]
@@ -129,12 +138,18 @@ namespace Backend.Tests
             site.Features.Add(new Guid("6d7e8f9a-0b1c-4d2e-9f3a-5b6c7d8e9f0a"));
             site.Features.Add(new Guid("7e8f9a0b-1c2d-4e3f-8a4b-6c7d8e9f0a1b"));
             Assert.AreEqual("", new Microsoft.MSIT.DownloadTracker.Configuration.ConfigurationManager().GetConfiguration(site, "DownloadTracker")["OptOutFileExtensions"]);
+            Assert.AreEqual("DownloadTracker", new Microsoft.MSIT.DownloadTracker.Configuration.ConfigurationManager().GetDistinctConfigurationNamesKeys(new SPSite("http://localhost:18090/"), "Download Tracker Configuration").Keys.Single());
 
             SPWeb web = SPContext.Current.Web.Webs.Add("news", "News", "", 1033, "STS#0", false, false);
             web.Features.Add(new Guid("5c6d7e8f-9a0b-4c1d-8e2f-4a5b6c7d8e9f"));
             Assert.AreEqual(SPEventReceiverType.WebMoved, new SPSite("http://localhost:18080/").OpenWeb("/news").EventReceivers.Cast<SPEventReceiverDefinition>().Single().Type);
             new SPSite("http://localhost:18080/").OpenWeb("/news").Features.Remove(new Guid("5c6d7e8f-9a0b-4c1d-8e2f-4a5b6c7d8e9f"));
             Assert.AreEqual(0, new SPSite("http://localhost:18080/").OpenWeb("/news").EventReceivers.Count);
+
+            // The configuration feature activated on a web creates the missing list in the site's root web.
+            new SPSite("http://localhost:18080/").RootWeb.Lists["ConfigurationData"].Delete();
+            new SPSite("http://localhost:18080/").OpenWeb("/news").Features.Add(new Guid("7e8f9a0b-1c2d-4e3f-8a4b-6c7d8e9f0a1b"));
+            Assert.AreEqual("", new Microsoft.MSIT.DownloadTracker.Configuration.ConfigurationManager().GetConfiguration(site, "DownloadTracker")["OptOutFileExtensions"]);
         }
 
         [TestMethod]

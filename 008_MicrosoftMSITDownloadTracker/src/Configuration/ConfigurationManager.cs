@@ -70,9 +70,8 @@ namespace Microsoft.MSIT.DownloadTracker.Configuration
 
             foreach (SPListItem item in items)
             {
-                // Keyed by configuration name, so a second item with the same name makes Add
-                // throw; only one key per name is kept.
-                keys.Add(item[Constants.ConfigurationNameField].ToString(), item[Constants.ConfigurationKeyField].ToString());
+                // Keyed by configuration name, so only one key per name is kept: the last one read.
+                keys[item[Constants.ConfigurationNameField].ToString()] = item[Constants.ConfigurationKeyField].ToString();
             }
 
             return keys;
@@ -324,32 +323,7 @@ namespace Microsoft.MSIT.DownloadTracker.Configuration
             {
                 configurationList = CreateConfigurationList(site, listName);
             }
-            finally
-            {
-                // Only dispose if we didn't use the current web in an HTTP context
-                try
-                {
-                    // The root web is disposed only when a current context exists and it is not
-                    // the context web; outside a context it is left open.
-                    if (parentWeb != null && SPContext.Current != null && !parentWeb.Equals(SPContext.Current.Web))
-                    {
-                        parentWeb.Dispose();
-                    }
-                }
-                catch
-                {
-                    try
-                    {
-                        if (parentWeb != null)
-                        {
-                            parentWeb.Dispose();
-                        }
-                    }
-                    catch
-                    {
-                    }
-                }
-            }
+            // The root web belongs to the site and is the returned list's ParentWeb, so it is not disposed here.
 
 
             return configurationList;
@@ -361,52 +335,43 @@ namespace Microsoft.MSIT.DownloadTracker.Configuration
         /// </summary>
         internal static SPList CreateConfigurationList(SPSite site, string listName)
         {
+            // The root web belongs to the site and is the returned list's ParentWeb, so it is not disposed here.
             SPWeb parentWeb = null;
 
-            try
-            {
-                parentWeb = site.RootWeb;
+            parentWeb = site.RootWeb;
 
-                Guid configurationListGuid = parentWeb.Lists.Add(listName,
-                    string.Format(CultureInfo.InvariantCulture, "{0} Configuration Data List", listName),
-                    SPListTemplateType.GenericList);
+            Guid configurationListGuid = parentWeb.Lists.Add(listName,
+                string.Format(CultureInfo.InvariantCulture, "{0} Configuration Data List", listName),
+                SPListTemplateType.GenericList);
 
-                SPList configurationList = parentWeb.Lists[configurationListGuid];
+            SPList configurationList = parentWeb.Lists[configurationListGuid];
 
-                //Title field will be ConfigurationName
-                configurationList.Fields[SPBuiltInFieldName.Title].Title = Constants.ConfigurationNameFieldDisplayName;
-                configurationList.Fields[SPBuiltInFieldName.Title].Update();
+            //Title field will be ConfigurationName
+            configurationList.Fields[SPBuiltInFieldName.Title].Title = Constants.ConfigurationNameFieldDisplayName;
+            configurationList.Fields[SPBuiltInFieldName.Title].Update();
 
-                //Key and Value (required, multiline) fields
-                configurationList.Fields.Add(Constants.ConfigurationKeyField, SPFieldType.Note, true);
-                configurationList.Fields.Add(Constants.ConfigurationValueField, SPFieldType.Note, true);
+            //Key and Value (required, multiline) fields
+            configurationList.Fields.Add(Constants.ConfigurationKeyField, SPFieldType.Note, true);
+            configurationList.Fields.Add(Constants.ConfigurationValueField, SPFieldType.Note, true);
 
-                SPFieldMultiLineText valueField = configurationList.Fields[Constants.ConfigurationValueField] as SPFieldMultiLineText;
-                valueField.AppendOnly = false;
-                valueField.RichText = false;
-                valueField.Required = true;
-                valueField.Update();
+            SPFieldMultiLineText valueField = configurationList.Fields[Constants.ConfigurationValueField] as SPFieldMultiLineText;
+            valueField.AppendOnly = false;
+            valueField.RichText = false;
+            valueField.Required = true;
+            valueField.Update();
 
-                StringCollection fields = new StringCollection();
-                fields.Add(SPBuiltInFieldName.Title); 
-                fields.Add(Constants.ConfigurationKeyField);
-                fields.Add(Constants.ConfigurationValueField);
+            StringCollection fields = new StringCollection();
+            fields.Add(SPBuiltInFieldName.Title); 
+            fields.Add(Constants.ConfigurationKeyField);
+            fields.Add(Constants.ConfigurationValueField);
 
-                // The view is named after the default configuration list name whatever listName
-                // is, shows 25 rows per page, and becomes the default view.
-                configurationList.Views.Add(Constants.ConfigurationList, fields, "", 25, true, true, SPViewCollection.SPViewType.Html, false);
+            // The view is named after the default configuration list name whatever listName
+            // is, shows 25 rows per page, and becomes the default view.
+            configurationList.Views.Add(Constants.ConfigurationList, fields, "", 25, true, true, SPViewCollection.SPViewType.Html, false);
 
-                configurationList.Update();
+            configurationList.Update();
 
-                return configurationList;
-            }
-            finally
-            {
-                if (parentWeb != null && SPContext.Current != null && !parentWeb.Equals(SPContext.Current.Web))
-                {
-                    parentWeb.Dispose();
-                }
-            }
+            return configurationList;
         }
 
     }

@@ -84,7 +84,7 @@ namespace Microsoft.MSIT.DownloadTracker.Configuration
             catch
             {
                 //Configuration List doesn't exist
-                ConfigurationManager.CreateConfigurationList(properties.Feature.Parent as SPSite, Constants.ConfigurationList);                
+                ConfigurationManager.CreateConfigurationList(site, Constants.ConfigurationList);                
             }
         }
 

@@ -35,7 +35,7 @@ namespace Microsoft.MSIT.DownloadTracker.FeatureReceivers
         {
             List<SPWebConfigModification> modifications = new List<SPWebConfigModification>();
 
-            foreach (SPWebConfigModification modification in SPWebService.ContentService.WebConfigModifications)
+            foreach (SPWebConfigModification modification in webApp.WebConfigModifications)
             {
                 // Only entries owned by this receiver's type name are removed, so modifications
                 // from other solutions are kept.
@@ -48,13 +48,13 @@ namespace Microsoft.MSIT.DownloadTracker.FeatureReceivers
             // is being enumerated.
             foreach (SPWebConfigModification mod in modifications)
             {
-                SPWebService.ContentService.WebConfigModifications.Remove(mod);
+                webApp.WebConfigModifications.Remove(mod);
             }
 
             // Update persists the change in the configuration store; ApplyWebConfigModifications
             // then writes it to web.config on the servers.
-            SPWebService.ContentService.Update();
-            SPWebService.ContentService.ApplyWebConfigModifications();
+            webApp.Update();
+            webApp.WebService.ApplyWebConfigModifications();
         }
 
         private void AddModifications(SPWebApplication webApp)
@@ -70,9 +70,9 @@ namespace Microsoft.MSIT.DownloadTracker.FeatureReceivers
             modification.Value = "<add name=\"DownloadTrackerHttpModule\" type=\"Microsoft.MSIT.DownloadTracker.DownloadTrackerHttpModule, Microsoft.MSIT.DownloadTracker, Version=1.0.0.0, Culture=neutral, PublicKeyToken=039e36666027bfc6\"  />";
             modification.Owner = this.GetType().FullName;
 
-            SPWebService.ContentService.WebConfigModifications.Add(modification);
-            SPWebService.ContentService.Update();
-            SPWebService.ContentService.ApplyWebConfigModifications();
+            webApp.WebConfigModifications.Add(modification);
+            webApp.Update();
+            webApp.WebService.ApplyWebConfigModifications();
         }
     }
 }

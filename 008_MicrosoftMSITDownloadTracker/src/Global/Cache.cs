@@ -13,6 +13,8 @@ namespace Microsoft.MSIT.DownloadTracker.Global
         private static Dictionary<string, List<string>> _downloadTrackerEnabedListsDictionary = new Dictionary<string, List<string>>();
         private static Dictionary<string, string> _dummyLock = new Dictionary<string, string>();
         private static Dictionary<string, bool> _isDownloadTrackerEnabledOnSite = new Dictionary<string, bool>();
+        // Requests run on several threads at once; the dictionaries above are written under this lock.
+        private static readonly object _cacheLock = new object();
 
         /// <summary>
         /// Returns the cached flag unless reset is true or the site has not been seen yet; in those
@@ -26,8 +28,11 @@ namespace Microsoft.MSIT.DownloadTracker.Global
             }
             else
             {
-                _isDownloadTrackerEnabledOnSite[site.ID.ToString()] = IsSiteCollectionDownloadTrackerEnabled(site);
-                return _isDownloadTrackerEnabledOnSite[site.ID.ToString()];
+                lock (_cacheLock)
+                {
+                    _isDownloadTrackerEnabledOnSite[site.ID.ToString()] = IsSiteCollectionDownloadTrackerEnabled(site);
+                    return _isDownloadTrackerEnabledOnSite[site.ID.ToString()];
+                }
             }
         }
 
@@ -53,18 +58,11 @@ namespace Microsoft.MSIT.DownloadTracker.Global
 
                 return true;
             }
-            catch (ArgumentException ex)
+            catch (ArgumentException)
             {
-                // This matches the exception's English message text, so on a server with another
-                // UI language the exception is thrown again instead of returning false.
-                if (string.Equals(ex.Message, "Value does not fall within the expected range.", StringComparison.InvariantCultureIgnoreCase))
-                {
-                    return false;
-                }
-                else
-                {
-                    throw ex;
-                }
+                // The indexer throws ArgumentException for a missing list, with a message in the
+                // server's UI language, so the type alone is checked.
+                return false;
             }
             finally
             {
@@ -99,13 +97,16 @@ namespace Microsoft.MSIT.DownloadTracker.Global
         /// </summary>
         public static List<string> GetCacheTrackingList(SPSite site)
         {
-            if (!_dummyLock.ContainsKey(site.ID.ToString()))
-                _dummyLock[site.ID.ToString()] = "lock";
+            lock (_cacheLock)
+            {
+                if (!_dummyLock.ContainsKey(site.ID.ToString()))
+                    _dummyLock[site.ID.ToString()] = "lock";
 
-            if (!_downloadTrackerEnabedListsDictionary.ContainsKey(site.ID.ToString()))
-                BuildCacheTrackingList(site);
+                if (!_downloadTrackerEnabedListsDictionary.ContainsKey(site.ID.ToString()))
+                    BuildCacheTrackingList(site);
 
-            return _downloadTrackerEnabedListsDictionary[site.ID.ToString()];
+                return _downloadTrackerEnabedListsDictionary[site.ID.ToString()];
+            }
         }
 
         public static void RemoveCacheEntryList(SPSite site, SPList list)

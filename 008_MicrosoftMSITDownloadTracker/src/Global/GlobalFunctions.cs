@@ -425,9 +425,17 @@ namespace Microsoft.MSIT.DownloadTracker.Global
             eventReceiver.Update();
             GlobalFunctions.WriteToLog("GlobalFunctions.AddWebMovedEventReceiver - Adding \"WebMoved\" event receiver to web (ID): " + web.ID, EventLogEntryType.Information);
 
+            // Each sub-web from Webs is a new instance, disposed once its own sub-webs are done.
             foreach (SPWeb subWeb in web.Webs)
             {
-                AddWebMovedEventReceiver(subWeb);
+                try
+                {
+                    AddWebMovedEventReceiver(subWeb);
+                }
+                finally
+                {
+                    DisposeWeb(subWeb);
+                }
             }
         }
 
@@ -450,9 +458,17 @@ namespace Microsoft.MSIT.DownloadTracker.Global
 
             GlobalFunctions.WriteToLog("GlobalFunctions.AddWebMovedEventReceiver - Removing \"WebMoved\" event receiver from web (ID): " + web.ID, EventLogEntryType.Information);
 
+            // Each sub-web from Webs is a new instance, disposed once its own sub-webs are done.
             foreach (SPWeb subWeb in web.Webs)
             {
-                RemoveWebMovedEventReceiver(subWeb);
+                try
+                {
+                    RemoveWebMovedEventReceiver(subWeb);
+                }
+                finally
+                {
+                    DisposeWeb(subWeb);
+                }
             }
         }
 
