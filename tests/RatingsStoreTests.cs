@@ -92,13 +92,26 @@ namespace Backend.Tests
                 item.Update();
             }
             Assert.AreEqual("Renamed", RatingContentSource.GetItem(source, "a").Title);
+            using (RatedItem item = new RatingContentSource(source).AddItem("d", "Item d", "/x/d"))
+            {
+                item.Update();
+                item.Xml = "<RatedItem><itemId>e</itemId><title>Renamed d</title><url>/x/d</url><rollUp></rollUp></RatedItem>";
+                item.Update();
+            }
+            Assert.AreEqual("Renamed d", RatingContentSource.GetItem(source, "d").Title);
+            try { new RatingContentSource(source).AddItem(null, "No id", "/x/none").Update(); Assert.Fail("saved without an id"); }
+            catch (System.Data.SqlClient.SqlException) { }
 
+            RatingContentSource items = new RatingContentSource(source);
             XmlDocument byIds = new XmlDocument();
-            byIds.LoadXml(new RatingContentSource(source).GetRatedItemCollectionXml("c,a"));
+            byIds.LoadXml(items.GetRatedItemCollectionXml("c,a"));
             Assert.AreEqual(2, byIds.SelectNodes("//RatedItem").Count);
             XmlDocument byRollUp = new XmlDocument();
-            byRollUp.LoadXml(new RatingContentSource(source).GetRatedItemCollectionByRollUpXml(news));
+            byRollUp.LoadXml(items.GetRatedItemCollectionByRollUpXml(news));
             Assert.AreEqual(2, byRollUp.SelectNodes("//RatedItem").Count);
+            Assert.IsNotNull(byRollUp.SelectSingleNode("//RatedItem[itemId='b']"));
+            byIds.LoadXml(items.GetRatedItemCollectionXml("c"));
+            Assert.AreEqual(1, byIds.SelectNodes("//RatedItem").Count);
             Assert.AreEqual((int)RatingServiceException.ExceptionNumber.ItemNotFound, ErrorOf(() => RatingContentSource.GetItem(source, "missing")));
         }
 
@@ -120,10 +133,28 @@ namespace Backend.Tests
             Assert.AreEqual(3.5, RatingContentSource.GetItem(source, "a").AverageRating);
             Assert.AreEqual("better", RatingContentSource.GetRating(source, aliceRating).Comment);
 
-            RatingContentSource.GetItem(source, "a").Ratings.DeleteById(aliceRating);
+            RatingCollection ratings = RatingContentSource.GetItem(source, "a").Ratings;
+            Assert.AreEqual(2, ratings.Count);
+            ratings.DeleteById(aliceRating);
+            Assert.AreEqual(1, ratings.Count);
             RatedItem item = RatingContentSource.GetItem(source, "a");
             Assert.AreEqual(1, item.TotalRatings);
             Assert.AreEqual(2.0, item.AverageRating);
+
+            // Ratings added one after another through the item's (rebuilt) collection
+            AddItem(source, "b");
+            item = RatingContentSource.GetItem(source, "b");
+            As(Alice);
+            Rating first = item.Ratings.Add(Alice);
+            first.Xml = "<Rating><ratingid>0</ratingid><rating>4</rating><comment>one</comment></Rating>";
+            first.Update();
+            ratings = item.Ratings;
+            Assert.AreSame(ratings, item.Ratings);
+            As(Bob);
+            Rating second = ratings.Add(Bob);
+            second.Xml = "<Rating><ratingid>0</ratingid><rating>2</rating><comment>two</comment></Rating>";
+            second.Update();
+            Assert.AreEqual(3.0, item.AverageRating);
         }
 
         [TestMethod]
@@ -135,6 +166,7 @@ namespace Backend.Tests
             Rate(source, "a", Bob, 2, "two");
             Rate(source, "a", "BACKEND\\carol", 5, "three");
             Assert.AreEqual(3, RatingContentSource.GetItem(source, "a").Ratings.Count);
+            Assert.AreEqual(3, RatingContentSource.GetItem(source, "a", 1, 2, "rating", "asc").Ratings.TotalRatings);
 
             RatingCollection page = RatingContentSource.GetItem(source, "a", 2, 1, "rating", "desc").Ratings;
             Assert.AreEqual(1, page.Count);
@@ -152,6 +184,7 @@ namespace Backend.Tests
             Rate(source, "a", Alice, 4, "mine");
             Rate(source, "b", Bob, 1, "his");
             Assert.AreEqual("mine", RatingContentSource.GetItem(source, "a").Ratings[Alice].Comment);
+            Assert.IsNull(RatingContentSource.GetItem(source, "b").Ratings[Alice]);
             CollectionAssert.AreEqual(new[] { "a" }, new[] { RatingCollection.GetRatingsByIdList("a,b", source, Alice)[0].ItemId });
             Assert.AreEqual(1, RatingCollection.GetRatingsByIdList("a,b", source, Alice).Count);
         }
@@ -190,6 +223,17 @@ namespace Backend.Tests
             page.LoadXml(RatingContentSource.GetRating(source, ratingId, 1, 2, "comment", "asc").RatingComments.Xml);
             Assert.AreEqual(2, page.SelectNodes("//RatingComment").Count);
             Assert.AreEqual("first", page.SelectSingleNode("//RatingComment/comment").InnerText);
+
+            As(Bob);
+            using (Rating rating = RatingContentSource.GetItem(source, "a").Ratings.Add(Bob))
+            {
+                rating.Xml = "<Rating><ratingid>0</ratingid><rating>3</rating><comment>new</comment></Rating>";
+                rating.Update();
+                RatingComment comment = rating.RatingComments.Add(Alice);
+                comment.Xml = "<RatingComment><commentid>0</commentid><comment>on new</comment></RatingComment>";
+                comment.Update();
+                Assert.AreEqual(1, rating.TotalCommentCount);
+            }
         }
 
         [TestMethod]
@@ -239,6 +283,12 @@ namespace Backend.Tests
             listItem = new SPSite("http://localhost:18080/").RootWeb.Lists[list.ID].GetItemById(listItem.ID);
             Assert.AreEqual("3.50", listItem["Average Rating"]);
             Assert.AreEqual("3.50,2", listItem["Rating"]);
+
+            SPListItem untagged = list.Items.Add();
+            untagged["Title"] = "Untagged";
+            untagged.Update();
+            AddItem(source, untagged.ID.ToString(), "Category");
+            Assert.AreEqual("", RatingContentSource.GetItem(source, untagged.ID.ToString()).RollUp);
         }
 
         [TestMethod]

@@ -95,27 +95,28 @@ namespace Microsoft.MSIT.Ratings
             // inside one, the store environment and both logs are set up.
             if (HttpContext.Current != null)
             {
+                bool sourceCreated = true;
                 try
                 {
                    CreateSource();
                 }
                 catch (Exception ex)
                 {
-                    // The source could not be created, so the configured logger is bypassed and
-                    // the error goes straight to PortalLog; the environment is left null and later
-                    // calls to RatingStoreEnvironment see null.
+                    // The source could not be created, so the error goes straight to PortalLog;
+                    // the logger then writes to the ULS log only, and the environment is still
+                    // built below.
                     PortalLog.LogString("Source: {0}.  {1}.  {2}",
                         "SPP Ratings",
                        EventLogEntryType.Error,
                        Strings.Utility_EnvInitFailure + ": " + ex.Message + " Stack trace: " + ex.StackTrace);
-                   return;
+                   sourceCreated = false;
                 }
 
                 try
                 {  
                    // Logging must exist before the environment is built, because the success and
                    // failure messages below go through Log.
-                   InitializeLogging();
+                   InitializeLogging(sourceCreated);
 
                    _ratingStoreEnvironment = new Microsoft.MSIT.Ratings.Store.RatingStoreEnvironment();
                    Log(EventLogEntryType.Information, Strings.Utility_EnvInitSuccess);
@@ -135,11 +136,14 @@ namespace Microsoft.MSIT.Ratings
             }          
         }
 
-        private static void InitializeLogging()
+        private static void InitializeLogging(bool eventLog)
         {
             _logger = new Logger();            
             _logger.AddLog(new ULSLog());
-            _logger.AddLog(new AppEventLog());
+            if (eventLog)
+            {
+                _logger.AddLog(new AppEventLog());
+            }
         }
 
         private static void CreateSource()

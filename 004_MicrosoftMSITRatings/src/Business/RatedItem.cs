@@ -200,6 +200,10 @@ namespace Microsoft.MSIT.Ratings.Business
 
                 if (_collectionChanged)
                 {
+                    // GetRatedItem refreshes the cached average and total and clears the flag, so
+                    // later reads return this collection until the next change.
+                    GetRatedItem();
+
                     // The old collection is disposed before it is replaced. The new collection
                     // keeps the paging that the item was loaded with.
                     _ratings.Dispose();
@@ -212,10 +216,12 @@ namespace Microsoft.MSIT.Ratings.Business
                     }
                     else
                     {
-                        // The rebuilt collection is not subscribed to OnUpdate, so updates made
-                        // through it no longer set _collectionChanged.
                         _ratings = new RatingCollection(_itemId, _store, _pageNumber, _rowLimit, _sort, _sortDir);
                     }
+
+                    // The rebuilt collection is subscribed like the first one, so updates made
+                    // through it set _collectionChanged again.
+                    _ratings.OnUpdate += new OnUpdateEventHandler(this.ratings_OnUpdateEvent);
                 }
 
                 return _ratings;
@@ -355,8 +361,8 @@ namespace Microsoft.MSIT.Ratings.Business
         /// </summary>
         public void Update()
         {
-            // A SqlException whose number is not NotAuthorized is swallowed here. Execution then
-            // continues and rebuilds the rating collection as if the save had worked.
+            // A SqlException with the NotAuthorized number becomes a RatingServiceException; any
+            // other is rethrown, so the rating collection is only rebuilt after a save.
             try
             {
                 if (_itemExistsInStore)
@@ -395,10 +401,13 @@ namespace Microsoft.MSIT.Ratings.Business
                     // database, and it is reported as access denied to this content source.
                     throw new RatingServiceException(string.Format(CultureInfo.InvariantCulture, Strings.RatedItem_AccessDeniedToContentSource, _store.ContentSourceId), RatingServiceException.ExceptionNumber.GeneralException, sqlex);
                 }
+
+                throw;
             }
 
-            // _itemExistsInStore is not set after an insert, so calling Update again on the same
-            // instance attempts another AddItem.
+            // Once inserted the item is in the store, so calling Update again on the same
+            // instance updates it.
+            _itemExistsInStore = true;
             _ratings = new RatingCollection(_itemId, _store);
             _ratings.OnUpdate += new OnUpdateEventHandler(this.ratings_OnUpdateEvent);
         }

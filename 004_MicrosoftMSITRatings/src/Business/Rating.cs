@@ -534,17 +534,20 @@ namespace Microsoft.MSIT.Ratings.Business
             }
             catch (SqlException sqlex)
             {
-                // Only the custom code for a duplicate rating by the same user is turned into an
-                // exception. Other SqlExceptions are swallowed, and _ratingId stays 0.
+                // The custom code for a duplicate rating by the same user becomes a typed service
+                // exception. Other SqlExceptions are rethrown unchanged, and _ratingId stays 0.
                 if (sqlex.Number == (int)SqlCustomErrorCodes.UserAlreadyCreatedRating)
                 {
                     throw new RatingServiceException(Strings.Rating_RatingExists, RatingServiceException.ExceptionNumber.AlreadyRated, sqlex);
                 }
+
+                throw;
             }
 
-            // The placeholder collection with id -1 is replaced by one bound to the new id. The
-            // new collection is not subscribed to OnUpdate.
+            // The placeholder collection with id -1 is replaced by one bound to the new id, and
+            // subscribed so comments added through it refresh TotalCommentCount.
             _ratingComments = new RatingCommentCollection(_store, this._ratingId);
+            _ratingComments.OnUpdate += new OnUpdateEventHandler(this.ratingComments_OnUpdateEvent);
 
             if (OnUpdate != null)
             {

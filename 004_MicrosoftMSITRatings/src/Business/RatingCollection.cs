@@ -62,8 +62,7 @@ namespace Microsoft.MSIT.Ratings.Business
                 // Clears the cached page so the next indexed or enumerated read goes back to the
                 // store; the lookup itself does not use the cache.
                 _ratings = null;
-                // Throws if the user has no rating on this item, because the lookup reads row 0
-                // without checking the row count.
+                // Returns null if the user has no rating on this item.
                 return GetRatingByLobUserId(lobUserId); 
             }
         }
@@ -116,8 +115,15 @@ namespace Microsoft.MSIT.Ratings.Business
 
         public int TotalRatings
         {
-            // Stays zero until something triggers a load, since only GetRatings sets it.
-            get { return _totalRatings; }
+            // Only GetRatings sets the total, so it loads the data on first use like the other
+            // members.
+            get
+            {
+                if (_ratings == null)
+                    GetRatings();
+
+                return _totalRatings;
+            }
         }
 
         #endregion
@@ -227,6 +233,8 @@ namespace Microsoft.MSIT.Ratings.Business
             // belongs to this collection's item.
             Rating rating = RatingContentSource.GetRating(_store.ContentSourceId, ratingId);
             rating.Delete();
+            // Drops the cached list so a later read no longer includes the deleted rating.
+            _ratings = null;
 
             // Raised with this collection as sender, unlike rating updates, which forward the
             // rating itself.
@@ -296,6 +304,9 @@ namespace Microsoft.MSIT.Ratings.Business
         private Rating GetRatingByLobUserId(string lobUserId)
         {
             DataTable table = _service.GetRatingsByLobUserId(lobUserId, _itemId);
+            if (table.Rows.Count == 0)
+                return null;
+
             return CreateRating(table.Rows[0], _store);
         }
 

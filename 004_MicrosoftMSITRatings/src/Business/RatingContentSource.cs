@@ -157,12 +157,9 @@ namespace Microsoft.MSIT.Ratings.Business
         /// <returns>String of the collection of ratings in xml format.</returns>
         public string GetRatedItemCollectionXml(string itemIds)
         {
-            // _itemList is only loaded when it is still null. Once any earlier Get... call on this
-            // instance has filled it, that list is serialized and itemIds is ignored.
-            if (_itemList == null)
-            {
-                GetRatedItems(itemIds);
-            }
+            // _itemList is loaded for these itemIds on every call, so an earlier Get... call on
+            // this instance does not decide the result.
+            GetRatedItems(itemIds);
 
             StringBuilder xml = new StringBuilder();
             // Each item's Xml escapes its own text, so plain concatenation still gives well-formed
@@ -186,12 +183,9 @@ namespace Microsoft.MSIT.Ratings.Business
         /// <returns>String of the collection of ratings in xml format.</returns>
         public string GetRatedItemCollectionByRollUpXml(string rollUp)
         {
-            // The list is cached the same way as in GetRatedItemCollectionXml. After any earlier
-            // load, including one by item ids, rollUp is ignored and the cached list is returned.
-            if (_itemList == null)
-            {
-                GetRatedItemsByRollUp(rollUp);
-            }
+            // The list is loaded for this rollUp on every call, the same way as in
+            // GetRatedItemCollectionXml.
+            GetRatedItemsByRollUp(rollUp);
 
             StringBuilder xml = new StringBuilder();
             xml.Append("<RatedItemCollection><ratedItems>");

@@ -84,9 +84,8 @@ namespace Microsoft.MSIT.Ratings.Store
             try
             {
                 // An unknown field name throws ArgumentException, which is swallowed so the item
-                // is stored with a null roll-up; a null field value still throws
-                // NullReferenceException.
-                rollUpValue = item[item.Fields[rollUp].InternalName].ToString();
+                // is stored with a null roll-up; an empty field value gives an empty roll-up.
+                rollUpValue = System.Convert.ToString(item[item.Fields[rollUp].InternalName]);
             }
             catch (System.ArgumentException)
             {

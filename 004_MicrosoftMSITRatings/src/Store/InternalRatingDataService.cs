@@ -77,9 +77,11 @@ namespace Microsoft.MSIT.Ratings.Store
                     SPListItem listItem = GetListItem(itemId, list);
 
                     // bug 1312385 
+                    // A checked-out file's item is left as it is: the rating change is already
+                    // stored, and the next change after check-in writes the current totals.
                     if (listItem != null && listItem.File != null && listItem.File.CheckOutStatus != SPFile.SPCheckOutStatus.None)
                     {
-                        throw new RatingServiceException(Strings.InternalRatingDataService_ResourceCheckedOut, 1060);
+                        return;
                     }
 
                     // Totals are read back from the database after the write, so the list item

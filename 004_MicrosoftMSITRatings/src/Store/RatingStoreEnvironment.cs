@@ -57,10 +57,12 @@ namespace Microsoft.MSIT.Ratings.Store
             // configuration lookup does not depend on the current user's rights.
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
-                SPSite rootAdminSite = GetCentralAdminRootSite(site);
-
-                ConfigurationManager config = new ConfigurationManager();
-                configuration = config.GetConfiguration(rootAdminSite, listName, configurationName);
+                // The site opened for the lookup belongs to this method and is disposed after it.
+                using (SPSite rootAdminSite = GetCentralAdminRootSite(site))
+                {
+                    ConfigurationManager config = new ConfigurationManager();
+                    configuration = config.GetConfiguration(rootAdminSite, listName, configurationName);
+                }
             });
 
             // Stays null when no configuration was assigned inside the elevated delegate.
@@ -229,7 +231,12 @@ namespace Microsoft.MSIT.Ratings.Store
                             if (webApp.IsAdministrationWebApplication)
                             {
                                 // Each later match replaces this value, so the last administration
-                                // web application found wins; null comes back if none is found.
+                                // web application found wins; the site opened for an earlier match
+                                // is disposed first. null comes back if none is found.
+                                if (centralAdminSite != null)
+                                {
+                                    centralAdminSite.Dispose();
+                                }
                                 centralAdminSite = webApp.Sites[0];
                             }
                         }
