@@ -99,19 +99,19 @@ namespace Backend.Tests
                 item.Update();
             }
             Assert.AreEqual("Renamed d", RatingContentSource.GetItem(source, "d").Title);
-            try { new RatingContentSource(source).AddItem(null, "No id", "/x/none").Update(); Assert.Fail("saved without an id"); }
-            catch (System.Data.SqlClient.SqlException) { }
 
             RatingContentSource items = new RatingContentSource(source);
             XmlDocument byIds = new XmlDocument();
             byIds.LoadXml(items.GetRatedItemCollectionXml("c,a"));
             Assert.AreEqual(2, byIds.SelectNodes("//RatedItem").Count);
+            byIds.LoadXml(items.GetRatedItemCollectionXml("c"));
+            Assert.AreEqual(1, byIds.SelectNodes("//RatedItem").Count);
             XmlDocument byRollUp = new XmlDocument();
             byRollUp.LoadXml(items.GetRatedItemCollectionByRollUpXml(news));
             Assert.AreEqual(2, byRollUp.SelectNodes("//RatedItem").Count);
             Assert.IsNotNull(byRollUp.SelectSingleNode("//RatedItem[itemId='b']"));
-            byIds.LoadXml(items.GetRatedItemCollectionXml("c"));
-            Assert.AreEqual(1, byIds.SelectNodes("//RatedItem").Count);
+            try { new RatingContentSource(source).AddItem(null, "No id", "/x/none").Update(); Assert.Fail("saved without an id"); }
+            catch (System.Data.SqlClient.SqlException) { }
             Assert.AreEqual((int)RatingServiceException.ExceptionNumber.ItemNotFound, ErrorOf(() => RatingContentSource.GetItem(source, "missing")));
         }
 
