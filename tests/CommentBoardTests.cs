@@ -62,8 +62,11 @@ namespace Backend.Tests
         public void BoardPageShowsItsCommentsAndThePostArea()
         {
             TestFarm.Http(Handler + "postcomments", "BACKEND\\alice", Fields("BACKEND\\alice", Board, "CommentBody", "On the board", "Anonymous", "false"), Board);
+            var bold = TestFarm.Http(Handler + "postcomments", "BACKEND\\alice", Fields("BACKEND\\alice", Board, "CommentBody", "Plain <b>bold</b>", "Anonymous", "false"), Board);
+            StringAssert.Contains(Xml(bold.Body).SelectSingleNode("//resultHtml").InnerText, "Plain &lt;b&gt;bold&lt;/b&gt;");
             string page = TestFarm.Http(Board, "BACKEND\\bob").Body;
             StringAssert.Contains(page, "On the board");
+            StringAssert.Contains(page, "Plain &lt;b&gt;bold&lt;/b&gt;");
             StringAssert.Contains(page, "CommentComments.InitDisplayWebpart('','/','Comments');");
             StringAssert.Contains(page, "CommentPost.InitPostWebpart('','/','False','Post','Comments');");
             StringAssert.Contains(page, "__txtEditor__");
@@ -79,10 +82,22 @@ namespace Backend.Tests
             Match xsl = Regex.Match(html, "name=\"(Comments_editorCommentBoardPart1\\$\\w+\\$tbConfiguration)\"[^>]*value=\"([^\"]*)\"");
             Dictionary<string, string> fields = TestFarm.HiddenFields(html);
             fields[xsl.Groups[1].Value] = WebUtility.HtmlDecode(xsl.Groups[2].Value).Replace("<xsl:value-of select=\"DiscussionCreatedAccount\" />", "<b><xsl:value-of select=\"DiscussionCreatedAccount\" /></b>");
+            fields["ToolPane$RowLimit"] = "1";
+            fields["ToolPane$ResultsPaging"] = "0";
+            fields["ToolPane$IdentifierArgumentName"] = "record's";
             Assert.AreEqual(200, TestFarm.Http(pane, "BACKEND\\alice", fields).Status);
 
-            TestFarm.Http(Handler + "postcomments", "BACKEND\\alice", Fields("BACKEND\\alice", Board, "CommentBody", "In bold", "Anonymous", "false"), Board);
-            StringAssert.Contains(TestFarm.Http(Board, "BACKEND\\bob").Body, "<b>BACKEND\\alice</b>");
+            for (int i = 0; i < 3; i++) TestFarm.Http(Handler + "postcomments", "BACKEND\\alice", Fields("BACKEND\\alice", Board, "CommentBody", "In bold", "Anonymous", "false"), Board);
+            string board = TestFarm.Http(Board, "BACKEND\\bob").Body;
+            StringAssert.Contains(board, "<b>BACKEND\\alice</b>");
+            StringAssert.Contains(board, "id=\"Comments_2__PAGERCONTROL__\"");
+            Assert.IsFalse(board.Contains("'record's'"));
+
+            fields = TestFarm.HiddenFields(TestFarm.Http(pane, "BACKEND\\alice").Body);
+            fields["ToolPane$RowLimit"] = "5";
+            fields["ToolPane$ResultsPaging"] = "5";
+            fields["ToolPane$IdentifierArgumentName"] = "";
+            Assert.AreEqual(200, TestFarm.Http(pane, "BACKEND\\alice", fields).Status);
         }
     }
 }

@@ -579,7 +579,7 @@ namespace Microsoft.MSIT.AjaxCommentBoard
                     memStream.Position = 0;
                     StreamReader reader = new StreamReader(memStream);
 
-                    _discussionResultsctrl.DisplaySpan.InnerHtml = SPHttpUtility.HtmlDecode(reader.ReadToEnd());
+                    _discussionResultsctrl.DisplaySpan.InnerHtml = reader.ReadToEnd();
 
                 }
                 else
@@ -707,11 +707,11 @@ namespace Microsoft.MSIT.AjaxCommentBoard
                 "                    </script>";
 
             _recordIdentifierName = new Literal();
-            _recordIdentifierName.Text = String.Format("<Script> var _recordIdentifierName = '{0}'; </Script>", _identifierArgName);
+            _recordIdentifierName.Text = String.Format("<Script> var _recordIdentifierName = '{0}'; </Script>", SPHttpUtility.EcmaScriptStringLiteralEncode(_identifierArgName));
             Controls.Add(_recordIdentifierName);
             
             Literal lt = new Literal();
-            lt.Text = String.Format(strScript, ResultsWebpartId, ListName, SPContext.Current.Web.ServerRelativeUrl, strBuilder.ToString());
+            lt.Text = String.Format(strScript, ResultsWebpartId, SPHttpUtility.EcmaScriptStringLiteralEncode(ListName), SPHttpUtility.EcmaScriptStringLiteralEncode(SPContext.Current.Web.ServerRelativeUrl), strBuilder.ToString());
             Controls.Add(lt);
         }
         #endregion

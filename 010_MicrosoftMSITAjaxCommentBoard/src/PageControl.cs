@@ -42,16 +42,16 @@ namespace Microsoft.MSIT.AjaxCommentBoard
             _rowLimit = _provider.RowLimit;
             IResultsProvider provider = (IResultsProvider)this.Parent;
 
+            if (provider.TotalRows >= 0)
+            {
+                _totalRows = provider.TotalRows;
+            }
+
             RenderFirstLink();
             RenderPrevLink();
             RenderPageIndices();
             RenderNextLink();
             RenderLastLink((int)Math.Ceiling((decimal)provider.TotalRows / _rowLimit));
-
-            if (provider.TotalRows >= 0)
-            {
-                _totalRows = provider.TotalRows;
-            }
 
         }
 

@@ -120,6 +120,8 @@ namespace Microsoft.MSIT.AjaxCommentBoard
             // accordingly
             if (!string.IsNullOrEmpty(_requestType) && _requestType.Equals("postcomments", StringComparison.InvariantCultureIgnoreCase))
             {
+                SPSite newSite = null;
+                SPWeb newWeb = null;
                 try
                 {
                     string anonymousVal = context.Request["Anonymous"];
@@ -130,15 +132,12 @@ namespace Microsoft.MSIT.AjaxCommentBoard
                             systemWeb.ValidateFormDigest();
                             if (Convert.ToBoolean(anonymousVal))
                             {
-                                using(SPSite newSite = new SPSite(systemWeb.Url, systemSite.SystemAccount.UserToken))
-                                {
-                                    using(SPWeb newWeb = newSite.OpenWeb())
-                                    {
-                                        _userAccount = string.Empty;
-                                        _userSipAddress = string.Empty;
-                                        _spList = this.getList(newWeb, _listName);
-                                    }
-                                }
+                                // The system account's site and web stay open while the list is used below
+                                newSite = new SPSite(systemWeb.Url, systemSite.SystemAccount.UserToken);
+                                newWeb = newSite.OpenWeb();
+                                _userAccount = string.Empty;
+                                _userSipAddress = string.Empty;
+                                _spList = this.getList(newWeb, _listName);
                             }
                             else
                             {
@@ -161,17 +160,17 @@ namespace Microsoft.MSIT.AjaxCommentBoard
 
                                 _spList = this.getList(systemWeb, _listName);
                             }
+
+                            insertDiscussion(_spList, context);
+                            string outputXml = string.Empty;
+                            if (!string.IsNullOrEmpty(_xsl))
+                                outputXml = renderXml(_spList);
+                            context.Response.Clear();
+                            context.Response.ContentType = "text/xml";
+
+                            context.Response.Write(string.Format(CultureInfo.InvariantCulture, "<AjaxCommentPostObject><resultHtml><![CDATA[{0}]]></resultHtml><totalNoRows>{1}</totalNoRows></AjaxCommentPostObject>", outputXml, totalRows));
                         }
                     }
-
-                    insertDiscussion(_spList, context);
-                    string outputXml = string.Empty;
-                    if (!string.IsNullOrEmpty(_xsl))
-                        outputXml = renderXml(_spList);
-                    context.Response.Clear();
-                    context.Response.ContentType = "text/xml";
-
-                    context.Response.Write(string.Format(CultureInfo.InvariantCulture, "<AjaxCommentPostObject><resultHtml><![CDATA[{0}]]></resultHtml><totalNoRows>{1}</totalNoRows></AjaxCommentPostObject>", outputXml, totalRows));
                 }
                 catch (Exception ex)
                 {
@@ -179,6 +178,11 @@ namespace Microsoft.MSIT.AjaxCommentBoard
                     context.Response.ContentType = "text/xml";
                     context.Response.StatusCode = 500;
                     context.Response.Write(JSError(500, ex.Message));
+                }
+                finally
+                {
+                    if (newWeb != null) newWeb.Dispose();
+                    if (newSite != null) newSite.Dispose();
                 }
             }
             else if (!string.IsNullOrEmpty(_requestType) && _requestType.Equals("getcomments", StringComparison.InvariantCultureIgnoreCase))
@@ -373,7 +377,7 @@ namespace Microsoft.MSIT.AjaxCommentBoard
             memoryStream.Position = 0;
 
             // return the string reader object
-            return SPHttpUtility.HtmlDecode(new StreamReader(memoryStream).ReadToEnd()); 
+            return new StreamReader(memoryStream).ReadToEnd(); 
         }
         /// <summary>
         /// This creates the CAML and query to be used to Load the specified list.

@@ -166,10 +166,10 @@ namespace Microsoft.MSIT.AjaxCommentBoard
                                       "                                Comment{0}.ReplaceAnonymous ={5}\r\n" +
                                "                        </script>"
                                  , this.ClientID
-                                 , this.ListName
-                                 , SPContext.Current.Web.ServerRelativeUrl
+                                 , SPHttpUtility.EcmaScriptStringLiteralEncode(this.ListName)
+                                 , SPHttpUtility.EcmaScriptStringLiteralEncode(SPContext.Current.Web.ServerRelativeUrl)
                                  , AnonymousCheckBoxDefaultValue
-                                 , _resultsWebpartId
+                                 , SPHttpUtility.EcmaScriptStringLiteralEncode(_resultsWebpartId)
                                  , jsFunctionBuilder.ToString()
                                  );
 

@@ -9,6 +9,7 @@ namespace Microsoft.MSIT.AjaxCommentBoard
     public static class Utility
     {
         private static string CTRLPATH = string.Empty;
+        private static readonly object CTRLPATHLock = new object();
         
         static Utility()
         {
@@ -22,19 +23,22 @@ namespace Microsoft.MSIT.AjaxCommentBoard
         /// </summary>
         public static string GetCTRLPath(SPContext spcontext)
         {
-            // Shared static field: concurrent requests from different site collections write it
-            // before returning, so callers only rely on the returned value.
-            if (spcontext.Site.ServerRelativeUrl != null)
+            // Shared static field: requests from different site collections take the lock so each
+            // returns the path it wrote.
+            lock (CTRLPATHLock)
             {
-                // "/sites/a" becomes "/sites/a/" while "/" stays "/", so every result ends in
-                // exactly one slash and relative paths can be appended directly.
-                if (spcontext.Site.ServerRelativeUrl.Length > 1)
-                    CTRLPATH = spcontext.Site.ServerRelativeUrl + '/';
-                else
-                    CTRLPATH = spcontext.Site.ServerRelativeUrl;
-            }
+                if (spcontext.Site.ServerRelativeUrl != null)
+                {
+                    // "/sites/a" becomes "/sites/a/" while "/" stays "/", so every result ends in
+                    // exactly one slash and relative paths can be appended directly.
+                    if (spcontext.Site.ServerRelativeUrl.Length > 1)
+                        CTRLPATH = spcontext.Site.ServerRelativeUrl + '/';
+                    else
+                        CTRLPATH = spcontext.Site.ServerRelativeUrl;
+                }
 
-            return CTRLPATH.ToString();
+                return CTRLPATH.ToString();
+            }
         }
 
         /// <summary>

@@ -62,7 +62,7 @@ AjaxCommentDisplayObject.prototype.Pages = function () {
 };
 
 // The pager's links are First/Prev/1..n/Next/Last, ids ending in __PAGERCONTROL__ (top) or _B_ (bottom);
-// the server renders a fixed number of page links: those past the last page are hidden.
+// the server renders at least a fixed number of page links: those past the last page are hidden.
 AjaxCommentDisplayObject.prototype.BindPager = function () {
     var self = this;
     var links = document.getElementsByTagName('a');
