@@ -67,20 +67,20 @@ namespace Microsoft.MSIT.NetworkFileStore.CustomFields
                     {
                         if (file.FileType == FileType.Local)
                         {
-                            output.Write("<a target='_blank' href='" + fileUrlPath + file.FileName + "?siteId=" + HttpUtility.UrlEncode(SPContext.Current.Site.ID.ToString()) + "'>" + file.FileName + "</a></br>");
+                            output.Write("<a target='_blank' href='" + fileUrlPath + HttpUtility.HtmlEncode(file.FileName) + "?siteId=" + HttpUtility.UrlEncode(SPContext.Current.Site.ID.ToString()) + "'>" + HttpUtility.HtmlEncode(file.FileName) + "</a></br>");
                         }
                         else
                         {
                             // This is UNC link
-                            if (file.FileName.ToLower().IndexOf("https:") != -1 || file.FileName.ToLower().IndexOf("http:") != -1)
+                            if (file.FileName.ToLower().StartsWith("https:") || file.FileName.ToLower().StartsWith("http:"))
                             {
                                 // http:// or https:// prefix exists
-                                output.Write("<a target='_blank' href='" + file.FileName + "'>" + file.FileName + "</a></br>");
+                                output.Write("<a target='_blank' href='" + HttpUtility.HtmlEncode(file.FileName) + "'>" + HttpUtility.HtmlEncode(file.FileName) + "</a></br>");
                             }
                             else
                             {
                                 // http:// prefix not found, add it on display
-                                output.Write("<a target='_blank' href='http://" + file.FileName + "'>" + file.FileName + "</a></br>");
+                                output.Write("<a target='_blank' href='http://" + HttpUtility.HtmlEncode(file.FileName) + "'>" + HttpUtility.HtmlEncode(file.FileName) + "</a></br>");
                             }
                         }
                     } 

@@ -56,7 +56,7 @@ namespace Microsoft.MSIT.NetworkFileStore.UploadHandler
             string fileNames = string.Empty;
             string path = HttpContext.Current.Request.QueryString["path"];
 
-            string[] fileList = Directory.GetFiles(path);
+            string[] fileList = Directory.GetFiles(GetTempFilePath(path));
 
             foreach (string f in fileList)
             {
