@@ -51,6 +51,7 @@ namespace Backend.Tests
             Assert.AreEqual("success=true&nextOffset=" + (first.Length + second.Length), Chunk(digest, prefix + "/doc.txt", second, first.Length, true));
             Assert.AreEqual("first part+/=, second part", File.ReadAllText(Path.Combine(Path.GetTempPath(), prefix, "doc.txt")));
             Assert.IsFalse(File.Exists(Path.Combine(Path.GetTempPath(), prefix, "doc.txt.tmp")));
+            StringAssert.Contains(TestFarm.Http(Page + "?action=getFiles&path=" + prefix, "BACKEND\\alice", new Dictionary<string, string> { { "__REQUESTDIGEST", digest } }).Body, "doc.txt");
             StringAssert.StartsWith(Chunk(digest, "../outside.txt", first, 0, true), "success=false&error=");
         }
 
@@ -100,9 +101,26 @@ namespace Backend.Tests
         [TestMethod]
         public void ItemsWithLinksOnlyAreStored()
         {
-            NewItem("Links", new FileData { FileName = "http://localhost/a.txt", FileSize = "0", FileType = FileType.Reference, FileAction = FileAction.Save }, Guid.NewGuid().ToString());
+            SPList list = NewItem("Links", new FileData { FileName = "http://localhost/a.txt?by='me'", FileSize = "0", FileType = FileType.Reference, FileAction = FileAction.Save }, Guid.NewGuid().ToString());
             SPListItem item = new SPSite("http://localhost:18080/").RootWeb.Lists["Links"].Items[0];
             Assert.AreEqual(item.ID.ToString(), FileXml.Deserialize(HttpUtility.HtmlDecode((string)item["NFS Xml Blob"])).UploadLocationPrefix);
+            string display = TestFarm.Http("http://localhost:18080/_layouts/listform.aspx?List=" + list.ID + "&ID=" + item.ID + "&ControlMode=Display", "BACKEND\\bob").Body;
+            StringAssert.Contains(display, "href='http://localhost/a.txt?by=&#39;me&#39;'");
+
+            list = NewItem("Drafts", new FileData { FileName = "draft 'one'.txt", FileSize = "1", FileType = FileType.Local, FileAction = FileAction.Save }, Guid.NewGuid().ToString());
+            display = TestFarm.Http("http://localhost:18080/_layouts/listform.aspx?List=" + list.ID + "&ID=" + new SPSite("http://localhost:18080/").RootWeb.Lists["Drafts"].Items[0].ID + "&ControlMode=Display", "BACKEND\\bob").Body;
+            StringAssert.Contains(display, ">draft &#39;one&#39;.txt</a>");
+        }
+
+        [TestMethod]
+        public void EmptyDictionaryRoundTripsAndSerializesThroughXmlSerializer()
+        {
+            Assert.AreEqual(0, new SerializableDictionary<string, string>(new SerializableDictionary<string, string>().Serialize()).Count);
+            SerializableDictionary<string, string> dictionary = new SerializableDictionary<string, string> { { "a", "b" } };
+            Assert.AreEqual("b", new SerializableDictionary<string, string>(dictionary.Serialize())["a"]);
+            StringWriter text = new StringWriter();
+            new System.Xml.Serialization.XmlSerializer(typeof(SerializableDictionary<string, string>)).Serialize(text, dictionary);
+            StringAssert.Contains(text.ToString(), "<dictionary>");
         }
     }
 }

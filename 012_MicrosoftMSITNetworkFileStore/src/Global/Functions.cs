@@ -163,7 +163,12 @@ namespace Microsoft.MSIT.NetworkFileStore.Global
             if (wasEmpty)
                 return;
 
+            reader.MoveToContent();
+            bool rootWasEmpty = reader.IsEmptyElement;
             reader.ReadStartElement("root");
+
+            if (rootWasEmpty)
+                return;
 
             while (reader.NodeType != System.Xml.XmlNodeType.EndElement)
             {
@@ -191,7 +196,6 @@ namespace Microsoft.MSIT.NetworkFileStore.Global
             XmlSerializer keySerializer = new XmlSerializer(typeof(TKey));
             XmlSerializer valueSerializer = new XmlSerializer(typeof(TValue));
 
-            writer.WriteStartDocument ();
             writer.WriteStartElement("root");
 
             foreach (TKey key in this.Keys)
@@ -219,6 +223,7 @@ namespace Microsoft.MSIT.NetworkFileStore.Global
 
             System.Xml.XmlWriter xmlDictionaryWriter = System.Xml.XmlWriter.Create(sb);
 
+            xmlDictionaryWriter.WriteStartDocument ();
             this.WriteXml(xmlDictionaryWriter);
             xmlDictionaryWriter.Flush();
             xmlDictionaryWriter.Close();            

@@ -54,7 +54,12 @@ namespace Silverlight.FileUpload.Global
             if (wasEmpty)
                 return;
 
+            // An empty root (<root />) holds no items and has no end element to read.
+            reader.MoveToContent();
+            bool rootWasEmpty = reader.IsEmptyElement;
             reader.ReadStartElement("root");
+            if (rootWasEmpty)
+                return;
             while (reader.NodeType != XmlNodeType.EndElement)
             {
                 reader.ReadStartElement("item");
@@ -81,9 +86,8 @@ namespace Silverlight.FileUpload.Global
             XmlSerializer keySerializer = new XmlSerializer(typeof(TKey));
             XmlSerializer valueSerializer = new XmlSerializer(typeof(TValue));
 
-            // The document declaration written here is why a fresh XmlWriter from Serialize is
-            // required rather than one already mid-document.
-            writer.WriteStartDocument();
+            // No document declaration here: XmlSerializer calls this inside the outer element, and
+            // Serialize writes the declaration itself.
             writer.WriteStartElement("root");
             foreach (TKey key in this.Keys)
             {
@@ -112,6 +116,7 @@ namespace Silverlight.FileUpload.Global
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
             XmlWriter writer = XmlWriter.Create(sb);
+            writer.WriteStartDocument();
             this.WriteXml(writer);
             writer.Flush();
             writer.Close();
