@@ -354,6 +354,11 @@ namespace Silverlight.FileUpload
             } catch (Exception e) {
                 _request = null;
                 _isUploading = false;
+                // The next upload starts with its own first file, so this file's stream is closed.
+                if (_fileStream != null) {
+                    _fileStream.Close();
+                    _fileStream = null;
+                }
                 HtmlPage.Window.Alert("There was a problem connecting to the upload page:\n" + e.Message + ".");
             }
         }
