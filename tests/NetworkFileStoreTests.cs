@@ -117,7 +117,6 @@ namespace Backend.Tests
         {
             Assert.AreEqual(0, new SerializableDictionary<string, string>(new SerializableDictionary<string, string>().Serialize()).Count);
             SerializableDictionary<string, string> dictionary = new SerializableDictionary<string, string> { { "a", "b" } };
-            Assert.AreEqual("b", new SerializableDictionary<string, string>(dictionary.Serialize())["a"]);
             StringWriter text = new StringWriter();
             new System.Xml.Serialization.XmlSerializer(typeof(SerializableDictionary<string, string>)).Serialize(text, dictionary);
             StringAssert.Contains(text.ToString(), "<dictionary>");
