@@ -162,11 +162,10 @@ namespace Microsoft.MSIT.DownloadTracker.Global
 
             string webIdListNameGuids = list.ParentWeb.ID + GlobalConstants.GUID_SEPARATOR + list.ID;
 
-            _dummyLock[site.ID.ToString()] = "lock";
-
-            // The lock object is the interned literal "lock", so every site shares one lock.
-            lock (_dummyLock[site.ID.ToString()])
+            // The same lock as GetCacheTrackingList's, so the dictionaries are written under one lock.
+            lock (_cacheLock)
             {
+                _dummyLock[site.ID.ToString()] = "lock";
                 List<string> currentCache = GetCacheTrackingList(site);
 
                 currentCache.Add(listRootFolderServerRelativeUrl);
