@@ -48,12 +48,11 @@ namespace Microsoft.MSIT.DownloadTracker
 
                     if (result)
                     {
-                        SPListItem loggedListItem = FilterFactory.IsValidRequest();
-                        listItem = loggedListItem;
+                        listItem = FilterFactory.IsValidRequest();
 
                         // An item ID of 0 means there is no stored item behind the request, so
                         // nothing is logged.
-                        if (loggedListItem != null && listItem.ID != 0)
+                        if (listItem != null && listItem.ID != 0)
                         {
                             SPWeb web = null;
 
