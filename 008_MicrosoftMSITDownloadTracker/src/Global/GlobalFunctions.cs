@@ -477,15 +477,9 @@ namespace Microsoft.MSIT.DownloadTracker.Global
         /// </summary>
         public static void WriteToLog(string message, EventLogEntryType eventLogEntryType)
         {
-            SPSecurity.CodeToRunElevated c = null;
             try
             {
-                if (c == null)
-                {
-                    c = delegate { GlobalFunctions.WriteToLogElevated(message, eventLogEntryType); };
-                }
-
-                SPSecurity.RunWithElevatedPrivileges(c);
+                SPSecurity.RunWithElevatedPrivileges(delegate { GlobalFunctions.WriteToLogElevated(message, eventLogEntryType); });
             }
             catch (Exception e)
             {
