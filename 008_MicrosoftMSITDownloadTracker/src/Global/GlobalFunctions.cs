@@ -28,12 +28,12 @@ namespace Microsoft.MSIT.DownloadTracker.Global
         /// </summary>
         public static bool ExistsInTheDownloadTrackerEnabledLists(string listItemRootFolderServerRelativeUrl, Guid siteGuid)
         {
-            SPSite adminRootRepoSite = null;
+            SPSite site = null;
 
             try
             {
-                adminRootRepoSite = new SPSite(siteGuid);
-                List<string> cacheTrackingLists = Cache.GetCacheTrackingList(adminRootRepoSite);
+                site = new SPSite(siteGuid);
+                List<string> cacheTrackingLists = Cache.GetCacheTrackingList(site);
 
                 if (cacheTrackingLists != null)
                 {
@@ -46,7 +46,7 @@ namespace Microsoft.MSIT.DownloadTracker.Global
             }
             finally
             {
-                DisposeSite(adminRootRepoSite);
+                DisposeSite(site);
             }
         }
 
