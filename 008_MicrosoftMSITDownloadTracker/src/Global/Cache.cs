@@ -54,7 +54,7 @@ namespace Microsoft.MSIT.DownloadTracker.Global
                 rootWeb = site.RootWeb;
 
                 //There is no version id Site Collection
-                SPList choiceList = rootWeb.Lists[GlobalConstants.DT_TRACKER_LIST_NAME];
+                SPList trackerList = rootWeb.Lists[GlobalConstants.DT_TRACKER_LIST_NAME];
 
                 return true;
             }
