@@ -119,7 +119,7 @@ namespace Microsoft.MSIT.DownloadTracker.FeatureReceivers
                 string listWebId = null;
                 string listId = null;
                 string lastListWebId = webIdlistIds[0].Split('@')[0];
-                int userIdIterator = 0;
+                int entryIndex = 0;
                 SPWeb web = null;
 
                 try
@@ -129,8 +129,8 @@ namespace Microsoft.MSIT.DownloadTracker.FeatureReceivers
 
                     foreach (string listWebIdlistId in webIdlistIds)
                     {
-                        listWebId = webIdlistIds[userIdIterator].Split('@')[0];
-                        listId = webIdlistIds[userIdIterator].Split('@')[1];
+                        listWebId = webIdlistIds[entryIndex].Split('@')[0];
+                        listId = webIdlistIds[entryIndex].Split('@')[1];
 
                         #region Optimizing SPWeb call
                         // A web is disposed only when the next entry belongs to another web. For
@@ -152,7 +152,7 @@ namespace Microsoft.MSIT.DownloadTracker.FeatureReceivers
                         }
                         catch { }
 
-                        userIdIterator++;
+                        entryIndex++;
                     }
                 }
                 finally
