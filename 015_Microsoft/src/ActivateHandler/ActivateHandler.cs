@@ -64,9 +64,9 @@ namespace ActivateHandler
                             ////create config list if not already present
                             CreateConfigList(web);
 
-                            ////Create arraylist of Content Type IDs
+                            ////Create arraylist of podcast list IDs
 
-                            ArrayList contentTypeIDs = new ArrayList();
+                            ArrayList podcastListIDs = new ArrayList();
 
                             // First pass records the ID of each list that carries the podcast
                             // content type, at most once per list thanks to the break.
@@ -76,13 +76,13 @@ namespace ActivateHandler
                                 {
                                     if (ct.Name == podcastContentType)
                                     {
-                                        contentTypeIDs.Add(list.ID);
+                                        podcastListIDs.Add(list.ID);
                                         break;
                                     }
                                 }
                             }
                             ////Loop through the lists
-                            for (int i = 0; i < contentTypeIDs.Count; i++)
+                            for (int i = 0; i < podcastListIDs.Count; i++)
                             {
                                 // For each recorded ID the lists are scanned again; the match on
                                 // both name and ID means each list gets its receivers once per
@@ -97,7 +97,7 @@ namespace ActivateHandler
                                             // IDs are compared as strings because the ArrayList
                                             // holds boxed Guids, where == would compare
                                             // references.
-                                            if (ct.Name == podcastContentType && contentTypeIDs[i].ToString() == list.ID.ToString())
+                                            if (ct.Name == podcastContentType && podcastListIDs[i].ToString() == list.ID.ToString())
                                             {
                                                 isContentType = true;
                                                 break;
