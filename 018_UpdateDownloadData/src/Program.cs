@@ -31,7 +31,7 @@ namespace UpdateDownloadData
                     {
                         // Only the exact input "1" or "2" selects an action. Surrounding
                         // whitespace is not trimmed.
-                        if (options == Convert.ToString("1"))
+                        if (options == "1")
                         {
                             try
                             {
@@ -60,7 +60,7 @@ namespace UpdateDownloadData
                                 LogMessage("Exception occurred in Main for Option 1. Exception is :" + ex.ToString());
                             }
                         }
-                        else if (options == Convert.ToString("2"))
+                        else if (options == "2")
                         {
                             try
                             {
