@@ -151,7 +151,7 @@ namespace Microsoft.MSIT.Ratings.Web.WebService
                         }
                         catch (System.Data.SqlClient.SqlException sqlException)
                         {
-                            if (sqlException.Number == 50003)
+                            if (sqlException.Number == (int)SqlCustomErrorCodes.UserAlreadyCreatedRating)
                             {
                                 throw new RatingServiceException(GlobalConstants.IndexViolationError, 1030);
                             }

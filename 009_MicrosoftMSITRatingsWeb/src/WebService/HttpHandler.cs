@@ -48,7 +48,7 @@ namespace Microsoft.MSIT.Ratings.Web.WebService
             {
                 int errorCode;
 
-                if (ratingServiceException.RatingErrorNumber == 1020)
+                if (ratingServiceException.RatingErrorNumber == (int)RatingServiceException.ExceptionNumber.ItemNotFound)
                 {
                     errorCode = 404;
                 }
@@ -76,7 +76,7 @@ namespace Microsoft.MSIT.Ratings.Web.WebService
             {
                 RatingServiceException ratingServiceException = e as RatingServiceException;
 
-                if (ratingServiceException.RatingErrorNumber == 10000)
+                if (ratingServiceException.RatingErrorNumber == (int)RatingServiceException.ExceptionNumber.GeneralException)
                 {
                     errorString = JSError(ratingServiceException.RatingErrorNumber, 
                         GlobalConstants.GenericServiceError, 
@@ -91,7 +91,7 @@ namespace Microsoft.MSIT.Ratings.Web.WebService
             }
             else
             {
-                errorString = JSError(10000,
+                errorString = JSError((int)RatingServiceException.ExceptionNumber.GeneralException,
                     GlobalConstants.GenericServiceError, 
                     context.Request.Url.ToString());
             }
