@@ -241,7 +241,6 @@ namespace Microsoft.MSIT.Ratings.Web
 
         public static string GetWebResponse(string resourcePath)
         {
-            SPWeb thisweb = SPContext.Current.Site.RootWeb;
             String response = String.Empty;
             if (!resourcePath.StartsWith(SCHEME + "://") && !resourcePath.StartsWith(Uri.UriSchemeHttps + "://"))
             {

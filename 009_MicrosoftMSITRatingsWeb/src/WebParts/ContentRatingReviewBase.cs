@@ -220,7 +220,7 @@ namespace Microsoft.MSIT.Ratings.Web.WebParts
                     //make sure to end the javascript with a ; after addContentSourceItemIDAverageTotal finishes up
                     javaScript = javaScript + ",'{" + listItem.ParentList.ParentWeb.ID + "}@{" + listItem.ParentList.ID + "}','" + listItem.ID + "'";
 
-                    if ((object)listItem["Rating"]!= null)
+                    if (listItem["Rating"]!= null)
                     {
                         // The Rating field holds "average,total", e.g. "4.5,12" passes '4.5' and
                         // '12'; a value without a comma makes the index [1] throw.

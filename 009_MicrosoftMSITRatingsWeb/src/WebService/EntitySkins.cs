@@ -15,7 +15,6 @@ namespace Microsoft.MSIT.Ratings.Web.WebService
 
         protected override string ProcessGetRequest()
         {
-            string[] extentionSplits = _extension.Split('/');
             if (!IsWithinSkinsPath(_extension))
             {
                 throw new MalformedServiceCallException(GlobalConstants.BadAddressError, 3000);
