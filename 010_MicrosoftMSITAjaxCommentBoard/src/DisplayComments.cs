@@ -61,12 +61,12 @@ namespace Microsoft.MSIT.AjaxCommentBoard
         /// Maximum number of rows per page result. 
         /// Default = ROW_LIMIT = 100
         /// </summary>
-        protected int _rowLimit = 100;
+        protected int _rowLimit = ROW_LIMIT;
 
         /// <summary>
         /// Number of page links
         /// </summary>
-        protected int _resultPaging = 3;
+        protected int _resultPaging = RESULTS_PAGING;
 
         /// <summary>
         /// Total number of pages.
