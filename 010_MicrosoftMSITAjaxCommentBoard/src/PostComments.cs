@@ -157,10 +157,10 @@ namespace Microsoft.MSIT.AjaxCommentBoard
            jsFunctionBuilder.Append(this._anonymousJS);
            jsFunctionBuilder.Append("}");
 
-           Literal literal7 = new Literal();
+           Literal scriptLiteral = new Literal();
 
            // Register JavaScript
-           literal7.Text = string.Format("<script>\r\n" +
+           scriptLiteral.Text = string.Format("<script>\r\n" +
                                     "                            var Comment{0}=new AjaxCommentPostObject();\r\n" +
                                       "                                Comment{0}.InitPostWebpart('{1}','{2}','{3}','{0}','{4}');\r\n" +
                                       "                                Comment{0}.ReplaceAnonymous ={5}\r\n" +
@@ -174,7 +174,7 @@ namespace Microsoft.MSIT.AjaxCommentBoard
                                  );
 
 
-           this.Controls.Add(literal7);
+           this.Controls.Add(scriptLiteral);
         }
     }
 }
