@@ -40,18 +40,17 @@ namespace Microsoft.MSIT.AjaxCommentBoard
             _totalRows = 1;
             _currentPage = _provider.CurrentPage;
             _rowLimit = _provider.RowLimit;
-            IResultsProvider provider = (IResultsProvider)this.Parent;
 
-            if (provider.TotalRows >= 0)
+            if (_provider.TotalRows >= 0)
             {
-                _totalRows = provider.TotalRows;
+                _totalRows = _provider.TotalRows;
             }
 
             RenderFirstLink();
             RenderPrevLink();
             RenderPageIndices();
             RenderNextLink();
-            RenderLastLink((int)Math.Ceiling((decimal)provider.TotalRows / _rowLimit));
+            RenderLastLink((int)Math.Ceiling((decimal)_provider.TotalRows / _rowLimit));
 
         }
 
