@@ -774,8 +774,7 @@ namespace Microsoft.ObviDor
             _editors[0].ID = ID + "_CBQOverrideToolPart";
             _editors[1].ID = ID + "_CBQOverridePropertiesToolPart";
 
-            EditorPartCollection editors = new EditorPartCollection(_editors);
-            return editors;
+            return new EditorPartCollection(_editors);
         }
 
         object IWebEditable.WebBrowsableObject

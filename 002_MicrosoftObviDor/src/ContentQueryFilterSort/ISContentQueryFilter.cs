@@ -205,8 +205,7 @@ namespace Microsoft.ObviDor.ContentQueryFilterSort
                 foreach (string item in filterGroups)
                 {
                     FilterGroup group = new FilterGroup(Page.Request.QueryString, item.Trim());
-                    string groupStr = group.Current;
-                    groupsHtml.Append(groupStr);
+                    groupsHtml.Append(group.Current);
                 }
 
                 groupsHtml.Append("</div>");
