@@ -203,13 +203,11 @@ namespace Microsoft.ObviDor.Configuration {
         /// <returns>A reference to the configuration list</returns>
         private SPList GetConfigurationList(SPSite site, string listName) {
             SPList configurationList = null;
-            SPWeb web = null;
 
             try {
-                web = site.RootWeb;
                 // The indexer throws when no list has this title, and that exception is the signal
                 // to create the list.
-                configurationList = web.Lists[listName];
+                configurationList = site.RootWeb.Lists[listName];
                 return configurationList;
             }
             catch {
