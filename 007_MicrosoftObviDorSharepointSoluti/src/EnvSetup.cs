@@ -228,8 +228,7 @@ namespace Microsoft.ObviDor.Sharepoint.Solutions
             if (record != null)
             {
                 XmlNodeList columns = record.SelectNodes("column");
-                SPListItemCollection items = list.Items;
-                SPListItem newItem = items.Add();
+                SPListItem newItem = list.Items.Add();
 
                 foreach (XmlNode columnNode in columns)
                 {
