@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using Microsoft.MSIT.NetworkFileStore.Global;
 
 namespace Microsoft.MSIT.NetworkFileStore.ErrorHandling
 {
@@ -22,7 +23,7 @@ namespace Microsoft.MSIT.NetworkFileStore.ErrorHandling
         {
             foreach (ILog log in logs)
             {
-                log.Log("NetworkFileStore", eventType, msg);
+                log.Log(Constants.EVENT_LOG_SOURCE, eventType, msg);
             }         
         }
     }
