@@ -46,12 +46,10 @@ namespace Silverlight.FileUpload
 		{
 			this.File = fileInfo;
 			this.FileName = fileInfo.Name;
-			double size;
 			using (var stream = fileInfo.OpenRead())
 			{
 				// Size is stored in kilobytes; a 3072-byte file gives 3.0.
-				size = stream.Length / 1024.0;
-                this.FileSize = size;
+                this.FileSize = stream.Length / 1024.0;
 				stream.Close();
 			}
 

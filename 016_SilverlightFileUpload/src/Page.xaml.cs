@@ -399,9 +399,9 @@ namespace Silverlight.FileUpload
 
                 foreach (FileListItem uploaded in lstFiles.Items.OfType<FileListItem>()) {
                     if (uploaded.IsExistingFile && uploaded.IsMainFile) {
-                        foreach (FileData exista in _fileXml.Files) {
-                            if (uploaded.FileName == exista.FileName) {
-                                exista.IsPrimary = true;
+                        foreach (FileData existingFile in _fileXml.Files) {
+                            if (uploaded.FileName == existingFile.FileName) {
+                                existingFile.IsPrimary = true;
                             }
                         }
                         continue;
@@ -454,9 +454,7 @@ namespace Silverlight.FileUpload
             serializedXml = serializedXml.Replace("\n", String.Empty).Replace("\r", String.Empty);
             serializedXml = HttpUtility.HtmlEncode(serializedXml);
 
-            var xformMessagesAndState = HtmlPage.Document.GetElementById("__LASTFOCUS");
-            
-            xformMessagesAndState.SetAttribute("value", serializedXml);
+            HtmlPage.Document.GetElementById("__LASTFOCUS").SetAttribute("value", serializedXml);
         }
         #endregion
 
