@@ -83,7 +83,7 @@ namespace Microsoft.MSIT.Ratings
                 throw;
             }
 
-            return userProvider as ILobUserIdProvider;
+            return userProvider;
         }      
 
         /// <summary>

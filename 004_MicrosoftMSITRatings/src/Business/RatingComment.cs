@@ -178,7 +178,7 @@ namespace Microsoft.MSIT.Ratings.Business
 
             _commentId = (int)table.Rows[0]["CommentId"];
             _ratingId = (int)table.Rows[0]["RatingId"];
-            _comment = (string)table.Rows[0]["Comment"].ToString();
+            _comment = table.Rows[0]["Comment"].ToString();
             _createdDate = (DateTime)table.Rows[0]["Created"];
             _lobUserId = table.Rows[0]["LobUserId"].ToString();
             _commentOwner = new UserAccount(_store, (int)table.Rows[0]["AccountId"], table.Rows[0]["LobUserId"].ToString(),

@@ -75,7 +75,7 @@ namespace Microsoft.MSIT.Ratings.Store
 
             // The content source id is expected as text@guid; the part after the first '@' is
             // taken as the list id, so an id without '@' throws IndexOutOfRangeException.
-            string guid = ((string)Store.ContentSourceId.Split('@').GetValue(1)).ToString();
+            string guid = (string)Store.ContentSourceId.Split('@').GetValue(1);
             // This needs a SharePoint request context; outside one SPContext.Current is null.
             SPList list = SPContext.Current.Web.Lists[new System.Guid(guid)];
             // The item id must parse as an integer list item id, or Convert throws.
