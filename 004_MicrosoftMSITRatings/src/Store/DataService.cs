@@ -90,7 +90,7 @@ namespace Microsoft.MSIT.Ratings.Store
                     {
                         Utility.Log(EventLogEntryType.Error, String.Format(CultureInfo.InvariantCulture, Strings.DataService_ConnectionFailure));
                     }
-                    else if (e.Number != 50003)
+                    else if (e.Number != (int)SqlCustomErrorCodes.UserAlreadyCreatedRating)
                     {
                         Utility.Log(
                             EventLogEntryType.Error,
@@ -169,7 +169,7 @@ namespace Microsoft.MSIT.Ratings.Store
                     {
                         Utility.Log(EventLogEntryType.FailureAudit, String.Format(CultureInfo.InvariantCulture, Strings.DataService_UserConnectionFailure, user));
                     }
-                    else if (e.Number != 50001 && e.Number != 50000)
+                    else if (e.Number != (int)SqlCustomErrorCodes.UserCannotEvaluateRatingMultipleTimes && e.Number != (int)SqlCustomErrorCodes.EvaluatedByRatingOwner)
                     {
                         Utility.Log(
                             EventLogEntryType.Error,
