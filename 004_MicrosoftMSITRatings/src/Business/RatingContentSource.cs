@@ -56,8 +56,7 @@ namespace Microsoft.MSIT.Ratings.Business
         public RatedItem AddItem(string itemId, string title, string url)
         {
             // create a new RatedItem
-            RatedItem item = new RatedItem(_store, itemId, title, url);
-            return item;
+            return new RatedItem(_store, itemId, title, url);
         }
 
         /// <summary>
@@ -71,8 +70,7 @@ namespace Microsoft.MSIT.Ratings.Business
         public RatedItem AddItem(string itemId, string title, string url, string rollUp)
         {
             // create a new RatedItem
-            RatedItem item = new RatedItem(_store, itemId, title, url, rollUp);
-            return item;
+            return new RatedItem(_store, itemId, title, url, rollUp);
         }
 
         /// <summary>
@@ -121,8 +119,7 @@ namespace Microsoft.MSIT.Ratings.Business
         {
             // This constructor loads the item from the store right away and throws
             // RatingServiceException when no row exists for the id.
-            RatedItem item = new RatedItem(itemId, _store.ContentSourceId);
-            return item;
+            return new RatedItem(itemId, _store.ContentSourceId);
         }
 
         /// <summary>
@@ -267,8 +264,7 @@ namespace Microsoft.MSIT.Ratings.Business
             // The whole item is loaded so its rating collection can be indexed by user. The lookup
             // result for a user with no rating is whatever the RatingCollection indexer returns.
             RatedItem item = new RatedItem(itemId, contentSourceId);
-            Rating rating = item.Ratings[lobUserId];
-            return rating;
+            return item.Ratings[lobUserId];
         }
 
         /// <summary>

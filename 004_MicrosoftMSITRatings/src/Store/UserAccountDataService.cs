@@ -60,7 +60,7 @@ namespace Microsoft.MSIT.Ratings.Store
         /// </summary>
         protected override DataTable CreateTable()
         {
-            DataTable dataTable = new DataTable("Data")
+            return new DataTable("Data")
                                       {
                                           Locale = CultureInfo.InvariantCulture,
                                           Columns =
@@ -74,8 +74,6 @@ namespace Microsoft.MSIT.Ratings.Store
                                                                       {"JobRole", Type.GetType("System.String")}
                                                                   }
                                       };
-
-            return dataTable;
         }
 
 
@@ -94,8 +92,7 @@ namespace Microsoft.MSIT.Ratings.Store
             param = new SqlParameter("@ItemId", SqlDbType.VarChar, 50);
             param.Value = itemId;
             cmdParms[1] = param;
-            DataTable dt = FillTable("UserAccounts_Get", cmdParms);
-            return dt;
+            return FillTable("UserAccounts_Get", cmdParms);
         }
     }
 
