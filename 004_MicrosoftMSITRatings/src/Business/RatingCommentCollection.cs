@@ -186,11 +186,11 @@ namespace Microsoft.MSIT.Ratings.Business
         {
             // Drops the cached list so the next read includes the comment once it is saved.
             _ratingComments = null;
-            RatingComment rating = new RatingComment(lobUserId, _store, _ratingId);
+            RatingComment ratingComment = new RatingComment(lobUserId, _store, _ratingId);
             // The handler forwards the comment's update to this collection's listeners with the
             // comment as sender.
-            rating.OnUpdate += new OnUpdateEventHandler(ratingComment_OnUpdateEvent);
-            return rating;
+            ratingComment.OnUpdate += new OnUpdateEventHandler(ratingComment_OnUpdateEvent);
+            return ratingComment;
         }
 
 
