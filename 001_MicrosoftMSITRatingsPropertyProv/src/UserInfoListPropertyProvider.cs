@@ -92,7 +92,7 @@ namespace Microsoft.MSIT.Ratings.PropertyProviders
             string query = string.Format(CultureInfo.InvariantCulture, _query, SecurityElement.Escape(name));
 
             SPQuery spQuery = new SPQuery();
-            spQuery.Query = query.ToString();
+            spQuery.Query = query;
             // RecursiveAll searches items in every folder of the list, not only the root.
             spQuery.ViewAttributes = "Scope=\"RecursiveAll\"";
 
