@@ -93,7 +93,7 @@ namespace Microsoft.MSIT.Ratings.PropertyProviders
         {
             // The delegate is created once for each call. It captures conn, lobUserId and table,
             // so the result comes back through the captured variable.
-            SPSecurity.CodeToRunElevated elevatedGuy = null;
+            SPSecurity.CodeToRunElevated elevatedCode = null;
             {
                 SqlConnection conn = null;
 
@@ -118,9 +118,9 @@ namespace Microsoft.MSIT.Ratings.PropertyProviders
                     // Opening the connection and running the query both happen under the elevated
                     // identity. That identity, not the caller, is the one that authenticates to
                     // SQL for integrated security.
-                    if (elevatedGuy == null)
+                    if (elevatedCode == null)
                     {
-                        elevatedGuy = () =>
+                        elevatedCode = () =>
                         {
                             conn.Open();
 
@@ -153,7 +153,7 @@ namespace Microsoft.MSIT.Ratings.PropertyProviders
                         };
                     }
 
-                    SPSecurity.RunWithElevatedPrivileges(elevatedGuy);
+                    SPSecurity.RunWithElevatedPrivileges(elevatedCode);
                 }
                 catch (SqlException ex)
                 {
