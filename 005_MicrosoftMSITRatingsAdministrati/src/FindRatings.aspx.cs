@@ -26,7 +26,7 @@ namespace Microsoft.MSIT.Ratings.Administration
 		/// <param name="e"></param>
 		protected void Page_Load(object sender, EventArgs e)
 		{
-			if (Request.Form["hdnSearch"] != null && Request.Form["hdnSearch"].ToString() == "1")
+			if (Request.Form["hdnSearch"] != null && Request.Form["hdnSearch"] == "1")
 			{
 				// Search data has cahnged -- need to rebind
 				_needsRefresh = true;
@@ -34,7 +34,7 @@ namespace Microsoft.MSIT.Ratings.Administration
 				// end of the new results.
 				dgReportData.CurrentPageIndex = 0;
 			}
-			else if (Request.Form["hdnRatingRefresh"] != null && Request.Form["hdnRatingRefresh"].ToString() == "1")
+			else if (Request.Form["hdnRatingRefresh"] != null && Request.Form["hdnRatingRefresh"] == "1")
 			{
 				// The page was closed from the popup -- rebind
 				_needsRefresh = true;
