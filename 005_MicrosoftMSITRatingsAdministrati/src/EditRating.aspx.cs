@@ -168,11 +168,11 @@ namespace Microsoft.MSIT.Ratings.Administration
 		/// Retrieves the data to populate the form
 		/// </summary>
 		/// <param name="ratingId">the ratingId being modified</param>
-		void GetRatingData(int ratingId, string _ratingNamespace)
+		void GetRatingData(int ratingId, string ratingNamespace)
 		{
 			try
 			{
-				using (Business.Rating theRating = Business.RatingContentSource.GetRating(_ratingNamespace, ratingId))
+				using (Business.Rating theRating = Business.RatingContentSource.GetRating(ratingNamespace, ratingId))
 				{
 					// If the rating or its Account is missing, the exception is logged and the
 					// labels keep their current text.
